@@ -1,0 +1,1456 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Windows.Forms;
+
+using DataPlotCtrl;
+using HippoDataNetDll;
+using LTPAnalyzerGlobal;
+using LTPPropNetDll;
+using LTP_Analyzer;
+using Nini.Config;
+using SweepAnalyzerNetDll;
+
+class AnalysisSession
+{
+    public CAnalyzerResults AnalyzerResults
+    {
+        get { return m_AnalyzerResults; }
+        private set { m_AnalyzerResults = value; }
+    }
+    public HippoDataNetDll.CMeaLayoutNet MeaLayout
+    {
+        get { return m_MeaLayout; }
+        private set { m_MeaLayout = value; }
+    }
+    public HippoDataNetDll.CConfigurationNet Configuration
+    {
+        get { return m_Configuration; }
+    }
+    public CPropDataAcqDriverNet DataAcqDriver
+    {
+        get { return m_DataAcq; }
+        private set { m_DataAcq = value; }
+    }
+
+    public CPropStimulusNet Stimulus
+    {
+        get { return m_PropStimulus; }
+        set { m_PropStimulus = value; }
+    }
+
+    public CPropFilterNet Filter
+    {
+        get { return m_PropFilter; }
+        set { m_PropFilter = value; }
+    }
+    public CPropDrugRecordingNet DrugRecording
+    {
+        get { return m_DrugRecording; }
+        set { m_DrugRecording = value; }
+    }
+    public CPropWashoutRecordingNet WashoutRecording
+    {
+        get { return m_WashoutRecording; }
+        set { m_WashoutRecording = value; }
+    }
+    public CPropUserInterface UserInterface
+    {
+        get { return m_PropUI; }
+        private set { m_PropUI = value; }
+    }
+    public CPropAnalyzerNet Analyzer
+    {
+        get { return m_PropAnalyzer; }
+        private set { m_PropAnalyzer = value; }
+    }
+    public CPropExpSliceNet ExpSlice
+    {
+        get { return m_PropExperimentSlice; }
+        private set { m_PropExperimentSlice = value; }
+    }
+    public CPropExpMeaNet ExpMea
+    {
+        get { return m_PropExpMea; }
+        private set { m_PropExpMea = value; }
+    }
+    public CPropPerfusionNet Perfusion
+    {
+        get { return m_PropPerfusion; }
+        set { m_PropPerfusion = value; }
+    }
+    public CPropIOCurveResultsNet IoCurveResults
+    {
+        get { return m_PropIOCurveResults; }
+        set { m_PropIOCurveResults = value; }
+    }
+    public CPropChannelsNet Channels
+    {
+        get { return m_Channels; }
+        private set { m_Channels = value; }
+    }
+    public CPropImageInfoNet ImageInfo
+    {
+        get { return m_ImageInfo; }
+    }
+
+    //objects
+    private bool m_EnableExportCurrent = true;
+    private bool m_EnableExportTrace = true;
+    private bool m_ConfirmReadWaveformsAgain = true;
+
+    public MainForm Window;
+    public bool StopRequested;
+    public string FilePath;
+    public CAllRelativeValues RelativeValues;
+
+    private CConfigurationsNet m_ConfigurationsNet;
+    private HippoDataNetDll.CConfigurationNet m_Configuration;
+
+    private CHippoDataReaderNet m_DataReaderNet;
+
+    private CPropExpGeneralNet m_PropExpGeneral;
+    private CPropExpAnimalNet m_PropExpAnimal;
+    private CPropImageInfoNet m_ImageInfo;
+
+    private CPropBaselineRecordingNet m_PropBaselineRecording;
+    private CPropHFSNet[] m_PropHFS;
+    private CPropLTPRecordingNet[] m_PropLTPRecordings;
+    private CPropDrugRecordingNet m_DrugRecording;
+    private CPropWashoutRecordingNet m_WashoutRecording;
+    private Dictionary<CPropTaskNet.enTask, CPropRecordingNet> m_PropRecordings;
+
+    private HippoDataNetDll.CMeaLayoutNet m_MeaLayout;
+
+    private CPropDataAcqDriverNet m_DataAcq;
+    private CPropStimulusNet m_PropStimulus;
+    private CPropFilterNet m_PropFilter;
+    private CPropUserInterface m_PropUI;
+    private CPropAnalyzerNet m_PropAnalyzer;
+    private CPropExpSliceNet m_PropExperimentSlice;
+    private CPropExpMeaNet m_PropExpMea;
+    private CPropPerfusionNet m_PropPerfusion;
+    private CPropIOCurveResultsNet m_PropIOCurveResults;
+    private CPropChannelsNet m_Channels;
+    private CAnalyzerResults m_AnalyzerResults;
+
+    private ExperimentRecorder m_SweepAnalyzer;
+    private SmoothingFilter m_Filter;
+
+    private Guid m_GuidNum;
+
+    private bool m_IsBusy;
+
+    private CAllSweepInfoCache m_CacheCalcSweepInfos = new CAllSweepInfoCache();
+
+    /// <summary>
+    /// ctor
+    /// </summary>
+    /// <param name="t"></param>
+    public AnalysisSession(MainForm t)
+    {
+        Window = t;
+
+        UserInterface = new CPropUserInterface();
+
+        RelativeValues = new CAllRelativeValues();
+    }
+
+    /// <summary>
+    /// Opens the data file and fills all data with the recording parameters, after reading the file.
+    /// </summary>
+    /// <param name="filename"></param>
+    /// <returns></returns>
+    public bool OpenDataFile(string filename)
+    {
+        m_ConfigurationsNet = new CConfigurationsNet();
+        string lstr_ConfigIni;
+        int li_Retval = 1;
+
+        lstr_ConfigIni = AppPaths.CommonDataDirectory();
+        // A non-zero return means the configuration catalogue could not be read. The open is then
+        // aborted before any state of the current file is touched.
+        li_Retval = m_ConfigurationsNet.ReadAvailableConfigurations(lstr_ConfigIni);
+        if (li_Retval != 0)
+        {
+            MessageBox.Show(string.Format(StringTable.LookupString(32554), lstr_ConfigIni));
+            return false;
+        }
+
+        if (null != m_DataReaderNet)
+            m_DataReaderNet.CloseRawDataFiles();
+        m_DataReaderNet = new CHippoDataReaderNet();
+        m_DataReaderNet.SetFilename(filename);
+
+        try
+        {
+            m_DataReaderNet.ReadParameterFile();
+        }
+        catch (ExcDataReaderNet lE_ReadError)
+        {
+            MessageBox.Show(lE_ReadError.Message);
+            return false;
+        }
+
+        m_DataReaderNet.OpenRawDataFiles();
+
+        // store the settings of the previously opened file
+        saveAnalyzerSettings();
+
+        FilePath = filename;
+
+        string gstrSelectedConfiguration;
+
+        // The GUID is taken only after the previous file's settings were saved above, because
+        // saveAnalyzerSettings builds its target path from m_GuidNum. Moving this line up would
+        // write the old file's settings under the new file's name.
+        m_GuidNum = new System.Guid(m_DataReaderNet.GetGuidAsString());
+
+        AnalyzerConfigFile vlocProp = new AnalyzerConfigFile();
+        string vlocFileNameUIConfig;
+        bool vlocIsUIConfigAvail = false;
+
+        vlocFileNameUIConfig = AppPaths.GetSweepFilePath(filename, m_GuidNum);
+        vlocProp.PropAnalyzer = Analyzer;
+        // When no per-file settings exist yet, the file is treated as a new recording.
+        // SetPlotPropertiesRawData then builds default ROIs instead of restoring the saved ones.
+        if (vlocProp.LoadConfig(vlocFileNameUIConfig))
+        {
+            vlocIsUIConfigAvail = true;
+        }
+        else
+        {
+            vlocIsUIConfigAvail = false;
+            Trace.WriteLine(string.Format(StringTable.LookupString(32516), vlocFileNameUIConfig));
+        }
+
+
+        // Get the configuration and load the layouts accordingly
+        gstrSelectedConfiguration = m_DataReaderNet.GetNameOfSelectedConfiguration();
+
+        m_ConfigurationsNet.SelectConfigurationFromName(gstrSelectedConfiguration);
+
+        string gstrSelectedLayout = m_DataReaderNet.GetNameOfSelectedLayout();
+
+        m_Configuration = m_ConfigurationsNet.GetSelectedConfiguration();
+        MeaLayout = new CMeaLayoutNet();
+
+        // load all layouts (necessary to display amplifier name)
+        m_MeaLayout.ReadAvailableLayouts(lstr_ConfigIni);
+        bool layoutFileFound = false;
+        // Only layouts that belong to the recording's amplifier are searched. A layout name that
+        // is valid for another amplifier still counts as not found.
+        foreach (LayoutDescNet ldn in m_MeaLayout.GetAvailableMeaLayouts(m_Configuration.Amplifier))
+        {
+            if (ldn.Name == gstrSelectedLayout)
+            {
+                // SelectMeaLayout returns 0 on success. Any other value means the layout entry
+                // exists but its file could not be loaded.
+                if (0 == m_MeaLayout.SelectMeaLayout(ldn))
+                {
+                    layoutFileFound = true;
+                    break;
+                }
+                else
+                {
+                    MessageBox.Show("Layout File not found: " + ldn.FileName);
+                    return false;
+                }
+            }
+        }
+        if (!layoutFileFound)
+        {
+            MessageBox.Show("Error: Requested Layout(" + gstrSelectedLayout + ") for file '" + filename + "' not available.");
+            return false;
+        }
+
+
+        // The archive is read strictly in sequence, and each Load below consumes the next section.
+        // The order of these Load calls must match the order in which the file was written, or
+        // every later section is parsed from the wrong position.
+        CXMLArchiveNet lArchive = new CXMLArchiveNet(filename, enArchiveMode.enModeRead);
+        lArchive.SkipHeader();
+
+        /////////////////////////////
+        // File header
+        /////////////////////////////
+        CXmlFileHeaderNet lHeader = new CXmlFileHeaderNet();
+        lHeader.Load(lArchive);
+
+
+
+        /////////////////////////////
+        // Recording parameters
+        /////////////////////////////
+
+        // CHANNELS
+        lArchive.ReadNext();
+        Channels = new CPropChannelsNet();
+        Channels.Load(lArchive);
+
+        // TASKS level
+        DataAcqDriver = new CPropDataAcqDriverNet();
+        DataAcqDriver.Load(lArchive);
+
+        int li_TimeStep = DataAcqDriver.GetTimeStepInMuSec();
+
+        Stimulus = new CPropStimulusNet();
+        Stimulus.Load(lArchive);
+
+        uint li_StimMode = Stimulus.GetStimulationMode();
+
+        Filter = new CPropFilterNet();
+        // Files older than version 3 have no filter section. Calling Load here for them would
+        // consume the next section, so fixed values are set instead.
+        if (lHeader.GetFileVersion() >= 3)
+            Filter.Load(lArchive);
+        else
+            Filter.SetFilterParams(4, 4, 1); //previous default filter params
+
+
+        m_PropExpGeneral = new CPropExpGeneralNet();
+        m_PropExpGeneral.Load(lArchive);
+
+        m_PropExpAnimal = new CPropExpAnimalNet();
+        m_PropExpAnimal.Load(lArchive);
+
+        ExpSlice = new CPropExpSliceNet();
+        ExpSlice.Load(lArchive);
+
+        ExpMea = new CPropExpMeaNet();
+        // Version 1 files carry no MEA section. ExpMea then stays default-constructed and nothing
+        // is read from the archive.
+        if (lHeader.GetFileVersion() >= 2)
+            ExpMea.Load(lArchive);
+
+        m_ImageInfo = new CPropImageInfoNet();
+        m_ImageInfo.Load(lArchive);
+
+        // PHASES
+        m_PropRecordings = new Dictionary<CPropTaskNet.enTask, CPropRecordingNet>();
+
+        m_PropBaselineRecording = new CPropBaselineRecordingNet();
+        m_PropBaselineRecording.Load(lArchive);
+        m_PropRecordings.Add(CPropTaskNet.enTask.enBaseLine, m_PropBaselineRecording);
+
+        // Exactly three HFS sections follow the baseline in the file, and three LTP sections
+        // follow the drug section. These counts are part of the file layout.
+        m_PropHFS = new CPropHFSNet[3];
+
+        for (ushort lusI = 0; lusI < 3; ++lusI)
+        {
+            m_PropHFS[lusI] = new CPropHFSNet();
+            m_PropHFS[lusI].Load(lArchive);
+            // Every phase is added to m_PropRecordings under its task key. GetSweepCount,
+            // GetRecording and GetEnabledTasks rely on this map, so a phase that is loaded but not
+            // added never gets analyzed.
+            m_PropRecordings.Add(CPropTaskNet.GetHFSTask(lusI), m_PropHFS[lusI]);
+        }
+
+        DrugRecording = new CPropDrugRecordingNet();
+        // The drug section is the only one whose Load takes the file version, because its layout
+        // changes with the version.
+        DrugRecording.Load(lHeader.GetFileVersion(), lArchive);
+        m_PropRecordings.Add(CPropTaskNet.enTask.enDrug, m_DrugRecording);
+
+        m_PropLTPRecordings = new CPropLTPRecordingNet[3];
+
+        for (ushort lusI = 0; lusI < 3; ++lusI)
+        {
+            m_PropLTPRecordings[lusI] = new CPropLTPRecordingNet();
+            m_PropLTPRecordings[lusI].Load(lArchive);
+            m_PropRecordings.Add(CPropTaskNet.GetLTPTask(lusI), m_PropLTPRecordings[lusI]);
+        }
+
+        WashoutRecording = new CPropWashoutRecordingNet();
+        WashoutRecording.Load(lArchive);
+        m_PropRecordings.Add(CPropTaskNet.enTask.enWashout, m_WashoutRecording);
+
+        /////////////////////////////
+        // Data Analysis
+        /////////////////////////////
+        int li_MilliSecPerBuffer = DataAcqDriver.GetMilliSecondsPerBuffer();
+
+        Analyzer = new CPropAnalyzerNet(Channels, null, true, enDetectionMethod.enDetectionMethodSimple);
+        // The analyzer section needs the buffer length in milliseconds, so DataAcqDriver must be
+        // loaded before this line.
+        Analyzer.Load(lArchive, li_MilliSecPerBuffer);
+
+        // Saved noise thresholds and parameter selections override those from the data file, but
+        // only when a per-file settings file was found.
+        if (vlocIsUIConfigAvail)
+        {
+            foreach (KeyValuePair<ushort, PulseWidthParams> vloc_Keypair in vlocProp.ChannelSettings.DictRoiConfig)
+            {
+                Analyzer.SetNoiseThresholdBoth(vloc_Keypair.Key, vloc_Keypair.Value.NoiseThresholdPw1);
+            }
+
+            Window.SetSelectedParamDendritic(vlocProp.ChannelSettings.UIConfigOffline.ParamSelectDendritic.ParamSelectIndex);
+            Window.SetSelectedParamSomatic(vlocProp.ChannelSettings.UIConfigOffline.ParamSelectSomatic.ParamSelectIndex);
+        }
+
+
+
+        Perfusion = new CPropPerfusionNet();
+        Perfusion.Load(lArchive);
+
+        ///////////////////
+        //v1.3: IO Curve
+        IoCurveResults = new CPropIOCurveResultsNet();
+        // A non-zero result means the file holds no IO curve section. IoCurveResults is then null,
+        // and callers must check for that.
+        if (IoCurveResults.Load(lArchive) != 0)
+        {
+            IoCurveResults = null; //for old files
+        }
+
+        int lActCh = (int)m_ConfigurationsNet.GetSelectedConfiguration().NumberOfHWChannelsPerMEA;
+        // Plot IDs are reset from the selected layout, so the layout must be selected before this
+        // point.
+        Channels.ResetPlotIDs(m_MeaLayout.GetSelectedMeaLayoutDesc().PlotIDs);
+
+        Dictionary<ushort, ushort[]> map1 = Channels.CreateSliceElectrodesMap();
+
+        AnalyzerResults = new CAnalyzerResults(map1);
+
+        m_SweepAnalyzer = new ExperimentRecorder(AnalyzerResults);
+
+
+        //v1.4:
+        m_Filter = new SmoothingFilter();
+        // The smoothing filter is configured from the Filter properties loaded above, or from the
+        // fixed fallback values for old files.
+        m_Filter.Configure((int)Filter.GetInterval(), (int)Filter.GetOrder());
+
+
+        //read user interface settings from INI
+        IniConfigSource vlocSource = new IniConfigSource(AppPaths.ResultsFilePath());
+        // A missing key falls back to true, but the named INI section itself has to exist for the
+        // Configs lookup to return a section.
+        m_ConfirmReadWaveformsAgain = vlocSource.Configs[StringTable.LookupString(32444)].GetBoolean(StringTable.LookupString(32432),
+            true);
+
+        IniConfigSource vlocOfflineAnalysisSource = new IniConfigSource(AppPaths.SettingsFilePath());
+        m_EnableExportCurrent = vlocOfflineAnalysisSource.Configs[StringTable.LookupString(32408)].GetBoolean(StringTable.LookupString(32367),
+            true);
+        m_EnableExportTrace = vlocOfflineAnalysisSource.Configs[StringTable.LookupString(32408)]
+            .GetBoolean(StringTable.LookupString(32352), true);
+
+        // This has to run last, because it needs Analyzer, Stimulus, DataAcqDriver, Channels and
+        // the selected layout to be in place.
+        SetPlotPropertiesRawData(vlocIsUIConfigAvail, vlocProp);
+
+        return true;
+    }
+
+    /// <summary>
+    /// Reads one sweep of all selected slices and shows it in the active raw data plot
+    /// </summary>
+    /// <param name="SelTask"></param>
+    /// <param name="li_inbuffers"></param>
+    public void ProcessSweep(CPropTaskNet.enTask SelTask, int li_inbuffers)
+    {
+        // The sweep analyzer keeps no references of its own between calls. The current properties
+        // are pushed in before every run, because Analyzer can be replaced by
+        // ConfigureRoiAndParamPlots.
+        m_SweepAnalyzer.DataAcqDriver = DataAcqDriver;
+        m_SweepAnalyzer.Analyzer = Analyzer;
+        m_SweepAnalyzer.Stimulus = Stimulus;
+
+        ChannelAcquisition vlocFrame_Path1 = new ChannelAcquisition();
+        vlocFrame_Path1.ConfigureAcquisition(Channels, DataAcqDriver);
+
+        ChannelAcquisition vlocFrame_Path2 = new ChannelAcquisition();
+        vlocFrame_Path2.ConfigureAcquisition(Channels, DataAcqDriver);
+
+        DataPlotRaw vlocPlot;
+        if (Window.AnalyzerTabIsSelected())
+            vlocPlot = Window.RoiPlot;
+        else
+            vlocPlot = Window.RawDataPlotSelect;
+
+        vlocPlot.ClearAllData();
+        ushort[] vlocSelSlices = vlocPlot.PropChannels.GetSelectedSliceIDs();
+
+        for (int vlocSliceIdx = 0; vlocSliceIdx < vlocSelSlices.Length; vlocSliceIdx++)
+        {
+            ushort vlocSlice = vlocSelSlices[vlocSliceIdx];
+
+            // HFS sweeps are plotted raw, without filtering or response detection.
+            if (CPropTaskNet.IsHFSTask(SelTask))
+            {
+                int[] li_data;
+                long ll_timestamp;
+                int li_gain;
+
+                m_DataReaderNet.ReadSweep(vlocSlice, SelTask, li_inbuffers, false, out li_data, out ll_timestamp, out li_gain);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathwayHFS, li_data, ll_timestamp, li_gain);
+                continue;
+            }
+
+            if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
+            {
+                int liGain;
+                long llTimestamp;
+                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, false,
+                    vlocSelSlices, vlocSliceIdx, out liGain, out llTimestamp);
+                // The export flags choose between the baseline-corrected trace and the plain
+                // samples of the frame. The current flag applies to pathway 1 and the trace flag
+                // to pathway 2.
+                if (m_EnableExportCurrent)
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
+                else
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liGain);
+
+                if (Window.AnalyzerTabIsSelected())
+                {
+                    m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path1);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocSlice, AnalyzerResults, liGain);
+                }
+            }
+
+            if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+            {
+                int liGain;
+                long llTimestamp;
+                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, false,
+                    vlocSelSlices, vlocSliceIdx, out liGain, out llTimestamp);
+                if (m_EnableExportTrace)
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
+                else
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liGain);
+
+                if (Window.AnalyzerTabIsSelected())
+                {
+                    m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path2);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocSlice, AnalyzerResults, liGain);
+                }
+            }
+
+            // The code below is reached only when both pathways are selected. In that case each
+            // sweep index holds a pathway 1 sweep followed by a pathway 2 sweep.
+            if (!Stimulus.GetStimPathway1Selected() || !Stimulus.GetStimPathway2Selected())
+                continue;
+
+            int liBothGain;
+            long llBothTimestamp;
+            // With both pathways selected, pathway 1 is read by index, with aReadNext false.
+            // Pathway 2 is then read as the next sweep, with aReadNext true. The pathway 2 read
+            // depends on this pathway 1 read having placed the reader just before it.
+            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, false,
+                vlocSelSlices, vlocSliceIdx, out liBothGain, out llBothTimestamp) == 0)
+            {
+                Trace.WriteLine(string.Format(StringTable.LookupString(32369), SelTask, liBothGain));
+            }
+            else
+            {
+                if (m_EnableExportCurrent)
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
+                else
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
+
+                if (Window.AnalyzerTabIsSelected())
+                {
+                    m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path1);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocSlice, AnalyzerResults, liBothGain);
+                }
+            }
+
+            // Pathway 2 can have one sweep fewer than pathway 1. For example, with 5 pathway 1
+            // sweeps and 4 pathway 2 sweeps, index 4 has no pathway 2 sweep and is skipped here.
+            if (li_inbuffers >= GetSweepCount(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2))
+                continue;
+
+            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, true,
+                vlocSelSlices, vlocSliceIdx, out liBothGain, out llBothTimestamp) == 0)
+            {
+                Trace.WriteLine(string.Format(StringTable.LookupString(32314), SelTask, liBothGain));
+                continue;
+            }
+
+            if (m_EnableExportTrace)
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
+            else
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
+
+            if (Window.AnalyzerTabIsSelected())
+            {
+                m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path2);
+                ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocSlice, AnalyzerResults, liBothGain);
+            }
+        }
+    }
+
+    /// <summary>
+    /// reads one sweep of a slice into the frame and smooths it
+    /// </summary>
+    private int ReadAndFilterSweep(CPropTaskNet.enTask SelTask, bool aBothPathways, int sweepIndex, ChannelAcquisition aFrame,
+        CPropStimulusNet.enStimulusPathway aSelPathway, bool aReadNext, ushort[] aSelChannels, int aSelChannelIndex,
+        out int gainOneSweep, out long timeOneSweep)
+    {
+        int vlocSweepSize = ReadOneSweepIntoFrame(aSelChannels[aSelChannelIndex], out gainOneSweep, out timeOneSweep,
+            aReadNext, SelTask, aSelPathway, sweepIndex, aBothPathways, aFrame);
+        // A sweep with 0 samples is not smoothed. The length is still returned, so callers can
+        // treat 0 as a failed read.
+        if (vlocSweepSize > 0)
+        {
+            m_Filter.SmoothSlice(aSelChannels[aSelChannelIndex], aFrame);
+        }
+        return vlocSweepSize;
+    }
+
+    /// <summary>
+    /// The parameters are given as (order, interval), while Filter.SetFilterParams takes the
+    /// interval twice followed by the order. The stored properties and the live filter are updated
+    /// together.
+    /// </summary>
+    public void SetFilterParams(int aOrder, int aInterval)
+    {
+        Filter.SetFilterParams(aInterval, aInterval, aOrder);
+        m_Filter.Configure(aInterval, aOrder);
+    }
+
+    /// <summary>
+    /// calculate the total recording time of the recorded tasks
+    /// </summary>
+    /// <returns></returns>
+    private long GetTotalRecordingTime()
+    {
+        // HFS phases are skipped, so the total covers only the timed recording phases. Every other
+        // enabled phase must hold a CPropTimingNet, or the cast throws.
+        long llTotalRecordingTime = 0;
+
+        List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
+        foreach (var vlocTask in listTasks)
+        {
+            if (vlocTask == CPropTaskNet.enTask.enHFS1)
+                continue;
+
+            if (vlocTask == CPropTaskNet.enTask.enHFS2)
+                continue;
+
+            if (vlocTask == CPropTaskNet.enTask.enHFS3)
+                continue;
+
+            llTotalRecordingTime += ((CPropTimingNet)m_PropRecordings[vlocTask]).GetActualRecordingTime();
+        }
+
+        return llTotalRecordingTime;
+    }
+
+    public List<CPropTaskNet.enTask> GetEnabledTasks()
+    {
+        List<CPropTaskNet.enTask> outputList = new List<CPropTaskNet.enTask>();
+
+        // An empty list is returned before any file has been opened.
+        if (m_PropRecordings == null)
+            return outputList;
+
+        // The result follows the order of GetExperimentPhases, not the order in which the map was
+        // filled. FindBaselineTask depends on this order.
+        foreach (var vloctask in CPropTaskNet.GetExperimentPhases())
+        {
+            if (!m_PropRecordings.ContainsKey(vloctask))
+                continue;
+            if (m_PropRecordings[vloctask].IsRecordingEnabled())
+                outputList.Add(vloctask);
+        }
+
+        return outputList;
+    }
+
+    /// <summary>
+    /// returns the recording of the task
+    /// </summary>
+    /// <returns></returns>
+    public CPropRecordingNet GetRecording(CPropTaskNet.enTask aTask)
+    {
+        // This throws if the task is not in the map, and it throws on a null map before a file has
+        // been opened.
+        return m_PropRecordings[aTask];
+    }
+
+    public int GetTotalSweepCount()
+    {
+        int output = 0;
+
+        List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
+        foreach (var vlocTask in listTasks)
+        {
+            output += GetSweepCountForTask(vlocTask);
+        }
+
+        return output;
+
+    }
+
+    public int GetSweepCount(CPropTaskNet.enTask SelTask, CPropStimulusNet.enStimulusPathway aCurSelPath)
+    {
+        // A task that is not in the map, such as enUndefined, counts as having no sweeps.
+        if (!m_PropRecordings.ContainsKey(SelTask))
+            return 0;
+        return m_PropRecordings[SelTask].GetNumberOfSweeps(aCurSelPath);
+    }
+
+    /// <summary>
+    /// builds the stimulation selection state of every layout position
+    /// </summary>
+    public CPropChannelsNet.enSelStates[] BuildSelectionStates(LayoutNet[] aLayout)
+    {
+        // Positions without a stimulation electrode are marked not stimulable. All other positions
+        // start unselected.
+        CPropChannelsNet.enSelStates[] vlocStates = new CPropChannelsNet.enSelStates[aLayout.Length];
+
+        for (int vlocIdx = 0; vlocIdx < aLayout.Length; ++vlocIdx)
+        {
+            if (aLayout[vlocIdx].Stim != 0)
+                vlocStates[vlocIdx] = CPropChannelsNet.enSelStates.enUnsel;
+            else
+                vlocStates[vlocIdx] = CPropChannelsNet.enSelStates.enNotStimulable;
+        }
+
+        m_Configuration = m_ConfigurationsNet.GetSelectedConfiguration();
+
+        ushort[] vlocSelForStim = Channels.GetSelectedForStimPathway1();
+        for (int vlocIdx = 0; vlocIdx < vlocSelForStim.Length; ++vlocIdx)
+        {
+            // Slice IDs are 1-based, while channel indices are 0-based.
+            int vlocChannelIdx = vlocSelForStim[vlocIdx] - 1;
+            int vlocElectrode = m_Configuration.GetElectrodeNumber(vlocChannelIdx);
+            int vlocLayoutIdx = m_MeaLayout.GetMeaLayoutIndex(vlocElectrode);
+            vlocStates[vlocLayoutIdx] = CPropChannelsNet.enSelStates.enSelStim1;
+        }
+
+        // Pathway 2 is applied after pathway 1, so a position selected for both ends up as
+        // enSelStim2.
+        vlocSelForStim = Channels.GetSelectedForStimPathway2();
+        for (int vlocIdx = 0; vlocIdx < vlocSelForStim.Length; ++vlocIdx)
+        {
+            int vlocChannelIdx = vlocSelForStim[vlocIdx] - 1;
+            int vlocElectrode = m_Configuration.GetElectrodeNumber(vlocChannelIdx);
+            int vlocLayoutIdx = m_MeaLayout.GetMeaLayoutIndex(vlocElectrode);
+            vlocStates[vlocLayoutIdx] = CPropChannelsNet.enSelStates.enSelStim2;
+        }
+
+        return vlocStates;
+    }
+
+    /// <summary>
+    /// Set the layout for the raw data plot window, calculate rows and columns and initialize ROIs
+    /// </summary>
+    /// <param name="analysis_mode"></param>
+    /// <param name="r"></param>
+    private void SetPlotPropertiesRawData(bool analysis_mode, AnalyzerConfigFile r)
+    {
+        Window.RawDataPlotSelect.PropDataAcqDriver = DataAcqDriver;
+        Window.RawDataPlotSelect.PropChannels = Channels;
+        int li_buffMsec = DataAcqDriver.GetMilliSecondsPerBuffer();
+
+        if (analysis_mode)
+        {
+            NetDataMapper.PushRawDataRois(Analyzer, r.ChannelSettings.DictRawDataRois);
+            NetDataMapper.PushAnalyzerParams(Analyzer, r.ChannelSettings.DictRoiConfig);
+        }
+        else //Wenn die Daten von einer neuen Messung sind, dann die Analyzer einstellen
+        {
+            if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmSinglePulse)
+            {
+                Analyzer.ROIsSetSinglePulse();
+            }
+            else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+            {
+                Analyzer.ROIsSetPairedPulse();
+            }
+
+            int liStimStartTimeIndex = DataAcqDriver.GetPreStimulusDuration();
+            // The ROIs cover the span from the end of the pre-stimulus interval to one
+            // paired-pulse ISI after it.
+            int liStimEndTimeIndex = DataAcqDriver.GetPreStimulusDuration() + Stimulus.GetPairedPulseISI();
+
+            Analyzer.InitRois(liStimStartTimeIndex, liStimEndTimeIndex, li_buffMsec);
+
+        }
+
+
+
+        Window.RawDataPlotSelect.PropUserInterface = UserInterface;
+        Window.RawDataPlotSelect.PropAnalyzer = Analyzer;
+        Window.RawDataPlotSelect.Configuration = m_Configuration;
+        Window.RawDataPlotSelect.MeaLayout = MeaLayout;
+
+        //rows / cols
+        int rows = MeaLayout.GetDisplayRows();    // rows
+        int cols = MeaLayout.GetDisplayCols();    // cols
+
+        Window.RawDataPlotSelect.Rows = rows;
+        Window.RawDataPlotSelect.Cols = cols;
+        Window.RawDataPlotSelect.CreatePlots();
+        // At most four electrodes can be selected in the raw data plot.
+        Window.RawDataPlotSelect.MaxNumberOfSelElectrodes = 4;
+    }
+
+    /// <summary>
+    /// create the ROI and parameter plots
+    /// </summary>
+    public void ConfigureRoiAndParamPlots()
+    {
+        // The ROI plot works on a copy of Channels, so the selection rewritten below leaves the
+        // shared Channels untouched.
+        CPropChannelsNet vlocChannels = new CPropChannelsNet(Channels);
+        ushort[] vlocSelForMeas = Channels.GetSelectedForMeasurement();
+        ushort[] vlocSelForStimPath1 = Channels.GetSelectedForStimPathway1();
+        ushort[] vlocSelForStimPath2 = Channels.GetSelectedForStimPathway2();
+
+        uint vlocuintMaxSliceNum = Channels.GetMaxSliceNumber();
+
+        //init all first
+        for (uint vlocuintIdx = 0; vlocuintIdx < vlocuintMaxSliceNum; ++vlocuintIdx)
+        {
+            vlocChannels.SetSelect((ushort)(vlocuintIdx + 1), false);
+            vlocChannels.SetSelectForStimulation((ushort)(vlocuintIdx + 1), CPropChannelsNet.enSelStates.enUnsel);
+            vlocChannels.SetPlotID((ushort)(vlocuintIdx + 1), ushort.MaxValue);
+        }
+
+        //stim sliceIds
+        for (uint vlocuintIdx = 0; vlocuintIdx < vlocSelForStimPath1.Length; ++vlocuintIdx)
+        {
+            vlocChannels.SetSelectForStimulation(vlocSelForStimPath1[vlocuintIdx], CPropChannelsNet.enSelStates.enSelStim1);
+        }
+        for (uint vlocuintIdx = 0; vlocuintIdx < vlocSelForStimPath2.Length; ++vlocuintIdx)
+        {
+            vlocChannels.SetSelectForStimulation(vlocSelForStimPath2[vlocuintIdx], CPropChannelsNet.enSelStates.enSelStim2);
+        }
+
+        //selected for measurement sliceIds
+        ushort vlocPlotId;
+        ushort vlocuintMaxPlotNum;
+        // Plot IDs are numbered 0, 1, 2 and so on, in the order the slices were selected for
+        // measurement. Each row of the ROI and parameter plots follows this order.
+        for (vlocuintMaxPlotNum = (ushort)vlocSelForMeas.Length, vlocPlotId = 0; vlocPlotId < vlocuintMaxPlotNum; ++vlocPlotId)
+        {
+            vlocChannels.SetPlotID(vlocSelForMeas[vlocPlotId], vlocPlotId);
+            vlocChannels.SetSelect(vlocSelForMeas[vlocPlotId], true);
+        }
+
+        Window.RoiPlot.PropUserInterface = UserInterface;
+        Window.RoiPlot.PropDataAcqDriver = DataAcqDriver;
+        Window.RoiPlot.PropChannels = vlocChannels;
+        Window.RoiPlot.PropStimulus = Stimulus;
+
+        // Any paradigm other than paired pulse is treated as single pulse.
+        bool vlocIsSinglePulse = true;
+        if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmSinglePulse)
+        {
+            vlocIsSinglePulse = true;
+        }
+        else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+        {
+            vlocIsSinglePulse = false;
+        }
+
+        // Analyzer is replaced by one built from the copied channels and the raw plot's analyzer.
+        // ProcessSweep and RunAnalysis pick up this new instance.
+        Analyzer = new CPropAnalyzerNet(vlocChannels, Window.RawDataPlotSelect.PropAnalyzer, vlocIsSinglePulse, enDetectionMethod.enDetectionMethodSimple);
+        Window.RoiPlot.PropAnalyzer = Analyzer;
+        Window.RoiPlot.Configuration = m_Configuration;
+        Window.RoiPlot.MeaLayout = MeaLayout;
+
+        //rows / cols
+        int vlocRows = Channels.GetSelectedForMeasurement().Length;    // rows
+        int vlocCols = 1;    // cols
+
+
+        Window.RoiPlot.Rows = vlocRows;
+        Window.RoiPlot.Cols = vlocCols;
+
+        //plot colors
+        string vlocAppIni = AppPaths.ResultsFilePath();
+        IniConfigSource vlocAppSource = new IniConfigSource(vlocAppIni);
+
+        Color[] plotcolor = new Color[2];
+        Color lObj = Color.FromArgb(vlocAppSource.Configs[StringTable.LookupString(32220)].GetInt(StringTable.LookupString(32212), -65536)); //Red
+        Color lObj2 = Color.FromArgb(vlocAppSource.Configs[StringTable.LookupString(32220)].GetInt(StringTable.LookupString(32170), -16711936)); // Lime
+
+        plotcolor[0] = lObj;
+        plotcolor[1] = lObj2;
+
+        Window.RoiPlot.CreatePlots(plotcolor);//Oscilloscope-Grid
+
+        DataPlotParam dpParam = Window.ParamPlot;
+
+        dpParam.PropUserInterface = UserInterface;
+
+        dpParam.PropChannels = vlocChannels;
+
+        dpParam.Configuration = m_Configuration;
+        dpParam.MeaLayout = MeaLayout;
+        dpParam.Rows = Channels.GetSelectedForMeasurement().Length; // Plotrows = slices
+        dpParam.Cols = 1;
+
+        IniConfigSource configplot3 = new IniConfigSource(vlocAppIni);
+
+        int plot_point_size = configplot3.Configs[StringTable.LookupString(32160)].GetInt(StringTable.LookupString(32182), 2);
+
+
+        dpParam.MarkerSize = plot_point_size;
+        dpParam.CreatePlots();
+        // 8.64e10 is the number of microseconds in a day. If the recording time is in
+        // microseconds, the x axis ends at the total in days; for example, 4.32e10 gives 0.5.
+        dpParam.SetXAxesScaleRange(0.0, GetTotalRecordingTime() / 8.64e+10);
+    }
+
+    /// <summary>
+    /// event to propagate the index of the last completed sweep (e.g. to show the progress)
+    /// </summary>
+    public event SweepCompletedHandler SweepCompleted;
+    /// <summary>
+    /// The handler is called only if one is attached. The index passed is the sweep within the
+    /// current task, so it starts again at 0 for each task.
+    /// </summary>
+    private void MyOnProgress(object isender, int p_lusCurrSweepIdx)
+    {
+        if (SweepCompleted != null)
+        {
+            SweepCompleted(isender, p_lusCurrSweepIdx);
+        }
+    }
+
+    /// <summary>
+    /// Load and analyze all recorded sweeps and plot them into the plot windows
+    /// </summary>
+    public void RunAnalysis()
+    {
+        StopRequested = false;
+
+        m_SweepAnalyzer.DataAcqDriver = DataAcqDriver;
+        m_SweepAnalyzer.Analyzer = Analyzer;
+        m_SweepAnalyzer.Stimulus = Stimulus;
+
+        ushort[] vlocSelSlices = Window.RoiPlot.PropChannels.GetSelectedSliceIDs();
+        List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
+
+        //need to reset plot
+        Window.ParamPlot.ClearAllData();
+        // The results and the sweep info cache are cleared together. Otherwise
+        // SetBaselinePhaseNames could read middle-of-phase data from an earlier run.
+        AnalyzerResults.ClearSweepsExperiment();
+        m_CacheCalcSweepInfos.Clear();
+
+        foreach (CPropTaskNet.enTask vlocTaskPath in listTasks)
+        {
+            if (StopRequested)
+            {
+                break;
+            }
+            int li_bufferSize = GetSweepCountForTask(vlocTaskPath);
+
+            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+
+
+            for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
+            {
+                // Fresh frames are created for each sweep index, so no samples from the previous
+                // sweep carry over.
+                ChannelAcquisition vlocFrame_Path1 = new ChannelAcquisition();
+                vlocFrame_Path1.ConfigureAcquisition(Channels, DataAcqDriver);
+
+                ChannelAcquisition vlocFrame_Path2 = new ChannelAcquisition();
+                vlocFrame_Path2.ConfigureAcquisition(Channels, DataAcqDriver);
+
+                // When waveforms are shown, the ROI plot keeps only the current sweep.
+                if (m_ConfirmReadWaveformsAgain)
+                {
+                    Window.RoiPlot.ClearAllData();
+                }
+
+                for (int vlocSliceIdx = 0; vlocSliceIdx < vlocSelSlices.Length; vlocSliceIdx++)
+                {
+                    // HFS sweeps are read but not analyzed or plotted. The read result is
+                    // discarded.
+                    if (CPropTaskNet.IsHFSTask(vlocTaskPath))
+                    {
+                        int[] vlocSweep_Samps;
+                        long vlocLongIndex;
+                        int vlocGain;
+                        m_DataReaderNet.ReadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, false, out vlocSweep_Samps, out vlocLongIndex, out vlocGain);
+                    }
+                    else
+                    {
+                        if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
+                        {
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, false, li_buffers, vlocFrame_Path1, false);
+                        }
+
+                        if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+                        {
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, false, li_buffers, vlocFrame_Path2, false);
+                        }
+
+                        if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+                        {
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, true, li_buffers, vlocFrame_Path1, false);
+                            // This is the same rule as in ProcessSweep: the last index has no
+                            // pathway 2 sweep when the two pathway counts differ.
+                            if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
+                            {
+                                LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, true, li_buffers, vlocFrame_Path2, true);
+                            }
+                        }
+                    }
+                }
+
+                // Stopping takes effect only after all slices of the current sweep have been
+                // processed. Progress is not reported for the sweep that was stopped.
+                if (StopRequested)
+                {
+                    break;
+                }
+
+                //forward progress
+                MyOnProgress(this, li_buffers);
+            } // for (int li_buffers
+        }
+
+        // Baseline names are set only after a complete run, because the cache of a run that was
+        // stopped may miss the baseline phase.
+        if (!StopRequested)
+            SetBaselinePhaseNames();
+
+        Window.ParamPlot.ZoomToFitX();
+        Window.ParamPlot.ZoomToFitY();
+        Window.SetNavigationToVeryLastSweep();
+    }
+
+    /// <summary>
+    /// plots the parameters of all analyzed sweeps
+    /// </summary>
+    public void PlotAllPeaks()
+    {
+        Window.ParamPlot.ClearAllData();
+
+        ushort[] vlocSelSlices = Window.RoiPlot.PropChannels.GetSelectedSliceIDs();
+        foreach (CPropTaskNet.enTask vlocTaskPath in GetEnabledTasks())
+        {
+            if (CPropTaskNet.IsHFSTask(vlocTaskPath))
+                continue;
+
+            int li_bufferSize = GetSweepCountForTask(vlocTaskPath);
+            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+
+            for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
+            {
+                for (int vlocSliceIdx = 0; vlocSliceIdx < vlocSelSlices.Length; vlocSliceIdx++)
+                {
+                    if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
+                    {
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+                    }
+
+                    if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+                    {
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+                    }
+
+                    if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+                    {
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+                        if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
+                        {
+                            // Results store the sweeps of both pathways interleaved: pathway 1 at
+                            // index 2n and pathway 2 at 2n+1. For example, sweep 3 maps to 6 and
+                            // 7.
+                            CSweepNet vlocExperSweep = AnalyzerResults.GetSlice(vlocSelSlices[vlocSliceIdx]).GetElectrode().GetSweepExperiment(vlocTaskPath, li_buffers * 2 + 1);
+                            if (vlocExperSweep != null)
+                            {
+                                Window.ParamPlot.PlotCompoundData(vlocTaskPath, vlocSelSlices[vlocSliceIdx], li_buffers, vlocExperSweep.GetIndex(), CPropStimulusNet.IntToPathway(vlocExperSweep.GetPathway()),
+                                    Stimulus.GetStimulusParadigm(), AnalyzerResults);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        Window.ParamPlot.ZoomToFitX();
+        Window.ParamPlot.ZoomToFitY();
+    }
+
+    private void PlotSweepParams(ushort aSlice, CPropTaskNet.enTask SelTask, int sweepIndex, CPropStimulusNet.enStimulusPathway aSelPathway)
+    {
+        // This uses index 2n for both pathways. In single-pathway mode each sweep occupies slot
+        // 2n.
+        CSweepNet vlocExperSweep = AnalyzerResults.GetSlice(aSlice).GetElectrode().GetSweepExperiment(SelTask, sweepIndex * 2);
+        if (vlocExperSweep == null)
+            return;
+
+        Window.ParamPlot.PlotCompoundData(SelTask, aSlice, sweepIndex, vlocExperSweep.GetIndex(), CPropStimulusNet.IntToPathway(vlocExperSweep.GetPathway()),
+            Stimulus.GetStimulusParadigm(), AnalyzerResults);
+    }
+
+    public void SetBusy(bool request)
+    {
+        m_IsBusy = request;
+    }
+
+    public bool IsBusy()
+    {
+        return m_IsBusy;
+    }
+
+    /// <summary>
+    /// replots the parameters relative to the baseline phase
+    /// </summary>
+    public void UpdateParamPlots()
+    {
+        CPropTaskNet.enTask vlocBaselineTask = CPropTaskNet.enTask.enUndefined;
+        // The relative values need a baseline phase. Without one, the user is told and the plot is
+        // left unchanged.
+        if (!FindBaselineTask(ref vlocBaselineTask))
+        {
+            MessageBox.Show(StringTable.LookupString(32139));
+            return;
+        }
+
+        Window.ParamPlot.ResetPlotChannelInfoMap();
+        Window.ParamPlot.ClearAllData();
+        ushort[] vlocSelSlices = Window.RoiPlot.PropChannels.GetSelectedSliceIDs();
+        PlotRelativeValues(vlocSelSlices, vlocBaselineTask);
+        Window.ParamPlot.ZoomToFitX();
+        Window.ParamPlot.ZoomToFitY();
+    }
+
+    public void SetBaselinePhaseNames()
+    {
+        CPropTaskNet.enTask vlocBaselineTask = CPropTaskNet.enTask.enUndefined;
+        if (!FindBaselineTask(ref vlocBaselineTask))
+            return;
+
+        ushort[] vlocSelSlices = Window.RoiPlot.PropChannels.GetSelectedSliceIDs();
+
+        long vlocMiddleOfPhase = 0;
+        bool vlocFound = false;
+        foreach (ushort vlocSlice in vlocSelSlices)
+        {
+            // The middle of the phase is taken from the first selected slice whose cache has an
+            // entry for the baseline phase. If none has one, nothing is named.
+            if (m_CacheCalcSweepInfos.GetMiddleOfPhase(vlocSlice, vlocBaselineTask, ref vlocMiddleOfPhase))
+            {
+                vlocFound = true;
+                break;
+            }
+        }
+        if (!vlocFound)
+            return;
+
+        foreach (ushort vlocSlice in vlocSelSlices)
+        {
+            Trace.WriteLine(string.Format(StringTable.LookupString(32147), vlocSlice, vlocBaselineTask, vlocMiddleOfPhase));
+            Window.ParamPlot.SetRelValueBaselinePhaseName(vlocSlice, vlocBaselineTask.ToString());
+        }
+    }
+
+    /// <summary>
+    /// finds the first recorded task that serves as baseline (baseline, drug or washout)
+    /// </summary>
+    private bool FindBaselineTask(ref CPropTaskNet.enTask aTask)
+    {
+        List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
+        bool vlocFound = false;
+        aTask = CPropTaskNet.enTask.enUndefined;
+        foreach (CPropTaskNet.enTask vlocTask in listTasks)
+        {
+            // The first enabled phase among baseline, drug and washout is used, in phase order. A
+            // drug phase serves as baseline only when baseline recording is disabled.
+            if (vlocTask == CPropTaskNet.enTask.enBaseLine
+                || vlocTask == CPropTaskNet.enTask.enDrug
+                || vlocTask == CPropTaskNet.enTask.enWashout)
+            {
+                vlocFound = true;
+                aTask = vlocTask;
+                break;
+            }
+        }
+        return vlocFound;
+    }
+
+    private void PlotRelativeValues(ushort[] aSelSlices, CPropTaskNet.enTask aBaselineTask)
+    {
+        RelativeValues.Clear();
+        List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
+
+        foreach (ushort vlocSlice in aSelSlices)
+        {
+            CRelativeValues vlocRelValues = new CRelativeValues();
+            // Response 0 is always averaged. Response 1 is averaged only for paired pulse, because
+            // only that paradigm produces a second response.
+            CAnalyzerResults.CBaselineAverage vlocAverage1 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, 0);
+            foreach (CPropTaskNet.enTask vlocTask in listTasks)
+            {
+                if (!CPropTaskNet.IsHFSTask(vlocTask))
+                {
+                    AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, 0, vlocAverage1, vlocRelValues);
+                }
+                if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+                {
+                    CAnalyzerResults.CBaselineAverage vlocAverage2 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, 1);
+                    if (!CPropTaskNet.IsHFSTask(vlocTask))
+                    {
+                        AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, 1, vlocAverage2, vlocRelValues);
+                    }
+                }
+                // The same CRelativeValues instance is stored for every task of a slice.
+                RelativeValues.AddRelValues(vlocSlice, vlocTask, vlocRelValues);
+            }
+        }
+
+        foreach (ushort vlocSlice in aSelSlices)
+        {
+            foreach (CPropTaskNet.enTask vlocTask in listTasks)
+            {
+                if (CPropTaskNet.IsHFSTask(vlocTask))
+                    continue;
+
+                int li_bufferSize = GetSweepCountForTask(vlocTask);
+                int li_bufferSize1 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+                int li_bufferSize2 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+
+                for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
+                {
+                    if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
+                    {
+                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.enStimulusPathway1,
+                            AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
+                    }
+
+                    if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+                    {
+                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.enStimulusPathway2,
+                            AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
+                    }
+
+                    if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
+                    {
+                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.enStimulusPathway1,
+                            AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
+                        if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
+                        {
+                            PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2 + 1, CPropStimulusNet.enStimulusPathway.enStimulusPathway2,
+                                AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    private void PlotRelValue(CPropTaskNet.enTask SelTask, ushort aSlice, int sweepIndex, int aSweepExperIndex,
+        CPropStimulusNet.enStimulusPathway aSelPathway, CAnalyzerResults aResults, CRelativeValues aRelValues)
+    {
+        Window.ParamPlot.PlotCompoundRelData(SelTask, aSlice, sweepIndex, aSweepExperIndex, aSelPathway,
+            Stimulus.GetStimulusParadigm(), AnalyzerResults, aRelValues);
+    }
+
+    /// <summary>
+    /// loads and smooths one sweep, stores its info in the cache and plots its parameters
+    /// </summary>
+    private void LoadSweep(ushort aSlice, CPropTaskNet.enTask SelTask, CPropStimulusNet.enStimulusPathway aSelPathway, bool aBothPathways,
+        int sweepIndex, ChannelAcquisition aFrame, bool aReadNext)
+    {
+        int liGain;
+        long ll_timestamp;
+        int vlocSweepSize = ReadOneSweepIntoFrame(aSlice, out liGain, out ll_timestamp, aReadNext, SelTask, aSelPathway, sweepIndex, aBothPathways, aFrame);
+
+        // The sweep info is cached even when the read returned no samples. The cache therefore
+        // holds one entry per attempted read.
+        CSweepInfoCache vlocSweepInfo = new CSweepInfoCache(liGain, sweepIndex, SelTask, aSelPathway, ll_timestamp);
+        m_CacheCalcSweepInfos.Add(aSlice, vlocSweepInfo);
+
+        // An empty sweep is logged and skipped: nothing is filtered, detected or plotted for it.
+        if (vlocSweepSize == 0)
+        {
+            Trace.WriteLine(string.Format(StringTable.LookupString(32067), aSelPathway, SelTask, liGain));
+            return;
+        }
+
+        m_Filter.SmoothSlice(aSlice, aFrame);
+
+        if (m_ConfirmReadWaveformsAgain)
+        {
+            Window.RoiPlot.OnNewRawData(aSlice, sweepIndex, aSelPathway, aFrame.GetSliceBaseline(aSlice), ll_timestamp, liGain);
+        }
+
+        // Detection runs on the smoothed frame, so smoothing must come first.
+        m_SweepAnalyzer.ProcessResponse(aSlice, aFrame);
+
+        Window.ParamPlot.PlotCompoundData(SelTask, aSlice, sweepIndex, liGain, aSelPathway,
+            Stimulus.GetStimulusParadigm(), AnalyzerResults);
+    }
+
+    /// <summary>
+    /// read a sweep of one slice into the frame
+    /// </summary>
+    /// <returns>number of samples read</returns>
+    private int ReadOneSweepIntoFrame(ushort aSlice, out int aGain, out long ll_Timestamp, bool aReadNext,
+        CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway Pathway, int li_inbuffers, bool aBothPathways,
+        ChannelAcquisition aFrame)
+    {
+        int[] li_data;
+        int li_Retval;
+
+        if (!aReadNext)
+        {
+            li_Retval = m_DataReaderNet.ReadSweep(aSlice, t, li_inbuffers, aBothPathways, out li_data, out ll_Timestamp, out aGain);
+        }
+        else
+        {
+            // ReadNextSweep continues from the previous read and ignores the task and the sweep
+            // index. The caller must already have read the sweep that comes before it.
+            li_Retval = m_DataReaderNet.ReadNextSweep(aSlice, out li_data, out ll_Timestamp, out aGain);
+        }
+
+        aFrame.SetTask(t);
+        aFrame.SetPathway(Pathway);
+        aFrame.SetStimulusType(GetStimType(t));
+        // li_data is assumed non-null after either read. The return codes above are not checked.
+        aFrame.StoreSweepData(aSlice, li_data, li_data.Length, ll_Timestamp, aGain, false);
+
+        return li_data.Length;
+    }
+
+    public int GetSweepCountForTask(CPropTaskNet.enTask aSelTask)
+    {
+        if (CPropTaskNet.IsHFSTask(aSelTask))
+        {
+            return GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathwayHFS);
+        }
+
+        int po_PathNr1 = GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+        int po_PathNr2 = GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+
+        // The count for a task is the larger of the two pathway counts. Callers that use it with
+        // both pathways selected must skip the missing pathway 2 sweep at the last index.
+        return System.Math.Max(po_PathNr1, po_PathNr2);
+    }
+
+    private CPropStimulusNet.enStimulusType GetStimType(CPropTaskNet.enTask task)
+    {
+        bool isHFSTask = CPropTaskNet.IsHFSTask(task);
+        if (isHFSTask)
+        {
+            return CPropStimulusNet.enStimulusType.enStimulusHFS;
+        }
+
+        if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmSinglePulse)
+            return CPropStimulusNet.enStimulusType.enStimulusSinglePulse;
+        else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+            return CPropStimulusNet.enStimulusType.enStimulusPairedPulse;
+        else
+            return CPropStimulusNet.enStimulusType.enStimulusNone;
+    }
+
+    public void SwitchParameter(enParameter aParameter, enResponse aResponse)
+    {
+        // Nothing happens before ConfigureRoiAndParamPlots has set up the ROI plot's channels.
+        if (Window.RoiPlot.PropChannels == null)
+            return;
+
+        ushort[] vlocSelSlices = Window.RoiPlot.PropChannels.GetSelectedSliceIDs();
+        foreach (ushort vlocSlice in vlocSelSlices)
+        {
+            if (Analyzer.GetAnalysisResponseBoth(vlocSlice) == aResponse)
+            {
+                Window.ParamPlot.SwitchToSelectedParameter(vlocSlice, aParameter);
+            }
+        }
+    }
+
+    public void SetYAxisScale2(double aMin, double aMax, enResponse aResponse)
+    {
+        if (Window.RoiPlot.PropChannels == null)
+            return;
+
+        ushort[] vlocSelSlices = Window.RoiPlot.PropChannels.GetSelectedSliceIDs();
+        foreach (ushort vlocSlice in vlocSelSlices)
+        {
+            if (Analyzer.GetAnalysisResponseBoth(vlocSlice) == aResponse)
+            {
+                Window.ParamPlot.SetYAxisScale(vlocSlice, aMin, aMax);
+            }
+        }
+    }
+
+    public void SetNoiseThreshold(ushort aSlice, double aThreshold)
+    {
+        Analyzer.SetNoiseThresholdBoth(aSlice, aThreshold);
+    }
+
+    //save analyzer user settings of the current file to the config folder.
+    private void saveAnalyzerSettings()
+    {
+        // Nothing is saved while no file is open.
+        if (FilePath == null || FilePath == "")
+            return;
+
+        string vlocFileNameUIConfig = AppPaths.GetSweepFilePath(FilePath, m_GuidNum);
+        AnalyzerConfigFile vlocConfig = new AnalyzerConfigFile();
+        vlocConfig.PropAnalyzer = Analyzer;
+        vlocConfig.PropChannels = Channels;
+        vlocConfig.GeneralSettings.ConfigurationName = Configuration.Name;
+        vlocConfig.GeneralSettings.DataFilePath = FilePath;
+        vlocConfig.GeneralSettings.FileGuid = m_GuidNum;
+
+        CPropUIConfigOffline vlocOfflineConf = new CPropUIConfigOffline();
+        int vlocParamIndex = 0;
+        vlocOfflineConf.ParamSelectDendritic.SelectedParam = Window.GetSelectedParamDendritic(ref vlocParamIndex);
+        vlocOfflineConf.ParamSelectDendritic.ParamSelectIndex = vlocParamIndex;
+        vlocOfflineConf.ParamSelectSomatic.SelectedParam = Window.GetSelectedParamSomatic(ref vlocParamIndex);
+        vlocOfflineConf.ParamSelectSomatic.ParamSelectIndex = vlocParamIndex;
+        vlocConfig.ChannelSettings.SetUIConfigOffline(vlocOfflineConf);
+
+        //save
+        try
+        {
+            vlocConfig.SaveConfig(vlocFileNameUIConfig);
+        }
+        catch (System.UnauthorizedAccessException)
+        {
+
+        }
+        catch (System.IO.DirectoryNotFoundException)
+        {
+
+        }
+        catch (System.IO.IOException)
+        {
+
+        }
+        catch (System.Security.SecurityException)
+        {
+
+        }
+        catch (Exception)
+        {
+
+        }
+    }
+
+    public void SaveResults()
+    {
+        saveAnalyzerSettings();
+    }
+
+    public class SweepEventArgs : EventArgs
+    {
+        public int SweepIndex;
+        public int PathwayIndex;
+        public SweepEventArgs(int aSweepIndex, int aPathwayIndex)
+        {
+            SweepIndex = aSweepIndex;
+            PathwayIndex = aPathwayIndex;
+        }
+    }
+    public delegate void SweepCompletedHandler(object sender, int sweepIndex);
+}

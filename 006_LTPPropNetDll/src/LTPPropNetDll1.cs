@@ -1,0 +1,540 @@
+/*
+ * Exposes native settings objects to managed code, with each wrapper holding a pointer to its
+ * native object. Callers create a wrapper, then call Save or Load with a CXMLArchiveNet, and
+ * finally call Dispose. Save and Load read the int stored four bytes into the archive's native
+ * object and pass it, with the wrapped pointer, to a Module1 function. Getters either read ints
+ * straight from native memory at fixed offsets or forward to Module1 calls, so they always show
+ * the current native state. The constructors of CPropIOCurveResultsNet, PerfusionDeviceInfoNet and
+ * CXmlFileHeaderNet allocate and initialize their native object, and disposal runs a native
+ * release step.
+ */
+namespace LTPPropNetDll;
+
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+public partial class CPropExpMeaNet : IDisposable
+{
+    /// <summary>
+    /// Native object passed to every Module1 call in this class; it must point to a live object
+    /// whenever Save or Load runs.
+    /// </summary>
+    private unsafe CPropExpMea* m_pPropExpMea;
+
+    public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
+    {
+        // The archive argument is the int read 4 bytes past the start of the native archive
+        // object, not the CXMLArchiveNet itself; every Save and Load here passes it the same way.
+        Module1.bhl(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
+    {
+        // The int from bhk is returned as is; no success or failure mapping happens in managed
+        // code.
+        return Module1.bhk(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    /// <summary>
+    /// Only the disposing path does any work; a call with disposing false releases nothing.
+    /// </summary>
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            bjz();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        // Tells the garbage collector not to run a finalizer, since the disposing path has already
+        // run.
+        GC.SuppressFinalize(this);
+    }
+}
+
+public partial class CPropImageInfoNet : IDisposable
+{
+    /// <summary>
+    /// Pointer into native memory that all six properties read from at fixed byte offsets.
+    /// </summary>
+    private unsafe CPropImageInfo* m_PropImageInfo;
+
+    /// <summary>
+    /// Reads the int 80 bytes into the native object; the next five properties read offsets 84 to
+    /// 100, each 4 bytes apart. Every read goes straight to native memory, so values changed on the
+    /// native side show up at once.
+    /// </summary>
+    public int IDEl1
+    {
+        get
+        {
+            unsafe
+            {
+                return *(int*)((nint)m_PropImageInfo + 80);
+            }
+        }
+    }
+
+    public int IDEl2
+    {
+        get
+        {
+            unsafe
+            {
+                return *(int*)((nint)m_PropImageInfo + 84);
+            }
+        }
+    }
+
+    public int XPosEl1
+    {
+        get
+        {
+            unsafe
+            {
+                return *(int*)((nint)m_PropImageInfo + 88);
+            }
+        }
+    }
+
+    public int YPosEl1
+    {
+        get
+        {
+            unsafe
+            {
+                return *(int*)((nint)m_PropImageInfo + 92);
+            }
+        }
+    }
+
+    public int XPosEl2
+    {
+        get
+        {
+            unsafe
+            {
+                return *(int*)((nint)m_PropImageInfo + 96);
+            }
+        }
+    }
+
+    public int YPosEl2
+    {
+        get
+        {
+            unsafe
+            {
+                return *(int*)((nint)m_PropImageInfo + 100);
+            }
+        }
+    }
+
+    public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
+    {
+        Module1.bho(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
+    {
+        // The int from bhn is handed back unchanged, as in the other Load methods.
+        return Module1.bhn(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            bka();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}
+
+public class CPropIOCurveResultsNet : IDisposable
+{
+    private unsafe CPropIOCurveResults* m_pPropIOCurveResults;
+
+    /// <summary>
+    /// Allocates 12 bytes of native memory and runs Module1.bib on them; bib's return value, not
+    /// the raw allocation, becomes m_pPropIOCurveResults.
+    /// </summary>
+    public unsafe CPropIOCurveResultsNet()
+    {
+        CPropIOCurveResults* ptr = (CPropIOCurveResults*)Module1.@new(12u);
+        // bPhc stays false only if bib throws, which tells the finally block to free the raw
+        // allocation so the memory is not lost while the exception propagates.
+        bool bPhc = false;
+        CPropIOCurveResults* result;
+        try
+        {
+            if (ptr != null)
+            {
+                result = Module1.bib(ptr);
+                bPhc = true;
+            }
+            else
+            {
+                // If the allocation returned null, the wrapper is left holding a null pointer
+                // instead of throwing.
+                result = null;
+                bPhc = true;
+            }
+        }
+        finally
+        {
+            if (!bPhc)
+            {
+                Module1.delete(ptr);
+            }
+        }
+        m_pPropIOCurveResults = result;
+    }
+
+    private unsafe void ReleaseNative()
+    {
+        // The null check lets a wrapper whose allocation failed still be disposed without a native
+        // call.
+        CPropIOCurveResults* pPropIOCurveResults = m_pPropIOCurveResults;
+        if (pPropIOCurveResults != null)
+        {
+            // bia runs before delete, so the native object is torn down while its memory is still
+            // valid.
+            Module1.bia(pPropIOCurveResults);
+            Module1.delete(pPropIOCurveResults);
+        }
+    }
+
+    public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
+    {
+        Module1.bhz(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
+    {
+        return Module1.bhy(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int GetNumIOCurves(ushort SliceID)
+    {
+        // SliceID is passed through as given, with no range check in managed code.
+        return Module1.bhx(m_pPropIOCurveResults, SliceID);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool IsIOCurveFitValid(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
+    {
+        // The managed pathway enum is cast straight to the native EnStimulusPathway, so both enums
+        // must keep matching numeric values.
+        return Module1.bhw(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+    }
+
+    public unsafe int GetFitAmplitude(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
+    {
+        return Module1.bhs(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+    }
+
+    public unsafe double GetFitResponse(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
+    {
+        return Module1.bhr(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+    }
+
+    public unsafe int GetFitResponseFraction(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
+    {
+        return Module1.bhq(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool HasValidIOCurve(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy)
+    {
+        return Module1.bhv(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool HasValidIOCurve(ushort SliceID)
+    {
+        // The overload without a pathway calls the two-argument form of bhv; HasValidIOCurveFit
+        // below calls bhu the same way.
+        return Module1.bhv(m_pPropIOCurveResults, SliceID);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool HasValidIOCurveFit(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy)
+    {
+        return Module1.bhu(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool HasValidIOCurveFit(ushort SliceID)
+    {
+        return Module1.bhu(m_pPropIOCurveResults, SliceID);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool WasIOCurveStarted()
+    {
+        return Module1.bht(m_pPropIOCurveResults);
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            ReleaseNative();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}
+
+public class PerfusionDeviceInfoNet : IDisposable
+{
+    private unsafe PerfusionDeviceInfo* m_pPerfusionDeviceInfo;
+
+    public unsafe PerfusionDeviceInfoNet()
+    {
+        // Uses the same allocate-then-initialize pattern as CPropIOCurveResultsNet, here with 40
+        // bytes and bir as the initializer.
+        PerfusionDeviceInfo* ptr = (PerfusionDeviceInfo*)Module1.@new(40u);
+        bool bPhc = false;
+        PerfusionDeviceInfo* result;
+        try
+        {
+            if (ptr != null)
+            {
+                result = Module1.bir(ptr);
+                bPhc = true;
+            }
+            else
+            {
+                result = null;
+                bPhc = true;
+            }
+        }
+        finally
+        {
+            if (!bPhc)
+            {
+                Module1.delete(ptr);
+            }
+        }
+        m_pPerfusionDeviceInfo = result;
+    }
+
+    private unsafe void ReleaseNative()
+    {
+        PerfusionDeviceInfo* pPerfusionDeviceInfo = m_pPerfusionDeviceInfo;
+        if (pPerfusionDeviceInfo != null)
+        {
+            // bic runs before delete, in the same order as in CPropIOCurveResultsNet.
+            Module1.bic(pPerfusionDeviceInfo);
+            Module1.delete(pPerfusionDeviceInfo);
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool IsManualPerfusion()
+    {
+        // Each device check forwards to its own Module1 function and returns that result as a
+        // bool.
+        return Module1.biq(m_pPerfusionDeviceInfo);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool IsAlaVc3()
+    {
+        return Module1.bip(m_pPerfusionDeviceInfo);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool IsPPS5()
+    {
+        return Module1.bio(m_pPerfusionDeviceInfo);
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            ReleaseNative();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}
+
+public partial class CPropPerfusionNet : IDisposable
+{
+    /// <summary>
+    /// Device-info wrapper owned by this object; Dispose disposes it even if the native release
+    /// step throws.
+    /// </summary>
+    private readonly PerfusionDeviceInfoNet m_PerfusionDeviceInfo;
+
+    private unsafe CPropPerfusion* m_pPerfusion;
+
+    private enKnownPerfusionSystemsNet PerfusionSystem;
+
+    public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
+    {
+        Module1.bik(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
+    {
+        return Module1.bil(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe enKnownPerfusionSystemsNet GetPerfusionSystem()
+    {
+        // The native result is cast without a range check, so a value with no matching member
+        // comes back as an unnamed enum value.
+        return (enKnownPerfusionSystemsNet)Module1.bij(m_pPerfusion);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool GetPumpOn(int i)
+    {
+        // Pump index i goes to bif unchecked; GetPumpVelocity passes its index to bie the same
+        // way.
+        return Module1.bif(m_pPerfusion, i);
+    }
+
+    public unsafe int GetPumpVelocity(int i)
+    {
+        return Module1.bie(m_pPerfusion, i);
+    }
+
+    public unsafe int GetPPS5NonDrugPhaseRingerVelocity()
+    {
+        return Module1.bid(m_pPerfusion);
+    }
+
+    /// <summary>
+    /// On .NET Framework 4, a corrupted-state exception such as an access violation would skip the
+    /// finally block below unless this attribute is present; with it, the device-info wrapper is
+    /// still disposed if bkd fails that way.
+    /// </summary>
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            try
+            {
+                bkd();
+            }
+            finally
+            {
+                m_PerfusionDeviceInfo.Dispose();
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}
+
+public partial class CPropUIConfigNet : IDisposable
+{
+    private unsafe CPropUIConfig* m_pPropUIConfig;
+
+    public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
+    {
+        Module1.bit(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
+    {
+        // The int from bis is returned unchanged.
+        return Module1.bis(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    {
+        if (disposing)
+        {
+            bke();
+        }
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+}
+
+public class CXmlFileHeaderNet
+{
+    private unsafe CXmlFileHeader* m_pXmlFileHeader;
+
+    public unsafe CXmlFileHeaderNet()
+    {
+        // Uses the same allocate-then-initialize pattern as the other constructors, with 200 bytes
+        // and biy as the initializer.
+        CXmlFileHeader* ptr = (CXmlFileHeader*)Module1.@new(200u);
+        bool bPhc = false;
+        CXmlFileHeader* result;
+        try
+        {
+            if (ptr != null)
+            {
+                result = Module1.biy(ptr);
+                bPhc = true;
+            }
+            else
+            {
+                result = null;
+                bPhc = true;
+            }
+        }
+        finally
+        {
+            if (!bPhc)
+            {
+                Module1.delete(ptr);
+            }
+        }
+        m_pXmlFileHeader = result;
+    }
+
+    public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
+    {
+        Module1.bix(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+    }
+
+    public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
+    {
+        // biw yields a bool, which is mapped to 1 for true and 0 for false so that this Load
+        // returns an int like the other wrappers.
+        return Module1.biw(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4)) ? 1 : 0;
+    }
+
+    public unsafe int GetFileVersion()
+    {
+        // The version comes straight from biv on the native header; no value is cached in managed
+        // code.
+        return Module1.biv(m_pXmlFileHeader);
+    }
+}
