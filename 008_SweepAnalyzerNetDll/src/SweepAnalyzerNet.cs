@@ -148,7 +148,7 @@ namespace SweepAnalyzerNetDll
     /// Population-spike result: the public fields hold values on the managed side, while the
     /// private pointer owns the native CPopSpike.
     /// </summary>
-    public class CPopSpikeNet : IDisposable
+    public partial class CPopSpikeNet : IDisposable
     {
         public double Amplitude;
         public int Latency;
@@ -220,7 +220,7 @@ namespace SweepAnalyzerNetDll
     /// Field-EPSP result: besides amplitude and latency it keeps a maximum amplitude and latency,
     /// plus regression fits over the 10–90 % and 30–70 % ranges with their anchor points.
     /// </summary>
-    public class CfEPSPNet : IDisposable
+    public partial class CfEPSPNet : IDisposable
     {
         public double Amplitude;
         public int Latency;
@@ -286,7 +286,7 @@ namespace SweepAnalyzerNetDll
     /// Paired-pulse ratio for fEPSPs; unlike the single-response classes, latency is a double and
     /// the constructor explicitly zeroes every field and clears Valid.
     /// </summary>
-    public class CppRatioEPSPNet : IDisposable
+    public partial class CppRatioEPSPNet : IDisposable
     {
         public double Amplitude;
         public double Latency;
@@ -346,7 +346,7 @@ namespace SweepAnalyzerNetDll
     /// Paired-pulse ratio for population spikes, with the same zeroed starting state and native
     /// ownership pattern as the fEPSP ratio.
     /// </summary>
-    public class CppRatioPSNet : IDisposable
+    public partial class CppRatioPSNet : IDisposable
     {
         public double Amplitude;
         public double Latency;
@@ -402,7 +402,7 @@ namespace SweepAnalyzerNetDll
     /// Wraps one native stimulus pulse; threshold, baseline and noise level are stored natively,
     /// and each getter reads back through the pointer.
     /// </summary>
-    public class CPulseNet : IDisposable
+    public partial class CPulseNet : IDisposable
     {
         unsafe CPulse* m_pPulse;
 
@@ -435,6 +435,7 @@ namespace SweepAnalyzerNetDll
             {
                 m_pPulse->Clear();
             }
+            m_fEPSP = null;
         }
 
         public void SetThreshold(double threshold)
@@ -503,6 +504,7 @@ namespace SweepAnalyzerNetDll
 
                 m_pPulse = (CPulse*)NativeHeap.Alloc(sizeof(CPulse));
                 *m_pPulse = new CPulse(pulse);
+                m_fEPSP = null;
             }
         }
 
@@ -551,7 +553,7 @@ namespace SweepAnalyzerNetDll
     /// Wraps one native sweep that carries a timestamp, its pulses, the stimulus paradigm, a
     /// pathway and an index.
     /// </summary>
-    public class CSweepNet : IDisposable
+    public partial class CSweepNet : IDisposable
     {
         unsafe CSweep* m_pSweep;
         CPulseNet m_Pulse;
@@ -594,6 +596,7 @@ namespace SweepAnalyzerNetDll
         public unsafe void AddPulse(CPulseNet Pulse)
         {
             m_pSweep->AddPulse(Pulse.GetPulse());
+            ResetPulses();
         }
 
         public unsafe void SetPulseType(StimulusParadigm pulseType)
@@ -620,6 +623,7 @@ namespace SweepAnalyzerNetDll
             }
             m_pSweep = (CSweep*)NativeHeap.Alloc(sizeof(CSweep));
             *m_pSweep = new CSweep(Sweep);
+            ResetPulses();
         }
 
         public unsafe CSweep* GetSweep()
@@ -827,10 +831,10 @@ namespace SweepAnalyzerNetDll
     }
 
     /// <summary>
-    /// No constructor is declared, so m_pAnalyzer starts null; Delete's null check then turns
-    /// Dispose into a no-op for that state.
+    /// The constructor (in the other half of this partial class) creates the native analyzer,
+    /// which Dispose releases.
     /// </summary>
-    public class CHippoSweepAnalyzerNet : IDisposable
+    public partial class CHippoSweepAnalyzerNet : IDisposable
     {
         unsafe CHippoSweepAnalyzer* m_pAnalyzer;
 
