@@ -90,11 +90,11 @@ namespace LTPPropNetDll
         }
         unsafe public void SetCoordY(uint value)
         {
-            Module1.SetCoordX(m_pPropExpSlice, value);
+            Module1.SetCoordY(m_pPropExpSlice, value);
         }
         unsafe public void SetCoordZ(uint value)
         {
-            Module1.SetCoordX(m_pPropExpSlice, value);
+            Module1.SetCoordZ(m_pPropExpSlice, value);
         }
         unsafe public void SetOrientation(int value)
         {

@@ -13,6 +13,14 @@ namespace LTPPropNetDll
         //Member variable
         public unsafe CXMLArchiveDll *m_pXMLArchiveDll;
 
+        /// <summary>
+        /// Opens the archive file for reading, or starts a new one that Dispose writes to the file.
+        /// </summary>
+        public unsafe CXMLArchiveNet(string filename, enArchiveMode mode)
+        {
+            m_pXMLArchiveDll = Module1.InitXML(filename, mode);
+        }
+
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool aisDisposing)
         {
             // Only the public Dispose() passes true and reaches BasicDispose. With false, nothing
