@@ -125,11 +125,11 @@ namespace LayoutViewCtrl
                         e.Graphics.DrawString(CurrentLayout[n].Name, font, System.Drawing.Brushes.Black, rec, stringFormat);
 
                         // An 8 by 8 square in the top-left corner marks the stimulation group.
-                        if (SelStates[n] == CPropChannelsNet.enSelStates.fStim1)
+                        if (SelStates[n] == CPropChannelsNet.enSelStates.SSSelectedLeft)
                         {
                             e.Graphics.FillRectangle(new SolidBrush(SelColor1), rec.Left, rec.Top, 8, 8);
                         }
-                        else if (SelStates[n] == CPropChannelsNet.enSelStates.fStim2)
+                        else if (SelStates[n] == CPropChannelsNet.enSelStates.SSSelectedRight)
                         {
                             e.Graphics.FillRectangle(new SolidBrush(SelColor2), rec.Left, rec.Top, 8, 8);
                         }

@@ -19,7 +19,7 @@ public class CConfigurationNet
 
     public int GetHWID(int iElectrodeNumber)
     {
-        for (int i = 0; i < ElectrodeNumber[i]; i++)
+        for (int i = 0; i < ElectrodeNumber.Length; i++)
             if (ElectrodeNumber[i] == iElectrodeNumber)
                 return (i);
 

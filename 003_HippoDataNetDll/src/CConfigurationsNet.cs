@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace HippoDataNetDll
 {
-public unsafe class CConfigurationsNet: IDisposable
+public unsafe partial class CConfigurationsNet: IDisposable
 {
     CConfigurations* m_pConfigurations;
  

@@ -16,7 +16,7 @@ public class ExcDataReaderNet : ApplicationException
 /// <summary>
 /// Has no Dispose, so the native reader and its memory are never released by this class.
 /// </summary>
-public unsafe class CHippoDataReaderNet
+public unsafe partial class CHippoDataReaderNet
 {
     CHippoDataReader* m_pDataReader;
 

@@ -39,7 +39,7 @@ public class LayoutNet
 }
 
 
-public unsafe class CMeaLayoutNet: IDisposable
+public unsafe partial class CMeaLayoutNet: IDisposable
 {
     CMeaLayout* m_pMeaLayout;
 

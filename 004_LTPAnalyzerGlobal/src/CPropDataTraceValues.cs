@@ -21,7 +21,7 @@ namespace LTPAnalyzerGlobal {
             DataTraceValueTable = new List<CDataTraceValueTableEntry>();
         }
         /// <summary>
-        /// Adds one row per trace point; only ePathway1 and ePathway2 with PulseIndex 0 or 1 are
+        /// Adds one row per trace point; only Pathway1 and Pathway2 with PulseIndex 0 or 1 are
         /// filled, and other combinations still add a row with every value 0 and no colour.
         /// </summary>
         public void AddDataTrace(List<CDataTraceValue> trace, CPropStimulusNet.enStimulusPathway pw, int PulseIndex) {
@@ -29,7 +29,7 @@ namespace LTPAnalyzerGlobal {
                 CDataTraceValueTableEntry e = new CDataTraceValueTableEntry();
                 e.PW = pw;
                 e.PulseIndex = PulseIndex;
-                if (pw == CPropStimulusNet.enStimulusPathway.ePathway1) {
+                if (pw == CPropStimulusNet.enStimulusPathway.Pathway1) {
                     if (PulseIndex == 0) {
                         // Only the colour of the filled column is set; the other colour fields
                         // remain default (empty) Color.
@@ -53,7 +53,7 @@ namespace LTPAnalyzerGlobal {
                         e.TimeValuePW2_P2 = INVALID_PARAM_VALUE;
                         e.ParamValuePW2_P2 = INVALID_PARAM_VALUE;
                     }
-                } else if (pw == CPropStimulusNet.enStimulusPathway.ePathway2) {
+                } else if (pw == CPropStimulusNet.enStimulusPathway.Pathway2) {
                     if (PulseIndex == 0) {
                         e.TraceColorPW2_P1 = Color.FromName("Black");
                         e.TimeValuePW1_P1 = INVALID_PARAM_VALUE;

@@ -238,7 +238,7 @@ namespace LTPAnalyzerGlobal {
 		/// </summary>
 		public CPropUserInterface() {
             //set default y-axis setting of plot of result data
-            foreach (enParameter eParam in (enParameter[])Enum.GetValues(typeof(enParameter))) {
+            for (enParameter eParam = 0; eParam < enParameter.__LAST; eParam++) {
                 // The result plot x-axis is in days, shown as hours and minutes.
                 m_PlotAnalyzerData.m_PlotAxesDefs[(int)eParam].m_strXUnit = "hh:mm";
                 m_PlotAnalyzerData.m_PlotAxesDefs[(int)eParam].m_dXMin = 0;
@@ -247,27 +247,27 @@ namespace LTPAnalyzerGlobal {
                 m_PlotAnalyzerData.m_PlotAxesDefs[(int)eParam].m_dYMin = 0;
             }
 
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1].m_strYUnit = "µV";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1].m_dYSpan = 2000;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_SLOPE].m_strYUnit = "ms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_SLOPE].m_dYSpan = 10;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_INTEGRAL].m_strYUnit = "µVms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_INTEGRAL].m_dYSpan = 20;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpException_p].m_strYUnit = "µV";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpException_p].m_dYSpan = 2000;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpLatency_p].m_strYUnit = "ms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpLatency_p].m_dYSpan = 10;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpArea_p].m_strYUnit = "µVms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpArea_p].m_dYSpan = 20;
 
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2].m_strYUnit = "µV";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2].m_dYSpan = 2000;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_SLOPE].m_strYUnit = "ms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_SLOPE].m_dYSpan = 10;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_INTEGRAL].m_strYUnit = "µVms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_INTEGRAL].m_dYSpan = 20;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPAmplitude_p].m_strYUnit = "µV";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPAmplitude_p].m_dYSpan = 2000;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPLatency_p].m_strYUnit = "ms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPLatency_p].m_dYSpan = 10;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPArea_p].m_strYUnit = "µVms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPArea_p].m_dYSpan = 20;
 
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE1].m_strYUnit = "V/s";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE1].m_dYSpan = 1;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE2].m_strYUnit = "V/s";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE2].m_dYSpan = 1;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope1090_p].m_strYUnit = "V/s";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope1090_p].m_dYSpan = 1;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope3070_p].m_strYUnit = "V/s";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope3070_p].m_dYSpan = 1;
 
             //clear custom setting of plot of result data
-            foreach (enParameter eParam in (enParameter[])Enum.GetValues(typeof(enParameter))) {
+            for (enParameter eParam = 0; eParam < enParameter.__LAST; eParam++) {
                 // Every parameter starts at -2 to 2 with no unit; the lines below override this
                 // for the listed ones.
                 m_PlotAnalyzerData.m_PlotAxesDefs[(int)eParam].m_strYUnit = "";
@@ -275,27 +275,27 @@ namespace LTPAnalyzerGlobal {
                 m_PlotAnalyzerData.m_PlotAxesDefs[(int)eParam].m_dYSpan = 4;
             }
 
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1].m_strYUnit = "µV";
-            // FPS parameters keep y-min -2 from the loop above, so FPS1 shows -2 to 1998 µV.
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1].m_dYSpan = 2000;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_SLOPE].m_strYUnit = "ms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_SLOPE].m_dYSpan = 10;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_INTEGRAL].m_strYUnit = "µVms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS1_INTEGRAL].m_dYSpan = 20;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpException_p].m_strYUnit = "µV";
+            // They keep y-min -2 from the loop above, so PopSpException_p shows -2 to 1998 µV.
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpException_p].m_dYSpan = 2000;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpLatency_p].m_strYUnit = "ms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpLatency_p].m_dYSpan = 10;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpArea_p].m_strYUnit = "µVms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.PopSpArea_p].m_dYSpan = 20;
 
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2].m_strYUnit = "µV";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2].m_dYSpan = 2000;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_SLOPE].m_strYUnit = "ms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_SLOPE].m_dYSpan = 10;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_INTEGRAL].m_strYUnit = "µVms";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.FPS2_INTEGRAL].m_dYSpan = 20;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPAmplitude_p].m_strYUnit = "µV";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPAmplitude_p].m_dYSpan = 2000;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPLatency_p].m_strYUnit = "ms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPLatency_p].m_dYSpan = 10;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPArea_p].m_strYUnit = "µVms";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPArea_p].m_dYSpan = 20;
 
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE1].m_strYUnit = "V/s";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE1].m_dYSpan = 1;
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE2].m_strYUnit = "V/s";
-            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.BASELINE_SLOPE2].m_dYSpan = 1;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope1090_p].m_strYUnit = "V/s";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope1090_p].m_dYSpan = 1;
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope3070_p].m_strYUnit = "V/s";
+            m_PlotAnalyzerData.m_PlotAxesDefs[(int)enParameter.fEPSPSlope3070_p].m_dYSpan = 1;
 
-            m_PlotAnalyzerData.m_SelectedParameter = enParameter.FPS1;
+            m_PlotAnalyzerData.m_SelectedParameter = enParameter.PopSpException_p;
 
             //set default x-y-axis setting of plot of raw data
             m_PlotRawData.m_PlotAxesDefs.m_strXUnit = DEFAULT_X_UNIT;
@@ -308,7 +308,7 @@ namespace LTPAnalyzerGlobal {
             m_PlotRawData.m_PlotAxesDefs.m_dYSpan = 2000;
 
             //set default plot configuration
-            m_PlotAnalyzerData.m_SelectedParameter = enParameter.FPS1;
+            m_PlotAnalyzerData.m_SelectedParameter = enParameter.PopSpException_p;
 
             //set default modus of raw data plot configuraton
             m_PlotRawData.SetMode(DisplayMode.triggered);
