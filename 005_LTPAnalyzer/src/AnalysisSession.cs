@@ -298,7 +298,7 @@ class AnalysisSession
         Stimulus = new CPropStimulusNet();
         Stimulus.Load(lArchive);
 
-        uint li_StimMode = Stimulus.GetStimulationMode();
+        uint li_StimMode = (uint)Stimulus.GetStimulationMode();
 
         Filter = new CPropFilterNet();
         // Files older than version 3 have no filter section. Calling Load here for them would
@@ -332,7 +332,7 @@ class AnalysisSession
 
         m_PropBaselineRecording = new CPropBaselineRecordingNet();
         m_PropBaselineRecording.Load(lArchive);
-        m_PropRecordings.Add(CPropTaskNet.enTask.enBaseLine, m_PropBaselineRecording);
+        m_PropRecordings.Add(CPropTaskNet.enTask.BASELINE, m_PropBaselineRecording);
 
         // Exactly three HFS sections follow the baseline in the file, and three LTP sections
         // follow the drug section. These counts are part of the file layout.
@@ -352,7 +352,7 @@ class AnalysisSession
         // The drug section is the only one whose Load takes the file version, because its layout
         // changes with the version.
         DrugRecording.Load(lHeader.GetFileVersion(), lArchive);
-        m_PropRecordings.Add(CPropTaskNet.enTask.enDrug, m_DrugRecording);
+        m_PropRecordings.Add(CPropTaskNet.enTask.DRUGPHASE, m_DrugRecording);
 
         m_PropLTPRecordings = new CPropLTPRecordingNet[3];
 
@@ -365,14 +365,14 @@ class AnalysisSession
 
         WashoutRecording = new CPropWashoutRecordingNet();
         WashoutRecording.Load(lArchive);
-        m_PropRecordings.Add(CPropTaskNet.enTask.enWashout, m_WashoutRecording);
+        m_PropRecordings.Add(CPropTaskNet.enTask.WASHOUT, m_WashoutRecording);
 
         /////////////////////////////
         // Data Analysis
         /////////////////////////////
         int li_MilliSecPerBuffer = DataAcqDriver.GetMilliSecondsPerBuffer();
 
-        Analyzer = new CPropAnalyzerNet(Channels, null, true, enDetectionMethod.enDetectionMethodSimple);
+        Analyzer = new CPropAnalyzerNet(Channels, null, true, enDetectionMethod.dmAutomatic);
         // The analyzer section needs the buffer length in milliseconds, so DataAcqDriver must be
         // loaded before this line.
         Analyzer.Load(lArchive, li_MilliSecPerBuffer);
@@ -381,13 +381,13 @@ class AnalysisSession
         // only when a per-file settings file was found.
         if (vlocIsUIConfigAvail)
         {
-            foreach (KeyValuePair<ushort, PulseWidthParams> vloc_Keypair in vlocProp.ChannelSettings.DictRoiConfig)
+            foreach (KeyValuePair<ushort, PulseWidthParams> vloc_Keypair in vlocProp.ChannelSettings.ParamSets)
             {
                 Analyzer.SetNoiseThresholdBoth(vloc_Keypair.Key, vloc_Keypair.Value.NoiseThresholdPw1);
             }
 
-            Window.SetSelectedParamDendritic(vlocProp.ChannelSettings.UIConfigOffline.ParamSelectDendritic.ParamSelectIndex);
-            Window.SetSelectedParamSomatic(vlocProp.ChannelSettings.UIConfigOffline.ParamSelectSomatic.ParamSelectIndex);
+            Window.SetSelectedParamDendritic(vlocProp.ChannelSettings.UiConfig.ParamSelectDendritic.ParamSelectIndex);
+            Window.SetSelectedParamSomatic(vlocProp.ChannelSettings.UiConfig.ParamSelectSomatic.ParamSelectIndex);
         }
 
 
@@ -485,7 +485,7 @@ class AnalysisSession
                 int li_gain;
 
                 m_DataReaderNet.ReadSweep(vlocSlice, SelTask, li_inbuffers, false, out li_data, out ll_timestamp, out li_gain);
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathwayHFS, li_data, ll_timestamp, li_gain);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.PathwayBoth, li_data, ll_timestamp, li_gain);
                 continue;
             }
 
@@ -493,20 +493,20 @@ class AnalysisSession
             {
                 int liGain;
                 long llTimestamp;
-                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, false,
+                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
                     vlocSelSlices, vlocSliceIdx, out liGain, out llTimestamp);
                 // The export flags choose between the baseline-corrected trace and the plain
                 // samples of the frame. The current flag applies to pathway 1 and the trace flag
                 // to pathway 2.
                 if (m_EnableExportCurrent)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liGain);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
                     m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path1);
-                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocSlice, AnalyzerResults, liGain);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway1, vlocSlice, AnalyzerResults, liGain);
                 }
             }
 
@@ -514,17 +514,17 @@ class AnalysisSession
             {
                 int liGain;
                 long llTimestamp;
-                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, false,
+                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, false,
                     vlocSelSlices, vlocSliceIdx, out liGain, out llTimestamp);
                 if (m_EnableExportTrace)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liGain);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
                     m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path2);
-                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocSlice, AnalyzerResults, liGain);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2, vlocSlice, AnalyzerResults, liGain);
                 }
             }
 
@@ -538,7 +538,7 @@ class AnalysisSession
             // With both pathways selected, pathway 1 is read by index, with aReadNext false.
             // Pathway 2 is then read as the next sweep, with aReadNext true. The pathway 2 read
             // depends on this pathway 1 read having placed the reader just before it.
-            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, false,
+            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
                 vlocSelSlices, vlocSliceIdx, out liBothGain, out llBothTimestamp) == 0)
             {
                 Trace.WriteLine(string.Format(StringTable.LookupString(32369), SelTask, liBothGain));
@@ -546,23 +546,23 @@ class AnalysisSession
             else
             {
                 if (m_EnableExportCurrent)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
                     m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path1);
-                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocSlice, AnalyzerResults, liBothGain);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway1, vlocSlice, AnalyzerResults, liBothGain);
                 }
             }
 
             // Pathway 2 can have one sweep fewer than pathway 1. For example, with 5 pathway 1
             // sweeps and 4 pathway 2 sweeps, index 4 has no pathway 2 sweep and is skipped here.
-            if (li_inbuffers >= GetSweepCount(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2))
+            if (li_inbuffers >= GetSweepCount(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2))
                 continue;
 
-            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, true,
+            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, true,
                 vlocSelSlices, vlocSliceIdx, out liBothGain, out llBothTimestamp) == 0)
             {
                 Trace.WriteLine(string.Format(StringTable.LookupString(32314), SelTask, liBothGain));
@@ -570,14 +570,14 @@ class AnalysisSession
             }
 
             if (m_EnableExportTrace)
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
             else
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
 
             if (Window.AnalyzerTabIsSelected())
             {
                 m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path2);
-                ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, vlocSlice, AnalyzerResults, liBothGain);
+                ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2, vlocSlice, AnalyzerResults, liBothGain);
             }
         }
     }
@@ -624,13 +624,13 @@ class AnalysisSession
         List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
         foreach (var vlocTask in listTasks)
         {
-            if (vlocTask == CPropTaskNet.enTask.enHFS1)
+            if (vlocTask == CPropTaskNet.enTask.HFS1)
                 continue;
 
-            if (vlocTask == CPropTaskNet.enTask.enHFS2)
+            if (vlocTask == CPropTaskNet.enTask.HFS2)
                 continue;
 
-            if (vlocTask == CPropTaskNet.enTask.enHFS3)
+            if (vlocTask == CPropTaskNet.enTask.HFS3)
                 continue;
 
             llTotalRecordingTime += ((CPropTimingNet)m_PropRecordings[vlocTask]).GetActualRecordingTime();
@@ -705,9 +705,9 @@ class AnalysisSession
         for (int vlocIdx = 0; vlocIdx < aLayout.Length; ++vlocIdx)
         {
             if (aLayout[vlocIdx].Stim != 0)
-                vlocStates[vlocIdx] = CPropChannelsNet.enSelStates.enUnsel;
+                vlocStates[vlocIdx] = CPropChannelsNet.enSelStates.SSNormal;
             else
-                vlocStates[vlocIdx] = CPropChannelsNet.enSelStates.enNotStimulable;
+                vlocStates[vlocIdx] = CPropChannelsNet.enSelStates.SSEmpty;
         }
 
         m_Configuration = m_ConfigurationsNet.GetSelectedConfiguration();
@@ -719,7 +719,7 @@ class AnalysisSession
             int vlocChannelIdx = vlocSelForStim[vlocIdx] - 1;
             int vlocElectrode = m_Configuration.GetElectrodeNumber(vlocChannelIdx);
             int vlocLayoutIdx = m_MeaLayout.GetMeaLayoutIndex(vlocElectrode);
-            vlocStates[vlocLayoutIdx] = CPropChannelsNet.enSelStates.enSelStim1;
+            vlocStates[vlocLayoutIdx] = CPropChannelsNet.enSelStates.SSSelectedLeft;
         }
 
         // Pathway 2 is applied after pathway 1, so a position selected for both ends up as
@@ -730,7 +730,7 @@ class AnalysisSession
             int vlocChannelIdx = vlocSelForStim[vlocIdx] - 1;
             int vlocElectrode = m_Configuration.GetElectrodeNumber(vlocChannelIdx);
             int vlocLayoutIdx = m_MeaLayout.GetMeaLayoutIndex(vlocElectrode);
-            vlocStates[vlocLayoutIdx] = CPropChannelsNet.enSelStates.enSelStim2;
+            vlocStates[vlocLayoutIdx] = CPropChannelsNet.enSelStates.SSSelectedRight;
         }
 
         return vlocStates;
@@ -749,16 +749,16 @@ class AnalysisSession
 
         if (analysis_mode)
         {
-            NetDataMapper.PushRawDataRois(Analyzer, r.ChannelSettings.DictRawDataRois);
-            NetDataMapper.PushAnalyzerParams(Analyzer, r.ChannelSettings.DictRoiConfig);
+            NetDataMapper.PushRawDataRois(Analyzer, r.ChannelSettings.RawDataRois);
+            NetDataMapper.PushAnalyzerParams(Analyzer, r.ChannelSettings.ParamSets);
         }
         else //Wenn die Daten von einer neuen Messung sind, dann die Analyzer einstellen
         {
-            if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmSinglePulse)
+            if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spSinglePulse)
             {
                 Analyzer.ROIsSetSinglePulse();
             }
-            else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+            else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
             {
                 Analyzer.ROIsSetPairedPulse();
             }
@@ -808,18 +808,18 @@ class AnalysisSession
         for (uint vlocuintIdx = 0; vlocuintIdx < vlocuintMaxSliceNum; ++vlocuintIdx)
         {
             vlocChannels.SetSelect((ushort)(vlocuintIdx + 1), false);
-            vlocChannels.SetSelectForStimulation((ushort)(vlocuintIdx + 1), CPropChannelsNet.enSelStates.enUnsel);
+            vlocChannels.SetSelectForStimulation((ushort)(vlocuintIdx + 1), CPropChannelsNet.enSelStates.SSNormal);
             vlocChannels.SetPlotID((ushort)(vlocuintIdx + 1), ushort.MaxValue);
         }
 
         //stim sliceIds
         for (uint vlocuintIdx = 0; vlocuintIdx < vlocSelForStimPath1.Length; ++vlocuintIdx)
         {
-            vlocChannels.SetSelectForStimulation(vlocSelForStimPath1[vlocuintIdx], CPropChannelsNet.enSelStates.enSelStim1);
+            vlocChannels.SetSelectForStimulation(vlocSelForStimPath1[vlocuintIdx], CPropChannelsNet.enSelStates.SSSelectedLeft);
         }
         for (uint vlocuintIdx = 0; vlocuintIdx < vlocSelForStimPath2.Length; ++vlocuintIdx)
         {
-            vlocChannels.SetSelectForStimulation(vlocSelForStimPath2[vlocuintIdx], CPropChannelsNet.enSelStates.enSelStim2);
+            vlocChannels.SetSelectForStimulation(vlocSelForStimPath2[vlocuintIdx], CPropChannelsNet.enSelStates.SSSelectedRight);
         }
 
         //selected for measurement sliceIds
@@ -840,18 +840,18 @@ class AnalysisSession
 
         // Any paradigm other than paired pulse is treated as single pulse.
         bool vlocIsSinglePulse = true;
-        if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmSinglePulse)
+        if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spSinglePulse)
         {
             vlocIsSinglePulse = true;
         }
-        else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+        else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
         {
             vlocIsSinglePulse = false;
         }
 
         // Analyzer is replaced by one built from the copied channels and the raw plot's analyzer.
         // ProcessSweep and RunAnalysis pick up this new instance.
-        Analyzer = new CPropAnalyzerNet(vlocChannels, Window.RawDataPlotSelect.PropAnalyzer, vlocIsSinglePulse, enDetectionMethod.enDetectionMethodSimple);
+        Analyzer = new CPropAnalyzerNet(vlocChannels, Window.RawDataPlotSelect.PropAnalyzer, vlocIsSinglePulse, enDetectionMethod.dmAutomatic);
         Window.RoiPlot.PropAnalyzer = Analyzer;
         Window.RoiPlot.Configuration = m_Configuration;
         Window.RoiPlot.MeaLayout = MeaLayout;
@@ -945,8 +945,8 @@ class AnalysisSession
             }
             int li_bufferSize = GetSweepCountForTask(vlocTaskPath);
 
-            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
-            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1);
+            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2);
 
 
             for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
@@ -980,22 +980,22 @@ class AnalysisSession
                     {
                         if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
                         {
-                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, false, li_buffers, vlocFrame_Path1, false);
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1, false, li_buffers, vlocFrame_Path1, false);
                         }
 
                         if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                         {
-                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, false, li_buffers, vlocFrame_Path2, false);
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2, false, li_buffers, vlocFrame_Path2, false);
                         }
 
                         if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                         {
-                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1, true, li_buffers, vlocFrame_Path1, false);
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1, true, li_buffers, vlocFrame_Path1, false);
                             // This is the same rule as in ProcessSweep: the last index has no
                             // pathway 2 sweep when the two pathway counts differ.
                             if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
                             {
-                                LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2, true, li_buffers, vlocFrame_Path2, true);
+                                LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2, true, li_buffers, vlocFrame_Path2, true);
                             }
                         }
                     }
@@ -1037,8 +1037,8 @@ class AnalysisSession
                 continue;
 
             int li_bufferSize = GetSweepCountForTask(vlocTaskPath);
-            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
-            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1);
+            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2);
 
             for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
             {
@@ -1046,17 +1046,17 @@ class AnalysisSession
                 {
                     if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
                     {
-                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.Pathway1);
                     }
 
                     if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.Pathway2);
                     }
 
                     if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.Pathway1);
                         if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
                         {
                             // Results store the sweeps of both pathways interleaved: pathway 1 at
@@ -1105,7 +1105,7 @@ class AnalysisSession
     /// </summary>
     public void UpdateParamPlots()
     {
-        CPropTaskNet.enTask vlocBaselineTask = CPropTaskNet.enTask.enUndefined;
+        CPropTaskNet.enTask vlocBaselineTask = CPropTaskNet.enTask.NIL;
         // The relative values need a baseline phase. Without one, the user is told and the plot is
         // left unchanged.
         if (!FindBaselineTask(ref vlocBaselineTask))
@@ -1124,7 +1124,7 @@ class AnalysisSession
 
     public void SetBaselinePhaseNames()
     {
-        CPropTaskNet.enTask vlocBaselineTask = CPropTaskNet.enTask.enUndefined;
+        CPropTaskNet.enTask vlocBaselineTask = CPropTaskNet.enTask.NIL;
         if (!FindBaselineTask(ref vlocBaselineTask))
             return;
 
@@ -1159,14 +1159,14 @@ class AnalysisSession
     {
         List<CPropTaskNet.enTask> listTasks = GetEnabledTasks();
         bool vlocFound = false;
-        aTask = CPropTaskNet.enTask.enUndefined;
+        aTask = CPropTaskNet.enTask.NIL;
         foreach (CPropTaskNet.enTask vlocTask in listTasks)
         {
             // The first enabled phase among baseline, drug and washout is used, in phase order. A
             // drug phase serves as baseline only when baseline recording is disabled.
-            if (vlocTask == CPropTaskNet.enTask.enBaseLine
-                || vlocTask == CPropTaskNet.enTask.enDrug
-                || vlocTask == CPropTaskNet.enTask.enWashout)
+            if (vlocTask == CPropTaskNet.enTask.BASELINE
+                || vlocTask == CPropTaskNet.enTask.DRUGPHASE
+                || vlocTask == CPropTaskNet.enTask.WASHOUT)
             {
                 vlocFound = true;
                 aTask = vlocTask;
@@ -1193,7 +1193,7 @@ class AnalysisSession
                 {
                     AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, 0, vlocAverage1, vlocRelValues);
                 }
-                if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
+                if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
                 {
                     CAnalyzerResults.CBaselineAverage vlocAverage2 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, 1);
                     if (!CPropTaskNet.IsHFSTask(vlocTask))
@@ -1214,30 +1214,30 @@ class AnalysisSession
                     continue;
 
                 int li_bufferSize = GetSweepCountForTask(vlocTask);
-                int li_bufferSize1 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
-                int li_bufferSize2 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+                int li_bufferSize1 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.Pathway1);
+                int li_bufferSize2 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.Pathway2);
 
                 for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
                 {
                     if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
                     {
-                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.enStimulusPathway1,
+                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.Pathway1,
                             AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                     }
 
                     if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.enStimulusPathway2,
+                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.Pathway2,
                             AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                     }
 
                     if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.enStimulusPathway1,
+                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.Pathway1,
                             AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                         if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
                         {
-                            PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2 + 1, CPropStimulusNet.enStimulusPathway.enStimulusPathway2,
+                            PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2 + 1, CPropStimulusNet.enStimulusPathway.Pathway2,
                                 AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                         }
                     }
@@ -1324,11 +1324,11 @@ class AnalysisSession
     {
         if (CPropTaskNet.IsHFSTask(aSelTask))
         {
-            return GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathwayHFS);
+            return GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.PathwayBoth);
         }
 
-        int po_PathNr1 = GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway1);
-        int po_PathNr2 = GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.enStimulusPathway2);
+        int po_PathNr1 = GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.Pathway1);
+        int po_PathNr2 = GetSweepCount(aSelTask, CPropStimulusNet.enStimulusPathway.Pathway2);
 
         // The count for a task is the larger of the two pathway counts. Callers that use it with
         // both pathways selected must skip the missing pathway 2 sweep at the last index.
@@ -1340,15 +1340,15 @@ class AnalysisSession
         bool isHFSTask = CPropTaskNet.IsHFSTask(task);
         if (isHFSTask)
         {
-            return CPropStimulusNet.enStimulusType.enStimulusHFS;
+            return CPropStimulusNet.enStimulusType.LTP;
         }
 
-        if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmSinglePulse)
-            return CPropStimulusNet.enStimulusType.enStimulusSinglePulse;
-        else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enStimulusParadigmPairedPulse)
-            return CPropStimulusNet.enStimulusType.enStimulusPairedPulse;
+        if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spSinglePulse)
+            return CPropStimulusNet.enStimulusType.SinglePulse;
+        else if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
+            return CPropStimulusNet.enStimulusType.PairedPulse;
         else
-            return CPropStimulusNet.enStimulusType.enStimulusNone;
+            return CPropStimulusNet.enStimulusType.Unknown;
     }
 
     public void SwitchParameter(enParameter aParameter, enResponse aResponse)
@@ -1398,9 +1398,9 @@ class AnalysisSession
         AnalyzerConfigFile vlocConfig = new AnalyzerConfigFile();
         vlocConfig.PropAnalyzer = Analyzer;
         vlocConfig.PropChannels = Channels;
-        vlocConfig.GeneralSettings.ConfigurationName = Configuration.Name;
-        vlocConfig.GeneralSettings.DataFilePath = FilePath;
-        vlocConfig.GeneralSettings.FileGuid = m_GuidNum;
+        vlocConfig.GeneralSettings.Creator = Configuration.Name;
+        vlocConfig.GeneralSettings.Owner = FilePath;
+        vlocConfig.GeneralSettings.Id = m_GuidNum;
 
         CPropUIConfigOffline vlocOfflineConf = new CPropUIConfigOffline();
         int vlocParamIndex = 0;
@@ -1408,7 +1408,7 @@ class AnalysisSession
         vlocOfflineConf.ParamSelectDendritic.ParamSelectIndex = vlocParamIndex;
         vlocOfflineConf.ParamSelectSomatic.SelectedParam = Window.GetSelectedParamSomatic(ref vlocParamIndex);
         vlocOfflineConf.ParamSelectSomatic.ParamSelectIndex = vlocParamIndex;
-        vlocConfig.ChannelSettings.SetUIConfigOffline(vlocOfflineConf);
+        vlocConfig.ChannelSettings.SetUiConfig(vlocOfflineConf);
 
         //save
         try

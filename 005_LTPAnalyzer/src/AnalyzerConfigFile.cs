@@ -103,11 +103,11 @@ class AnalyzerConfigFile
 				RawDataRoiOffline roi = new RawDataRoiOffline();
 				// Channels with no raw-data ROI are skipped in both dictionaries, so their keys
 				// always match. A channel index repeated in the selection makes Add throw.
-				if (PropAnalyzer.GetROICount(CPropAnalyzerNet.enAnDataType.RawData, chIndex) > 0)
+				if (PropAnalyzer.GetROICount(CPropAnalyzerNet.enAnDataType.rawdata, chIndex) > 0)
 				{
 					CRawDataRoiNet rawData = PropAnalyzer.GetRawDataRoi(chIndex);
 					NetDataMapper.CopyRoiToOffline(chIndex, rawData, roi);
-					roi.DetectionMethod = PropAnalyzer.GetDetectionMethod(CPropAnalyzerNet.enAnDataType.RawData);
+					roi.DetectionMethod = PropAnalyzer.GetDetectionMethod(CPropAnalyzerNet.enAnDataType.rawdata);
 					rawRoisOfflineDic.Add(chIndex, roi);
 
 					PulseWidthParams paramOffline = new PulseWidthParams();

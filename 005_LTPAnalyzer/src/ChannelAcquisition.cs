@@ -44,9 +44,9 @@ class ChannelAcquisition
         mHWChannelNumber = 0;
         mTimeStamp = 0;
         SweepID = 0;
-        CurrentStimulusType = CPropStimulusNet.enStimulusType.enSTIM_VOLTAGE_PULSE;
-        CurrentTask = CPropTaskNet.enTask.NoTask;
-        CurrentPathway = CPropStimulusNet.enStimulusPathway.enSTIM_MONOSYN;
+        CurrentStimulusType = CPropStimulusNet.enStimulusType.Unknown;
+        CurrentTask = CPropTaskNet.enTask.NIL;
+        CurrentPathway = CPropStimulusNet.enStimulusPathway.PathwayNull;
     }
 
     ~ChannelAcquisition()

@@ -74,7 +74,7 @@ namespace LTP_Analyzer
                     return sic.Phase;
                 }
             }
-            return CPropTaskNet.enTask.NoTask;
+            return CPropTaskNet.enTask.NIL;
         }
 
         public int GetSweepIDFromTimeStamp(UInt16 SliceID, Int64 ts)
