@@ -289,6 +289,7 @@ namespace DataPlotCtrl
                 relValue.Name = "RelBaseline";
                 relValue.UserCanMove = false;
                 relValue.Visible = true  ;
+                relValue.MouseUp += new MouseEventHandler(RelValueAnnotation_MouseUp);
                 int AnnID = Plots[i].plot1.Annotations.Add(relValue);
                 // RelValueBaselineAnnIDs is indexed by plot position. The code using it assumes
                 // one entry per plot, in the same order as Plots.
@@ -492,8 +493,8 @@ namespace DataPlotCtrl
         {
             switch (Task)
             {
-                case CPropTaskNet.enTask.BSLN_BEFORE_LTP:
-                    if (pw == CPropStimulusNet.enStimulusPathway.PATHWAY1)
+                case CPropTaskNet.enTask.BASELINE:
+                    if (pw == CPropStimulusNet.enStimulusPathway.Pathway1)
                     {
                         m_MarkerColor = PropUserInterface.PlotColorScheme.ElectrodeMarkerBaseline;
                     }
@@ -503,10 +504,10 @@ namespace DataPlotCtrl
                     }
                     break;
 
-                case CPropTaskNet.enTask.FIRST_TBS:
-                case CPropTaskNet.enTask.SECOND_TBS:
-                case CPropTaskNet.enTask.QUAD_TBS:
-                    if (pw == CPropStimulusNet.enStimulusPathway.PATHWAY1)
+                case CPropTaskNet.enTask.LTP1:
+                case CPropTaskNet.enTask.LTP2:
+                case CPropTaskNet.enTask.LTP3:
+                    if (pw == CPropStimulusNet.enStimulusPathway.Pathway1)
                     {
                         m_MarkerColor = PropUserInterface.PlotColorScheme.ElectrodeMarkerLTPPhase;
                     }
@@ -515,8 +516,8 @@ namespace DataPlotCtrl
                         m_MarkerColor = HSBColor.ShiftBrighness(PropUserInterface.PlotColorScheme.ElectrodeMarkerLTPPhase, -50);
                     }
                     break;
-                case CPropTaskNet.enTask.DRUG_PHASE:
-                    if (pw == CPropStimulusNet.enStimulusPathway.PATHWAY1)
+                case CPropTaskNet.enTask.DRUGPHASE:
+                    if (pw == CPropStimulusNet.enStimulusPathway.Pathway1)
                     {
                         m_MarkerColor = PropUserInterface.PlotColorScheme.ElectrodeMarkerDrugPhase;
                     }
@@ -526,8 +527,8 @@ namespace DataPlotCtrl
                     }
                     break; 
 
-                case CPropTaskNet.enTask.WASHOUT_PHASE:
-                    if (pw == CPropStimulusNet.enStimulusPathway.PATHWAY1)
+                case CPropTaskNet.enTask.WASHOUT:
+                    if (pw == CPropStimulusNet.enStimulusPathway.Pathway1)
                     {
                         m_MarkerColor = PropUserInterface.PlotColorScheme.ElectrodeMarkerWashout;
                     }
@@ -574,7 +575,7 @@ namespace DataPlotCtrl
             {
                 // This break relies on enum values being in ascending order. For single-pulse
                 // stimulation, every parameter from NUM_AN_SINGLE_PARAMETERS_NET on is skipped.
-                if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.PARADIGM_STIMULUS_SINGLE &&
+                if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.spSinglePulse &&
                     (int)param >= CenParameterGlobal.NUM_AN_SINGLE_PARAMETERS_NET )
                 {
                     break ; 
@@ -582,7 +583,7 @@ namespace DataPlotCtrl
                 PlotParam(   SliceID , CurrentTask, param, StimulusPathway,
                                 PlotID, DoubleSweepIndex, SweepID, S, AnalyzerResults, 0 );
                 // Only paired stimulation adds a second point, at pulse 1, for the same sweep.
-                if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.PARADIGM_STIMULUS_PAIRED)
+                if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
                 {
                     PlotParam(SliceID, CurrentTask, param, StimulusPathway,
                                     PlotID, DoubleSweepIndex, SweepID, S, AnalyzerResults, 1);
@@ -614,14 +615,14 @@ namespace DataPlotCtrl
                 {
                     foreach (enParameter param in (enParameter[])Enum.GetValues(typeof(enParameter)))
                     {
-                        if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.PARADIGM_STIMULUS_SINGLE &&
+                        if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.spSinglePulse &&
                             (int)param >= CenParameterGlobal.NUM_AN_SINGLE_PARAMETERS_NET)
                         {
                             break;
                         }
                         PlotRelParam(SliceID, CurrentTask, param, StimulusPathway,
                                         PlotID, DoubleSweepIndex, SweepID, S, AnalyzerResults, RelValues, 0);
-                        if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.PARADIGM_STIMULUS_PAIRED)
+                        if (StimulusParadigm == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
                         {
                             PlotRelParam(SliceID, CurrentTask, param, StimulusPathway,
                                             PlotID, DoubleSweepIndex, SweepID, S, AnalyzerResults, RelValues, 1);
@@ -686,8 +687,8 @@ namespace DataPlotCtrl
            // 01:30.
            double dX = (((double)S.GetTimeStamp())/ 86400000000.0);
 
-            if (param == enParameter.FIBER_AMP ||
-                param == enParameter.MAX_SLOPE )
+            if (param == enParameter.fEPSPSlope3070_p ||
+                param == enParameter.fEPSPSlope1090_p )
             {
                 // FIBER_AMP and MAX_SLOPE are divided by 1000 before plotting. For example, a
                 // value of 250 is plotted as 0.25. No other parameter is scaled.
@@ -713,10 +714,10 @@ namespace DataPlotCtrl
 
             Plots[PlotID].plot1.Channels.Trace[ch][idx].Marker = marker ; 
             Plots[PlotID].plot1.Channels.Trace[ch][idx].Marker.Size = MarkerSize;
-            if (StimulusPathway == CPropStimulusNet.enStimulusPathway.PATHWAY1)
+            if (StimulusPathway == CPropStimulusNet.enStimulusPathway.Pathway1)
             {
             Plots[PlotID].plot1.Channels[ch].Color = PropUserInterface.PlotColorScheme.ElectrodeRawPathway1;
-            }else if ( StimulusPathway == CPropStimulusNet.enStimulusPathway.PATHWAY2 )
+            }else if ( StimulusPathway == CPropStimulusNet.enStimulusPathway.Pathway2 )
             {
                 Plots[PlotID].plot1.Channels[ch].Color = PropUserInterface.PlotColorScheme.ElectrodeRawPathway2;
             }

@@ -56,23 +56,23 @@ namespace DataPlotCtrl
 				PlotChannelTrace ChannelTrace2 = new PlotChannelTrace();
 				PlotChannelTrace ChannelTraceBoth = new PlotChannelTrace();
 
-				ChannelTrace1.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.epPathway1);
+				ChannelTrace1.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.Pathway1);
 				ChannelTrace1.Name = "Pathway1";
 				ChannelTrace1.TitleText = "Pathway 1";
 				int ChID1 = iDP.plot1.Channels.Add(ChannelTrace1);
-				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChID1, (int)CPropStimulusNet.enStimulusPathway.epPathway1);
+				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChID1, (int)CPropStimulusNet.enStimulusPathway.Pathway1);
 
-				ChannelTrace2.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.epPathway2);
+				ChannelTrace2.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.Pathway2);
 				ChannelTrace2.Name = "Pathway2";
 				ChannelTrace2.TitleText = "Pathway 2";
 				int ChID2 = iDP.plot1.Channels.Add(ChannelTrace2);
-				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChID2, (int)CPropStimulusNet.enStimulusPathway.epPathway2);
+				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChID2, (int)CPropStimulusNet.enStimulusPathway.Pathway2);
 
-				ChannelTraceBoth.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.epPathwayBoth);
+				ChannelTraceBoth.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.PathwayBoth);
 				ChannelTraceBoth.Name = "PathwayBoth";
 				ChannelTraceBoth.TitleText = "Both Pathways";
 				int ChIDBoth = iDP.plot1.Channels.Add(ChannelTraceBoth);
-				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChIDBoth, (int)CPropStimulusNet.enStimulusPathway.epPathwayBoth);
+				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChIDBoth, (int)CPropStimulusNet.enStimulusPathway.PathwayBoth);
 				
 				((TextFormatDouble)iDP.plot1.XAxes[0].ScaleDisplay.TextFormatting).Precision = 0;
 				((TextFormatDouble)iDP.plot1.YAxes[0].ScaleDisplay.TextFormatting).Precision = 0;
@@ -112,15 +112,15 @@ namespace DataPlotCtrl
 								// per sweep rather than on each change.
 								Plots[p].plot1.BeginUpdate();
 
-								if (Pathway == CPropStimulusNet.enStimulusPathway.epPathway1)
+								if (Pathway == CPropStimulusNet.enStimulusPathway.Pathway1)
 								{
 									Plots[p].plot1.Channels[0].AddDataArray(offset, step, Data);
 								}
-								else if (Pathway == CPropStimulusNet.enStimulusPathway.epPathway2)
+								else if (Pathway == CPropStimulusNet.enStimulusPathway.Pathway2)
 								{
 									Plots[p].plot1.Channels[1].AddDataArray(offset, step, Data);
 								}
-								else if (Pathway == CPropStimulusNet.enStimulusPathway.epPathwayBoth)
+								else if (Pathway == CPropStimulusNet.enStimulusPathway.PathwayBoth)
 								{
 									Plots[p].plot1.Channels[2].AddDataArray(offset, step, Data);
 								}
@@ -145,15 +145,15 @@ namespace DataPlotCtrl
 		    CPropUserInterface uiprop = new CPropUserInterface();
             switch (Pathway)
 			{
-				case CPropStimulusNet.enStimulusPathway.epPathway1:
+				case CPropStimulusNet.enStimulusPathway.Pathway1:
 				    {
 				        return uiprop.PlotColorScheme.ElectrodeRawPathway1;
 				    }
-				case CPropStimulusNet.enStimulusPathway.epPathway2:
+				case CPropStimulusNet.enStimulusPathway.Pathway2:
 				    {
 				        return uiprop.PlotColorScheme.ElectrodeRawPathway2;
 				    }
-				case CPropStimulusNet.enStimulusPathway.epPathwayBoth:
+				case CPropStimulusNet.enStimulusPathway.PathwayBoth:
                     {
 				        return uiprop.PlotColorScheme.ElectrodeRawPathwayBoth;
 				    }

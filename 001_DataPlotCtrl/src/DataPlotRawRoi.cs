@@ -96,9 +96,9 @@ namespace DataPlotCtrl
 			ROIsCreate(ROIColors);
 			// Only single-pulse and paired-pulse paradigms show ROIs. For any other paradigm,
 			// every ROI line keeps the hidden state set at creation.
-			if (CPropStimulusNet.enStimulusParadigm.epSinglePulse == propStimulus.GetStimulusParadigm())
+			if (CPropStimulusNet.enStimulusParadigm.spSinglePulse == propStimulus.GetStimulusParadigm())
 				ROIsSinglePulse();
-			if (CPropStimulusNet.enStimulusParadigm.epPairedPulse == propStimulus.GetStimulusParadigm())
+			if (CPropStimulusNet.enStimulusParadigm.spPairedPulse == propStimulus.GetStimulusParadigm())
 				ROIsPairedPulse();
 
 			PeakMarkersCreate();
@@ -109,11 +109,11 @@ namespace DataPlotCtrl
 				ushort SliceID = iPlotPnl.SliceID;
 				// The selection rectangle is tinted only for somatic or dendritic responses. Any
 				// other response type keeps its existing fill.
-				if (propAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.epResponseSomatic)
+				if (propAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Somatic)
 				{
 					((PlotAnnotationRectangle)iPlotPnl.plot1.Annotations.Rectangle["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushSomatic;
 				}
-				else if (propAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.epResponseDendritic)
+				else if (propAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Dendritic)
 				{
 					((PlotAnnotationRectangle)iPlotPnl.plot1.Annotations.Rectangle["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushDendritic;
 				}
@@ -218,7 +218,7 @@ namespace DataPlotCtrl
 					long MC = propAnalyzer.GetManualCursor(DataType, SliceID, m_ROIs[iROI].ROIID);
 						
 					bool flag = (propAnalyzer.GetDetectionMethod(
-                    CPropAnalyzerNet.enAnDataType.epAnDataTyperesponse) == enDetectionMethod.epIndividual);
+                    CPropAnalyzerNet.enAnDataType.rawdata) == enDetectionMethod.dmIndividual);
 
 					SetupROI(iROI,T1,T2,MC, flag);
 				}
@@ -245,7 +245,7 @@ namespace DataPlotCtrl
 					long T1 = propAnalyzer.GetROIBegin(DataType, SliceID, m_ROIs[iROI].ROIID);
 					long T2 = propAnalyzer.GetROIEnd(DataType, SliceID, m_ROIs[iROI].ROIID);
 					long MC = propAnalyzer.GetManualCursor(DataType, SliceID, m_ROIs[iROI].ROIID);
-                    SetupROI(iROI, T1, T2, MC, (propAnalyzer.GetDetectionMethod(CPropAnalyzerNet.enAnDataType.epAnDataTyperesponse) == enDetectionMethod.epIndividual));
+                    SetupROI(iROI, T1, T2, MC, (propAnalyzer.GetDetectionMethod(CPropAnalyzerNet.enAnDataType.rawdata) == enDetectionMethod.dmIndividual));
 				}
 				else
 				{
@@ -406,7 +406,7 @@ namespace DataPlotCtrl
 				// T1 comes from the line that was dragged and T2 from its partner. The two are not
 				// put in order, so T1 may be greater than T2.
 				propAnalyzer.SetROI(DataType, propChannels.GetSliceID(roi.PlotID), roiID, T1, T2);
-				propAnalyzer.SetTask(CPropAnalyzerNet.enPropAnalyzerTask.epMoveROI);
+				propAnalyzer.SetTask(CPropAnalyzerNet.enPropAnalyzerTask.patRawDataCursor);
 
 				MouseUpROIEventArgs args = new MouseUpROIEventArgs();
 				args.PlotID = roi.PlotID;
@@ -458,18 +458,18 @@ namespace DataPlotCtrl
 				{
                     // Peaks are plotted only for these tasks; any other task leaves the existing
                     // markers untouched.
-                    if ((CPropTaskNet.enTask.epTaskResponseTest == Task) ||
-                        (CPropTaskNet.enTask.epTaskBaseline == Task) ||
-                        (CPropTaskNet.enTask.epTaskGateCalcStimAmp == Task) ||
-                        (CPropTaskNet.enTask.epTaskGateInductionTest == Task) ||
-                        (CPropTaskNet.enTask.epTaskGateCalcResponseCurve == Task) ||
-                        (CPropTaskNet.enTask.epTaskInduction == Task) ||
-                        (CPropTaskNet.enTask.epTaskPostInductionTest == Task) ||
-                        (CPropTaskNet.enTask.epTaskPostInductionSlope == Task) ||
-                        (CPropTaskNet.enTask.epTaskWashIn == Task))
+                    if ((CPropTaskNet.enTask.TESTMODE == Task) ||
+                        (CPropTaskNet.enTask.BASELINE == Task) ||
+                        (CPropTaskNet.enTask.DRUGPHASE == Task) ||
+                        (CPropTaskNet.enTask.WASHOUT == Task) ||
+                        (CPropTaskNet.enTask.LTP3 == Task) ||
+                        (CPropTaskNet.enTask.LTP1 == Task) ||
+                        (CPropTaskNet.enTask.LTP1 == Task) ||
+                        (CPropTaskNet.enTask.LTP2 == Task) ||
+                        (CPropTaskNet.enTask.DRUGPHASE == Task))
 					{
-                        CSliceNet Slice = AnalyzerResults.GetSlice(SliceID);
-                        CElectrodeNet elec = Slice.GetElectrode();
+                        CAnalyzerResults.CSlice Slice = AnalyzerResults.GetSlice(SliceID);
+                        CAnalyzerResults.CElectrode elec = Slice.GetElectrode();
                         CSweepNet sweep = elec.GetSweepExperiment(Task, SweepID);
 
 						if (null != sweep)
@@ -502,7 +502,7 @@ namespace DataPlotCtrl
 
 									// Only dendritic responses carry second and third peaks that
 									// are plotted.
-									if (Responses[iResponse].ResponseType == ResponseTypeNet.epResponseDendritic)
+									if (Responses[iResponse].ResponseType == ResponseTypeNet.DoubleMaximum)
 									{
 											//second peak
 										double wLat2 = ((double)Responses[iResponse].SecondPeak.Lat / 1000) + PreStimDuration + (iPulse * PairedPulseInterval);
@@ -515,7 +515,7 @@ namespace DataPlotCtrl
                                 var aData = new CPropUserInterface().m_PlotAnalyzerData;       // get plot data
 
 
-                                int OutputParameter = aData.m_SelectedParameter;
+                                int OutputParameter = (int)aData.m_SelectedParameter;
                                 CParameterResultNet Slopes = Pulses[iPulse].GetResults();
 
 							} // loop over pulses

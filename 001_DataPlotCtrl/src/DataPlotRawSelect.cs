@@ -133,9 +133,9 @@ namespace DataPlotCtrl
             if (propChannels.IsSliceSelectedForMeasurement(SliceID))
             {
                 Plot.plot1.Annotations["AnnotationSelect"].Visible = true;
-                if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.msrSoma)
+                if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Somatic)
                     ((PlotAnnotationRectangle)Plot.plot1.Annotations["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushSomatic;
-                else if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.msrDendrit)
+                else if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Dendritic)
                     ((PlotAnnotationRectangle)Plot.plot1.Annotations["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushDendritic;
             }
             else
@@ -179,7 +179,7 @@ namespace DataPlotCtrl
 
                 if (propChannels.IsSliceSelectedForMeasurement(SliceID))
                 {
-                    if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.msrSoma)
+                    if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Somatic)
                         if (Control.ModifierKeys == Keys.None)
                         {
                             SelRing.Remove(SliceID);
@@ -188,13 +188,13 @@ namespace DataPlotCtrl
                         }
                         else
                         {
-                            PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.msrDendrit);
+                            PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.Dendritic);
                             ((PlotAnnotationRectangle)Plot.plot1.Annotations["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushDendritic;
                         }
-                    else if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.msrDendrit)
+                    else if (PropAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Dendritic)
                         if (Control.ModifierKeys == Keys.None)
                         {
-                            PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.msrSoma);
+                            PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.Somatic);
                             ((PlotAnnotationRectangle)Plot.plot1.Annotations["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushSomatic;
                         }
                         else
@@ -204,18 +204,18 @@ namespace DataPlotCtrl
                             propChannels.SetSelectForMeasurement(SliceID, false);
                         }
                 }
-                else if (meaLayout.IsRecording(SliceID))
+                else if (meaLayout.IsRecording(configuration.ElectrodeNumber[SliceID - 1]))
                 {
                     Plot.plot1.Annotations["AnnotationSelect"].Visible = true;
                     SelRing.Add(SliceID);
                     if (Control.ModifierKeys == Keys.Shift)
                     {
-                        PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.msrDendrit);
+                        PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.Dendritic);
                         ((PlotAnnotationRectangle)Plot.plot1.Annotations["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushDendritic;
                     }
                     else
                     {
-                        PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.msrSoma);
+                        PropAnalyzer.SetAnalysisResponseBoth(SliceID, enResponse.Somatic);
                         ((PlotAnnotationRectangle)Plot.plot1.Annotations["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushSomatic;
                     }
 
@@ -232,7 +232,7 @@ namespace DataPlotCtrl
                             }
                         }
                         propChannels.SetSelectForMeasurement(SliceIDLastRemoved, false);
-                        PropAnalyzer.SetAnalysisResponseBoth(SliceIDLastRemoved, enResponse.msrNone);
+                        PropAnalyzer.SetAnalysisResponseBoth(SliceIDLastRemoved, enResponse.Undefined);
                     }
                 }
 

@@ -2,7 +2,8 @@
 // controls call; it is not the maker's code. Plot is a control with one X and one Y axis showing
 // Min .. Min + Span, channels that keep their points, annotations and a legend. It paints them
 // plainly with GDI+, converts between data and pixels, raises a channel's DataPointClick for a
-// click near one of its points and lets a movable line annotation be dragged along x.
+// click near one of its points, lets a movable line annotation be dragged along x and raises an
+// annotation's MouseUp when the mouse is let go over it or after dragging it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -220,13 +221,13 @@ namespace Iocomp.Instrumentation.Plot
             }
         }
 
-        /// <summary>The topmost movable annotation under the point, or null.</summary>
-        private PlotAnnotationBase MovableAt(Point p)
+        /// <summary>The topmost annotation under the point (a movable one only when movable), or null.</summary>
+        private PlotAnnotationBase MovableAt(Point p, bool movable = true)
         {
             for (int i = Annotations.Count - 1; i >= 0; i--)
             {
                 PlotAnnotationBase a = Annotations[i];
-                if (a.Visible && a.Enabled && a.UserCanMove && a.Hit(this, p))
+                if (a.Visible && a.Enabled && (a.UserCanMove || !movable) && a.Hit(this, p))
                     return a;
             }
             return null;
@@ -251,7 +252,7 @@ namespace Iocomp.Instrumentation.Plot
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            PlotAnnotationBase a = dragged;
+            PlotAnnotationBase a = dragged ?? MovableAt(e.Location, false);
             dragged = null;
             if (a != null)
                 a.OnMouseUp(e);

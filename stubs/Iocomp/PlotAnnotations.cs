@@ -1,6 +1,6 @@
 // Stand-in for the Iocomp plot control library, written for this project: the annotations of a
 // plot (text, vertical line, rectangle). Positions are in the unit types of Iocomp.Types; a movable
-// line can be dragged along x and raises MouseUp when it is let go.
+// line can be dragged along x; an annotation raises MouseUp when the mouse is let go over it.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -32,7 +32,7 @@ namespace Iocomp.Classes
         /// <summary>Lets the user drag it (lines only).</summary>
         public bool UserCanMove { get; set; }
 
-        /// <summary>Raised when the mouse is let go after dragging the annotation.</summary>
+        /// <summary>Raised when the mouse is let go over the annotation or after dragging it.</summary>
         public event MouseEventHandler MouseUp;
 
         // The data view bounds of the plot that holds the annotation, in control pixels.
@@ -107,17 +107,27 @@ namespace Iocomp.Classes
         public string XAxisName { get; set; }
         public string YAxisName { get; set; }
 
-        internal override void Draw(Graphics g, PlotControl plot)
+        private RectangleF Box(Graphics g, PlotControl plot)
         {
-            Font f = font ?? plot.Font;
-            SizeF size = g.MeasureString(text, f);
+            SizeF size = g.MeasureString(text, font ?? plot.Font);
             float left = Pos(plot, X, UnitTypeX, true);
             if (alignment == StringAlignment.Center)
                 left -= size.Width / 2;
             else if (alignment == StringAlignment.Far)
                 left -= size.Width;
+            return new RectangleF(new PointF(left, Pos(plot, Y, UnitTypeY, false)), size);
+        }
+
+        internal override bool Hit(PlotControl plot, Point p)
+        {
+            using (Graphics g = plot.CreateGraphics())
+                return Box(g, plot).Contains(p);
+        }
+
+        internal override void Draw(Graphics g, PlotControl plot)
+        {
             using (Brush b = new SolidBrush(foreColor))
-                g.DrawString(text, f, b, left, Pos(plot, Y, UnitTypeY, false));
+                g.DrawString(text, font ?? plot.Font, b, Box(g, plot).Location);
         }
     }
 
