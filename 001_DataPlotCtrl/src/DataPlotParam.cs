@@ -668,6 +668,15 @@ namespace DataPlotCtrl
             {
                 if (!double.IsNaN(dValue))
                 {
+                    if (param == enParameter.fEPSPSlope3070_p ||
+                        param == enParameter.fEPSPSlope1090_p )
+                    {
+                        // FIBER_AMP and MAX_SLOPE are divided by 1000 before plotting. For example, a
+                        // value of 250 is plotted as 0.25. No other parameter is scaled, and relative
+                        // values, being ratios, are not scaled either.
+                        dValue = dValue / 1000.0;
+                    }
+
                     dValue = PlotParamValue(CurrentTask, param, StimulusPathway,
                                 PulseIndex, PlotID, DoubleSweepIndex, SweepID, S, dValue);
                 }
@@ -686,14 +695,6 @@ namespace DataPlotCtrl
            // format expect. For example, a timestamp of 5,400,000,000 gives X = 0.0625, shown as
            // 01:30.
            double dX = (((double)S.GetTimeStamp())/ 86400000000.0);
-
-            if (param == enParameter.fEPSPSlope3070_p ||
-                param == enParameter.fEPSPSlope1090_p )
-            {
-                // FIBER_AMP and MAX_SLOPE are divided by 1000 before plotting. For example, a
-                // value of 250 is plotted as 0.25. No other parameter is scaled.
-                dValue = dValue / 1000.0;
-            }
 
             int ch = m_IO.GetIOCh(param, StimulusPathway, PulseIndex) ; 
             // AddXY returns the new point's index. That index is used below to give this one point
