@@ -87,6 +87,13 @@ namespace LTPAnalyzer.Tests
             header.SetAttribute("Guid", guid);
             header.SetAttribute("Configuration", "Slice 4x4");
             header.SetAttribute("Layout", "Grid 4x4");
+            // The tables the report copies (ReportBuilder.CopyTable), after the sections, one row each.
+            foreach (int id in new[] { 27948, 27965, 27919, 27906 })
+            {
+                XmlElement table = doc.CreateElement(XmlConvert.EncodeName(id.ToString()));
+                table.SetAttribute("Value", "");
+                doc.DocumentElement.AppendChild(table);
+            }
             doc.Save(file);
 
             WriteRaw(Path.ChangeExtension(file, ".raw"));

@@ -33,6 +33,7 @@ namespace LTP_Analyzer
         internal ToolStripMenuItem menuFileSettingsTree;
         internal ToolStripMenuItem menuFileFilterSettings;
         internal ToolStripMenuItem menuFileExit;
+        internal ToolStripMenuItem menuReport;
 
         internal ToolStrip toolStripNavigation;
         internal ToolStripComboBox comboPhase;
@@ -97,6 +98,10 @@ namespace LTP_Analyzer
                 menuFileSettingsTree, menuFileFilterSettings, new ToolStripSeparator(), menuFileExit);
             menuStrip = new MenuStrip();
             menuStrip.Items.Add(menuFile);
+            // A new builder each time: one builder fills its report once.
+            menuReport = new ToolStripMenuItem("&Report", null, new ToolStripMenuItem("&Preview", null, delegate { new ReportBuilder(Session).PreviewReport(); }),
+                new ToolStripMenuItem("&Design", null, delegate { new ReportBuilder(Session).DesignReport(); }));
+            menuStrip.Items.Add(menuReport);
 
             comboPhase = NewCombo(110);
             comboPhase.SelectedIndexChanged += comboPhase_SelectedIndexChanged;
@@ -178,7 +183,7 @@ namespace LTP_Analyzer
             tabControl.Selecting += delegate(object sender, TabControlCancelEventArgs e) { e.Cancel = Session.IsBusy(); };
             tabControl.SelectedIndexChanged += tabControl_SelectedIndexChanged;
 
-            menuFileSaveSettings.Enabled = menuFileSettingsTree.Enabled = menuFileFilterSettings.Enabled = false;
+            menuFileSaveSettings.Enabled = menuFileSettingsTree.Enabled = menuFileFilterSettings.Enabled = menuReport.Enabled = false;
             Controls.Add(tabControl);
             Controls.Add(toolStripNavigation);
             Controls.Add(menuStrip);
@@ -276,7 +281,7 @@ namespace LTP_Analyzer
             view.Invalidate();
 
             buttonSelectElectrodes.Checked = false;
-            menuFileSaveSettings.Enabled = menuFileSettingsTree.Enabled = menuFileFilterSettings.Enabled = true;
+            menuFileSaveSettings.Enabled = menuFileSettingsTree.Enabled = menuFileFilterSettings.Enabled = menuReport.Enabled = true;
             toolStripRun.Enabled = toolStripParams.Enabled = true;
             ApplyRawAxes();
             comboPhase.Items.Clear();

@@ -95,10 +95,10 @@ internal class ReportBuilder
 
         // Each phase uses its own parameter name IDs, so the argument order must match the
         // template's parameter names.
-        SetRecordingParameters(CPropTaskNet.enTask.enBaseline, 27850, 27866, 27838);
-        SetHfsParameters(CPropTaskNet.enTask.enHFS1, 27778, 27798, 27753, 27768, 27719, 27732, 27699);
-        SetRecordingParameters(CPropTaskNet.enTask.enPostHFS1, 27650, 27670, 27646);
-        SetRecordingParameters(CPropTaskNet.enTask.enDrugRecording, 27590, 27610, 27554);
+        SetRecordingParameters(CPropTaskNet.enTask.BASELINE, 27850, 27866, 27838);
+        SetHfsParameters(CPropTaskNet.enTask.HFS1, 27778, 27798, 27753, 27768, 27719, 27732, 27699);
+        SetRecordingParameters(CPropTaskNet.enTask.LTP1, 27650, 27670, 27646);
+        SetRecordingParameters(CPropTaskNet.enTask.DRUGPHASE, 27590, 27610, 27554);
 
         CPropDrugRecordingNet DrugRecording = m_Session.DrugRecording;
         // Three drug slots, indexes 0 to 2, each with a compound, a concentration and a unit.
@@ -142,15 +142,15 @@ internal class ReportBuilder
                 HideObject<TextObject>(NameId);
         }
 
-        SetHfsParameters(CPropTaskNet.enTask.enHFS2, 27153, 27109, 27128, 27079, 27094, 27043, 27016);
-        SetRecordingParameters(CPropTaskNet.enTask.enPostHFS2, 27031, 26987, 26995);
-        SetRecordingParameters(CPropTaskNet.enTask.enWashoutRecording, 26971, 26924, 26929);
+        SetHfsParameters(CPropTaskNet.enTask.HFS2, 27153, 27109, 27128, 27079, 27094, 27043, 27016);
+        SetRecordingParameters(CPropTaskNet.enTask.LTP2, 27031, 26987, 26995);
+        SetRecordingParameters(CPropTaskNet.enTask.WASHOUT, 26971, 26924, 26929);
 
         CPropWashoutRecordingNet WashoutRecording = m_Session.WashoutRecording;
         m_Report.SetParameterValue(StringTable.LookupString(26902), WashoutRecording.GetRinger());
 
-        SetHfsParameters(CPropTaskNet.enTask.enHFS3, 26863, 26851, 26870, 26821, 26836, 26785, 26758);
-        SetRecordingParameters(CPropTaskNet.enTask.enPostHFS3, 26773, 26729, 26737);
+        SetHfsParameters(CPropTaskNet.enTask.HFS3, 26863, 26851, 26870, 26821, 26836, 26785, 26758);
+        SetRecordingParameters(CPropTaskNet.enTask.LTP3, 26773, 26729, 26737);
 
         m_Report.SetParameterValue(StringTable.LookupString(26713), ReadReportComment());
 
@@ -188,13 +188,13 @@ internal class ReportBuilder
         {
             enResponse Response = m_Session.Analyzer.GetAnalyzerParams(SliceID).Response_PW1;
             // Amplitude is the default for any response type other than dendritic or somatic.
-            enParameter Param = enParameter.enAN_Amplitude;
+            enParameter Param = enParameter.PopSpException_p;
             int ParamIndex = 0;
-            if (Response == enResponse.enDendritic)
+            if (Response == enResponse.Dendritic)
             {
                 Param = m_Session.Window.GetSelectedParamDendritic(ref ParamIndex);
             }
-            else if (Response == enResponse.enSomatic)
+            else if (Response == enResponse.Somatic)
             {
                 Param = m_Session.Window.GetSelectedParamSomatic(ref ParamIndex);
             }
@@ -209,11 +209,11 @@ internal class ReportBuilder
             Table.SliceID = SliceID;
             if (m_Session.Stimulus.GetStimPathway1Selected())
             {
-                AddPathwayTraces(Table, SliceID, Param, CPropStimulusNet.enStimulusPathway.enPathway1);
+                AddPathwayTraces(Table, SliceID, Param, CPropStimulusNet.enStimulusPathway.Pathway1);
             }
             if (m_Session.Stimulus.GetStimPathway2Selected())
             {
-                AddPathwayTraces(Table, SliceID, Param, CPropStimulusNet.enStimulusPathway.enPathway2);
+                AddPathwayTraces(Table, SliceID, Param, CPropStimulusNet.enStimulusPathway.Pathway2);
             }
             ValueMap.TraceValueMap.Add(ElectrodeIndex, Table);
             ElectrodeIndex++;
@@ -305,7 +305,7 @@ internal class ReportBuilder
         Table.AddDataTrace(GetTraceValues(SliceID, Param, Pathway, 0), Pathway, 0);
         // A second trace, for pulse 1, is added only in paired-pulse mode and only for parameters
         // in the single-pulse range.
-        if (m_Session.Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.enPairedPulse
+        if (m_Session.Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse
             && (int)Param < CenParameterGlobal.NUM_AN_SINGLE_PARAMETERS_NET)
         {
             Table.AddDataTrace(GetTraceValues(SliceID, Param, Pathway, 1), Pathway, 1);
@@ -357,7 +357,7 @@ internal class ReportBuilder
     {
         // The common application data folder takes precedence over the program folder, so a
         // customised template there overrides the one shipped with the program.
-        string ReportFile = Path.Combine(Nini.Util.Paths.GetCommonApplicationDataPath(), ReportFileName);
+        string ReportFile = Path.Combine(AppPaths.CommonDataDirectory(), ReportFileName);
         if (File.Exists(ReportFile))
             return ReportFile;
 
@@ -394,22 +394,22 @@ internal class ReportBuilder
         {
             string Unit = "";
             // The unit depends on the stimulation mode. Any other mode leaves it empty.
-            if (m_Session.Stimulus.GetStimulationMode() == CPropStimulusNet.enStimulationMode.enCurrent)
+            if (m_Session.Stimulus.GetStimulationMode() == CPropStimulusNet.enStimulationMode.CurrentMode)
             {
                 Unit = StringTable.LookupString(26463);
             }
-            else if (m_Session.Stimulus.GetStimulationMode() == CPropStimulusNet.enStimulationMode.enVoltage)
+            else if (m_Session.Stimulus.GetStimulationMode() == CPropStimulusNet.enStimulationMode.VoltageMode)
             {
                 Unit = StringTable.LookupString(26459);
             }
 
             if (m_Session.Stimulus.GetStimPathway1Selected())
             {
-                AddIoCurveRow(SliceID, CPropStimulusNet.enStimulusPathway.enPathway1, Unit);
+                AddIoCurveRow(SliceID, CPropStimulusNet.enStimulusPathway.Pathway1, Unit);
             }
             if (m_Session.Stimulus.GetStimPathway2Selected())
             {
-                AddIoCurveRow(SliceID, CPropStimulusNet.enStimulusPathway.enPathway2, Unit);
+                AddIoCurveRow(SliceID, CPropStimulusNet.enStimulusPathway.Pathway2, Unit);
             }
         }
     }
