@@ -32,7 +32,7 @@ class ExperimentRecorder
         CExperimentParameterNet ep = new CExperimentParameterNet();
         ep.PreStimulusTime = DataAcqDriver.GetPreStimulusDuration();
         ep.InterStimulusTime = Stimulus.GetPairedPulseISI();
-        ep.SampleRate = 1000000 / DataAcqDriver.GetTimeStepInMuSec();
+        ep.SampleRate = DataAcqDriver.GetSamplingFrequency();
         ep.Response = (CExperimentParameterNet.enResponse)(int)Analyzer.GetAnalysisResponse(slice, pwIndex);
         ep.StimulusType = (CExperimentParameterNet.enStimulusParadigm)(int)Stimulus.GetStimulusParadigm();
 
