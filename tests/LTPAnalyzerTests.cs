@@ -293,10 +293,20 @@ namespace LTPAnalyzer.Tests
             Assert.Equal(2 * SampleExperiment.Sweeps, Points(Somatic, enParameter.PopSpException_p).Length);
             Assert.Equal(new object[] { Task.LTP1, SampleExperiment.Sweeps }, new[] { m_Form.comboPhase.SelectedItem, m_Form.comboSweep.SelectedItem });
 
+            // A second run, and a stopped one, leave the ROI plot on the named sweep, detected, with its markers.
+            int last = 2 * SampleExperiment.Sweeps - 2;
+            Action namedSweepShown = () => Assert.Equal((double)Pulse(Dendritic, Task.LTP1, last).GetResponses()[0].FirstPeak.Amp,
+                Panel(m_Form.RoiPlot, Dendritic).plot1.Channels["PeakMarkerChannel1"].GetY(0));
+            m_Form.buttonRun.PerformClick();
+            namedSweepShown();
+
             m_Form.Session.SweepCompleted += delegate { m_Form.buttonStop.PerformClick(); };
             m_Form.buttonRun.PerformClick();
             Assert.Equal(1, m_Form.progressBar.Value);
-            Assert.False(m_Form.Session.AnalyzerResults.GetSlice(Dendritic).GetElectrode().m_Sweeps.ContainsKey(Task.LTP1));
+            // The stopped run detected no LTP1 sweep; only the named one (both pathways) is detected after it.
+            List<CSweepNet> ltp1 = m_Form.Session.AnalyzerResults.GetSlice(Dendritic).GetElectrode().m_Sweeps[Task.LTP1];
+            Assert.Equal(new[] { last, last + 1 }, Enumerable.Range(0, ltp1.Count).Where(i => ltp1[i] != null));
+            namedSweepShown();
         }
 
         [Fact]
@@ -331,6 +341,10 @@ namespace LTPAnalyzer.Tests
             Assert.Equal("EPSP Slope 10/90 (0)", dendritic.Channels.First(c => c.Visible).Name);
             Assert.Equal("0 - 10 ms", m_Form.comboYAxisSomatic.Text);
             Assert.Equal(new[] { 0.0, 10 }, new[] { somatic.YAxes[0].Min, somatic.YAxes[0].Span });
+            // Every latency point (ms) lies inside its preset's range.
+            Action<Plot> insidePreset = plot => Assert.All(plot.Channels.Where(c => c.Visible).SelectMany(c => Enumerable.Range(0, c.Count).Select(c.GetY)),
+                y => Assert.InRange(y, plot.YAxes[0].Min, plot.YAxes[0].Min + plot.YAxes[0].Span));
+            insidePreset(somatic);
             m_Form.comboYAxisDendritic.SelectedIndex = 8;
             Assert.Equal(new[] { -2.0, 4 }, new[] { dendritic.YAxes[0].Min, dendritic.YAxes[0].Span });
             int index = 0;
@@ -341,6 +355,9 @@ namespace LTPAnalyzer.Tests
             Func<string, double, int> pixel = (axis, v) => (int)(float)typeof(Plot).GetMethod(axis, Any).Invoke(somatic, new object[] { v });
             Raise(somatic, "OnMouseClick", pixel("XPixel", channel.GetX(2)), pixel("YPixel", channel.GetY(2)));
             Assert.Equal(new object[] { Task.BASELINE, 3 }, new[] { m_Form.comboPhase.SelectedItem, m_Form.comboSweep.SelectedItem });
+            m_Form.comboParamDendritic.SelectedIndex = (int)enParameter.fEPSPLatency_p;
+            Assert.Equal("0 - 10 ms", m_Form.comboYAxisDendritic.Text);
+            insidePreset(dendritic);
         }
 
         [Fact]

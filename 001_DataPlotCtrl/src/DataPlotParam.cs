@@ -669,11 +669,14 @@ namespace DataPlotCtrl
                 if (!double.IsNaN(dValue))
                 {
                     if (param == enParameter.fEPSPSlope3070_p ||
-                        param == enParameter.fEPSPSlope1090_p )
+                        param == enParameter.fEPSPSlope1090_p ||
+                        param == enParameter.PopSpLatency_p ||
+                        param == enParameter.fEPSPLatency_p )
                     {
-                        // FIBER_AMP and MAX_SLOPE are divided by 1000 before plotting. For example, a
-                        // value of 250 is plotted as 0.25. No other parameter is scaled, and relative
-                        // values, being ratios, are not scaled either.
+                        // The two slopes (µV/ms) and the two latencies (µs) are divided by 1000 before
+                        // plotting, giving V/s and ms. For example, a value of 250 is plotted as 0.25.
+                        // No other parameter is scaled, and relative values, being ratios, are not
+                        // scaled either.
                         dValue = dValue / 1000.0;
                     }
 

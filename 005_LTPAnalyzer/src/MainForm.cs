@@ -254,10 +254,14 @@ namespace LTP_Analyzer
             comboParamDendritic.SelectedIndex = index;
         }
 
+        /// <summary>Names the very last sweep in Phase / Sweep and shows it (once, also when they named it already).</summary>
         public void SetNavigationToVeryLastSweep()
         {
+            int phase = comboPhase.SelectedIndex, sweep = comboSweep.SelectedIndex;
             comboPhase.SelectedIndex = comboPhase.Items.Count - 1;
             comboSweep.SelectedIndex = comboSweep.Items.Count - 1;
+            if (phase == comboPhase.SelectedIndex && sweep == comboSweep.SelectedIndex)
+                ShowSweep();
         }
 
         /// <summary>
