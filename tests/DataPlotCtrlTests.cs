@@ -204,6 +204,12 @@ namespace LTPAnalyzer.Tests
             Assert.Equal(new Rectangle(0, 100, 100, 100), zoomed.Bounds);
             Assert.All(panels, p => Assert.True(p.Visible));
             Assert.Equal(new[] { "True 4 1", "False 4 1" }, zooms.Select(z => z.Zoomed + " " + z.ZoomedPlotID + " " + z.ZoomedPlotIndex));
+
+            // One slice's Y range goes to its own plot (plot ID 4, the second panel) alone.
+            raw.SetYAxisScale(2, -100, 300);
+            Assert.Equal(new[] { 2 }, panels.Where(p => p.plot1.YAxes[0].Min == -100 && p.plot1.YAxes[0].Span == 400).Select(p => (int)p.SliceID));
+            // A grid resized before its plots exist lays out nothing.
+            new DataPlotRawSelect { MeaLayout = m_Layout, Rows = 4, Cols = 4 }.Size = new Size(50, 50);
         }
 
         [Fact]
@@ -287,6 +293,12 @@ namespace LTPAnalyzer.Tests
             Assert.Equal(10000, analyzer.GetROIBegin(CPropAnalyzerNet.enAnDataType.rawdata, 2, 0));
             Assert.Equal(CPropAnalyzerNet.enPropAnalyzerTask.patRawDataCursor, analyzer.GetTask());
             Assert.Equal(new[] { 1L, 0, begin, 100000 }, ups.Select(e => new long[] { e.PlotID, e.RoiID, e.T1, e.T2 }).Single());
+            // Dragging the ROI's second line moves its end; its begin stays.
+            Raise(plot, "OnMouseDown", left + width - 2, y);
+            Raise(plot, "OnMouseMove", left + width * 4 / 5, y);
+            Raise(plot, "OnMouseUp", left + width * 4 / 5, y);
+            Assert.Equal(begin, analyzer.GetROIBegin(CPropAnalyzerNet.enAnDataType.rawdata, 6, 0));
+            Assert.InRange(analyzer.GetROIEnd(CPropAnalyzerNet.enAnDataType.rawdata, 6, 0), 79500, 80000);
 
             CAnalyzerResults results = new CAnalyzerResults(channels.CreateSliceElectrodesMap());
             PlotChannelBase peaks = plot.Channels["PeakMarkerChannel1"];

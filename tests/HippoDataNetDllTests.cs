@@ -99,6 +99,11 @@ namespace LTPAnalyzer.Tests
 
             reader.CloseRawDataFiles();
             Assert.Equal(0, reader.ReadSweep(2, CPropTaskNet.enTask.LTP1, 0, false, out data, out ts, out id));
+
+            // Dispose lets the raw data file go.
+            reader.OpenRawDataFiles();
+            reader.Dispose();
+            using (File.Open(Path.Combine(m_Dir, "exp.raw"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -372,6 +373,25 @@ namespace LTPAnalyzer.Tests
             });
             Assert.Equal(new[] { 16, 2 }, new[] { m_Form.Session.Filter.GetInterval(), m_Form.Session.Filter.GetOrder() });
             Assert.InRange(Roughness(Dendritic), 0, before / 2);
+
+            // With ClipAtEdge the samples without a full window keep their raw values; the rest are smoothed.
+            string ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CommonData", "Results.ini");
+            string text = File.ReadAllText(ini);
+            File.WriteAllText(ini, text.Replace("ClipAtEdge = false", "ClipAtEdge = true"));
+            SmoothingFilter filter;
+            try { filter = new SmoothingFilter(); }
+            finally { File.WriteAllText(ini, text); }
+            filter.Configure(4, 2);
+            CPropChannelsNet channels = new CPropChannelsNet();
+            channels.SetSelect(Dendritic, true);
+            ChannelAcquisition frame = new ChannelAcquisition();
+            frame.ConfigureAcquisition(channels, new CPropDataAcqDriverNet());
+            int[] raw = Enumerable.Range(0, 1000).Select(i => i % 2 == 0 ? 100 : -100).ToArray();
+            frame.StoreSweepData(Dendritic, raw, raw.Length, 0, 0, false);
+            filter.SmoothSlice(Dendritic, frame);
+            int[] smoothed = frame.GetSliceBaseline(Dendritic);
+            Assert.Equal(raw.Take(4).Concat(raw.Skip(996)), smoothed.Take(4).Concat(smoothed.Skip(996)));
+            Assert.All(smoothed.Skip(4).Take(992), v => Assert.InRange(v, -50, 50));
         }
 
         [Fact]
@@ -409,6 +429,33 @@ namespace LTPAnalyzer.Tests
                 Assert.Equal(new[] { 12000, 28000 }, new[] { analyzer.GetROIBegin(CPropAnalyzerNet.enAnDataType.rawdata, Dendritic, 0), analyzer.GetROIEnd(CPropAnalyzerNet.enAnDataType.rawdata, Dendritic, 0) });
                 Assert.Equal(2, form.comboParamSomatic.SelectedIndex);
             }
+
+            // A threshold saved under a comma decimal separator reads back under a point.
+            m_Form.Session.Analyzer.SetNoiseThresholdBoth(Dendritic, 2.5);
+            CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { m_Form.menuFileSaveSettings.PerformClick(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            using (MainForm form = new MainForm())
+            {
+                form.Show();
+                Assert.True(form.OpenFile(m_File));
+                Assert.Equal(2.5, form.Session.Analyzer.GetNoiseThresholdBoth(Dendritic));
+            }
+
+            // Electrodes measured without an ROI: each entry holds only its id, and the file still reads back.
+            string file = Path.Combine(m_Dir, "noRois.xml");
+            CPropChannelsNet channels = new CPropChannelsNet();
+            channels.SetSelectForMeasurement(Dendritic, true);
+            AnalyzerConfigFile config = new AnalyzerConfigFile { PropChannels = channels, PropAnalyzer = new CPropAnalyzerNet(channels, null, true, enDetectionMethod.dmAutomatic) };
+            CPropUIConfigOffline ui = new CPropUIConfigOffline();
+            ui.ParamSelectSomatic.ParamSelectIndex = 2;
+            config.ChannelSettings.SetUiConfig(ui);
+            config.SaveConfig(file);
+            AnalyzerConfigFile loaded = new AnalyzerConfigFile();
+            Assert.True(loaded.LoadConfig(file));
+            Assert.Equal(2, loaded.ChannelSettings.UiConfig.ParamSelectSomatic.ParamSelectIndex);
+            Assert.Empty(loaded.ChannelSettings.ParamSets);
         }
 
         [Fact]

@@ -232,6 +232,27 @@ namespace LTPAnalyzer.Tests
         }
 
         [Fact]
+        public void ArchiveAndWrappersDisposedTwiceReleaseOnce()
+        {
+            string file = Path.Combine(m_Dir, "twice.xml");
+            CXMLArchiveNet archive = new CXMLArchiveNet(file, enArchiveMode.enModeWrite);
+            IDisposable[] wrappers = { new CXmlFileHeaderNet(), new CPropIOCurveResultsNet(), new PerfusionDeviceInfoNet(), archive };
+            ((CXmlFileHeaderNet)wrappers[0]).Save(archive);
+            foreach (IDisposable wrapper in wrappers)
+            {
+                wrapper.Dispose();
+                wrapper.Dispose();
+            }
+            using (CXMLArchiveNet read = new CXMLArchiveNet(file, enArchiveMode.enModeRead))
+            using (CXmlFileHeaderNet header = new CXmlFileHeaderNet())
+            {
+                read.SkipHeader();
+                Assert.Equal(0, header.Load(read));
+                Assert.Equal(4, header.GetFileVersion());
+            }
+        }
+
+        [Fact]
         public void DrugUnitsExistFromFileVersion4()
         {
             string file = WriteExperiment();

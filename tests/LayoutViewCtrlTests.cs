@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using HippoDataNetDll;
 using LayoutViewCtrl;
 using LTPPropNetDll;
@@ -42,16 +43,21 @@ namespace LTPAnalyzer.Tests
             }
             try
             {
-                LayoutView view = new LayoutView { Size = new Size(200, 200) };
+                // The square layout takes the left 200 x 200 pixels, and the photo only them.
+                LayoutView view = new LayoutView { Size = new Size(300, 200) };
                 view.SetColor(Color.Gray, Color.Red, Color.Blue);
                 view.SetLayout(layout);
                 view.SetStimSelection(new CPropChannelsNet.enSelStates[layout.Length]);
                 view.SetImage(photo, meaLayout.GetMeaLayoutIndex(11), meaLayout.GetMeaLayoutIndex(44), 60, 60, 340, 340);
-                Assert.True(CountPixels(view, Color.Olive) > 200 * 200 / 2);
+                Assert.InRange(CountPixels(view, Color.Olive), 200 * 200 / 2, 200 * 200);
                 Assert.Equal(0, CountPixels(view, Color.Gray));
 
                 view.RemoveImage();
                 Assert.Equal(0, CountPixels(view, Color.Olive));
+                Assert.True(CountPixels(view, Color.Gray) > 0);
+
+                // A single row of electrodes is drawn too.
+                view.SetLayout(layout.Where(l => l.y == layout[0].y).ToArray());
                 Assert.True(CountPixels(view, Color.Gray) > 0);
             }
             finally

@@ -104,6 +104,14 @@ namespace LTPAnalyzer.Tests
             // Design fills a new report of its own.
             m_Form.menuReport.DropDownItems[1].PerformClick();
             Assert.Equal(report["Data"].Select(d => d.Key), Window("Report design")["Data"].Select(d => d.Key));
+
+            // One builder fills its report again.
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Text.StartsWith("Report")).ToList())
+                form.Dispose();
+            ReportBuilder builder = new ReportBuilder(m_Form.Session);
+            builder.PreviewReport();
+            builder.DesignReport();
+            Assert.Equal(report["Data"].Select(d => d.Key), Window("Report design")["Data"].Select(d => d.Key));
         }
     }
 }

@@ -130,6 +130,21 @@ public class SweepAnalyzerNetDllTests
     }
 
     [Fact]
+    public void WrappersDisposedTwiceReleaseTheirBlockOnce()
+    {
+        CSweepNet sweep = Analyze(Sweep(120, 1000, 160, 800, 260, 1000, 370, 1000, 410, 600, 510, 1000), true, Resp.Dendritic);
+        CPulseNet pulse = sweep.GetPulse(0);
+        IDisposable[] wrappers = { pulse.GetfEPSP(), pulse.GetMaxPopSpike(), sweep.GetPpRatioEPSP(), sweep.GetPpRatioPS(), pulse, sweep,
+            new CHippoPulseAnalyzerNet(), new CHippoSweepAnalyzerNet() };
+        foreach (IDisposable wrapper in wrappers)
+        {
+            wrapper.Dispose();
+            wrapper.Dispose();
+        }
+        Assert.Equal(200, Analyze(Sweep(120, 1000, 160, 800, 260, 1000), false, Resp.Dendritic).GetPulse(0).GetfEPSP().Amplitude, 6);
+    }
+
+    [Fact]
     public void IndividualDetectionTakesTheManualCursor()
     {
         CfEPSPNet f = Analyze(Sweep(120, 1000, 160, 800, 260, 1000), false, Resp.Dendritic, 1, 14000).GetPulse(0).GetfEPSP();

@@ -130,7 +130,11 @@ namespace DataPlotCtrl
 
             this.Controls.Clear();
             if (Plots != null)
+            {
+                foreach (DataPlotPanel p in Plots)
+                    p.Dispose();
                 Plots.Clear();
+            }
             Plots = new List<DataPlotPanel>();
 
             // Slice IDs are 1-based, which is why ElectrodeNumber is indexed with SliceID - 1
@@ -248,7 +252,7 @@ namespace DataPlotCtrl
                     }
                 }
             }
-            else if (meaLayout != null)
+            else if (meaLayout != null && Plots != null)
             {
                 // Example: a width of 325 with Cols = 8 gives cells 40.625 wide. Plot ID 10 then
                 // goes to row 1, col 2, with Left = (int)(81.25 + 0.5) = 81 and Width = 41.
@@ -327,8 +331,7 @@ namespace DataPlotCtrl
         }
 
         /// <summary>
-        /// The plot ID returned for the slice is used directly as the position in Plots, and only
-        /// that one plot's range is changed.
+        /// Only the plot whose ID is the slice's plot ID (its grid position) has its range changed.
         /// </summary>
         public virtual void SetYAxisScale(UInt16 SliceID, double Min, double Max)
         {
@@ -339,8 +342,14 @@ namespace DataPlotCtrl
             }
             int PlotID = PropChannels.GetPlotID(SliceID);
 
-            Plots[PlotID].plot1.YAxes[0].Min = Min;
-            Plots[PlotID].plot1.YAxes[0].Span = Max - Min;
+            foreach (DataPlotPanel dataplot in Plots)
+            {
+                if (dataplot.ID == PlotID)
+                {
+                    dataplot.plot1.YAxes[0].Min = Min;
+                    dataplot.plot1.YAxes[0].Span = Max - Min;
+                }
+            }
         }
         protected void Plot_DoubleClick(object sender, DataPlotPanel.ClickEventArgs e)
         {

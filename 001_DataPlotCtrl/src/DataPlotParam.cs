@@ -260,10 +260,10 @@ namespace DataPlotCtrl
                 paramName.FixedSize = true;
                 paramName.Font = new Font("Microsoft Sans Serif", 10F);
                 paramName.UnitTypeX = PlotUnitType.Percent;
-                paramName.UnitTypeY = PlotUnitType.Axis;
+                paramName.UnitTypeY = PlotUnitType.Pixel;
                 paramName.X = 0.5;
                 // The parameter name is placed 5 pixels below the top of the channel-name
-                // annotation's data view, in axis units.
+                // annotation's data view, in pixels.
                 paramName.Y =
                       (double)Plots[i].plot1.Annotations.Text["AnnotationChannelName"].GetDataViewYPixelsMin() + 5;
                 paramName.Name = ParameterNameAnnotation;

@@ -400,11 +400,11 @@ namespace DataPlotCtrl
 					
 				// Annotation X is stored in units of value/1000, so X = 12.5 becomes T1 = 12500.
 				// The int cast truncates any fractional part.
-				int T1 = (int)(Plots[roi.PlotID].plot1.Annotations[roi.ROILineID].X * 1000);
-				int T2 = (int)(Plots[roi.PlotID].plot1.Annotations[otherRoiLineID].X * 1000);
+				int T1 = (int)(Plots[roi.PlotID].plot1.Annotations[Math.Min(roi.ROILineID, otherRoiLineID)].X * 1000);
+				int T2 = (int)(Plots[roi.PlotID].plot1.Annotations[Math.Max(roi.ROILineID, otherRoiLineID)].X * 1000);
 
-				// T1 comes from the line that was dragged and T2 from its partner. The two are not
-				// put in order, so T1 may be greater than T2.
+				// T1 comes from the ROI's first line and T2 from its second (added right after it,
+				// so with the higher ID), whichever of the two was dragged.
 				propAnalyzer.SetROI(DataType, propChannels.GetSliceID(roi.PlotID), roiID, T1, T2);
 				propAnalyzer.SetTask(CPropAnalyzerNet.enPropAnalyzerTask.patRawDataCursor);
 
@@ -447,9 +447,9 @@ namespace DataPlotCtrl
 
 		public void PlotDetectedPeaks(CPropTaskNet.enTask Task, CPropStimulusNet.enStimulusPathway Pathway, ushort SliceID, CAnalyzerResults AnalyzerResults, int SweepID)
 		{
-			// Integer division truncates the pre-stimulus duration to whole units before it is
-			// added to the peak latencies.
-			long PreStimDuration = this.PropDataAcqDriver.GetPreStimulusDuration() / 1000;
+			// The pre-stimulus duration and the paired-pulse interval are converted from µs to ms
+			// before they are added to the peak latencies.
+			double PreStimDuration = this.PropDataAcqDriver.GetPreStimulusDuration() / 1000.0;
 			
 			int wPlotID = propChannels.GetPlotID(SliceID);
 			for (int p = 0; p < Plots.Count; p++)
@@ -488,7 +488,7 @@ namespace DataPlotCtrl
 						    PlotChannelBase chPlotSlopes = Plots[p].plot1.Channels[SlopeMarkerChannelNames[(int) Pathway]];
 						    chPlotSlopes.Clear();
 
-							int PairedPulseInterval = this.PropStimulus.GetPairedPulseISI() / 1000;
+							double PairedPulseInterval = this.PropStimulus.GetPairedPulseISI() / 1000.0;
 
 							for (int iPulse = 0; iPulse < Pulses.Length; iPulse++)
 							{

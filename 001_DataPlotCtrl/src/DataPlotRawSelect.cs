@@ -146,7 +146,7 @@ namespace DataPlotCtrl
         {
             if (!zoomed)
             {
-                if (meaLayout != null)
+                if (meaLayout != null && Plots != null)
                 {
                     foreach (DataPlotPanel Plot in Plots)
                         Plot.RepositionAnnotationSelect();

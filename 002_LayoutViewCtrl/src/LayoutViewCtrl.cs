@@ -71,12 +71,13 @@ namespace LayoutViewCtrl
         {
             if(BkImage != null){
                 // Only the part of the photo matching the layout bounds is stretched over the
-                // whole client area, so the photo lines up with the drawn electrodes.
+                // area the electrodes are drawn in, so the photo lines up with them.
                 Rectangle srcRect = new Rectangle((int)XMinImage, (int)YMinImage,(int)(XMaxImage - XMinImage),(int)(YMaxImage - YMinImage));
-                e.Graphics.DrawImage(BkImage, ClientRectangle, srcRect, GraphicsUnit.Pixel);
+                e.Graphics.DrawImage(BkImage, new Rectangle(0, 0, (int)XImageSize, (int)YImageSize), srcRect, GraphicsUnit.Pixel);
             }
 
-            e.Graphics.DrawRectangle(new Pen(Color.AliceBlue), 0, 0, Width - 1, Height - 1);
+            using (Pen framePen = new Pen(Color.AliceBlue))
+                e.Graphics.DrawRectangle(framePen, 0, 0, Width - 1, Height - 1);
 
             e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
@@ -97,23 +98,14 @@ namespace LayoutViewCtrl
                             2 * (int)HalfElecSize,
                             2 * (int)HalfElecSize
                         );
-                    switch (DrawStyle)
-                    {
-                        case EnDrawStyle.Rectangle:
-                            e.Graphics.DrawRectangle(System.Drawing.Pens.Black, rec);
-                            break;
-                        case EnDrawStyle.Circle:
-                            e.Graphics.DrawEllipse(System.Drawing.Pens.Black, rec);
-                            break;
-                    }
-
                     // An electrode with neither recording nor stimulation gets no name. It is
                     // filled with the background colour only when there is no photo, so the photo
                     // stays visible.
                     if (CurrentLayout[n].Rec == 0 && CurrentLayout[n].Stim == 0)
                     {
                         if (BkImage == null)
-                            e.Graphics.FillRectangle(new SolidBrush(BkgColor), rec);
+                            using (SolidBrush bkgBrush = new SolidBrush(BkgColor))
+                                e.Graphics.FillRectangle(bkgBrush, rec);
                     }
                     else
                     {
@@ -123,18 +115,32 @@ namespace LayoutViewCtrl
                         stringFormat.LineAlignment = StringAlignment.Center;
 
                         e.Graphics.DrawString(CurrentLayout[n].Name, font, System.Drawing.Brushes.Black, rec, stringFormat);
+                        stringFormat.Dispose();
 
                         // An 8 by 8 square in the top-left corner marks the stimulation group.
                         if (SelStates[n] == CPropChannelsNet.enSelStates.SSSelectedLeft)
                         {
-                            e.Graphics.FillRectangle(new SolidBrush(SelColor1), rec.Left, rec.Top, 8, 8);
+                            using (SolidBrush selBrush = new SolidBrush(SelColor1))
+                                e.Graphics.FillRectangle(selBrush, rec.Left, rec.Top, 8, 8);
                         }
                         else if (SelStates[n] == CPropChannelsNet.enSelStates.SSSelectedRight)
                         {
-                            e.Graphics.FillRectangle(new SolidBrush(SelColor2), rec.Left, rec.Top, 8, 8);
+                            using (SolidBrush selBrush = new SolidBrush(SelColor2))
+                                e.Graphics.FillRectangle(selBrush, rec.Left, rec.Top, 8, 8);
                         }
                     }
+
+                    switch (DrawStyle)
+                    {
+                        case EnDrawStyle.Rectangle:
+                            e.Graphics.DrawRectangle(System.Drawing.Pens.Black, rec);
+                            break;
+                        case EnDrawStyle.Circle:
+                            e.Graphics.DrawEllipse(System.Drawing.Pens.Black, rec);
+                            break;
+                    }
                 }
+                font.Dispose();
             }
 
             //	Call base class member
@@ -169,6 +175,8 @@ namespace LayoutViewCtrl
 
         public void SetImage(String ImageName, int IDEl1, int IDEl2, int posEl1X, int posEl1Y, int posEL2X, int posEl2Y)
         {
+            if (BkImage != null)
+                BkImage.Dispose();
             BkImage = new Bitmap(ImageName);
 
             // dx and dy are the layout distance between the two reference electrodes, and n and m
@@ -193,6 +201,8 @@ namespace LayoutViewCtrl
         public void RemoveImage()
         {
             // The photo disappears at the next repaint.
+            if (BkImage != null)
+                BkImage.Dispose();
             BkImage = null;
         }
 
@@ -216,7 +226,7 @@ namespace LayoutViewCtrl
             List<int> diffX = new List<int>();
 
             // Gaps between neighbouring columns. After sorting, diffX[0] is the smallest. A single
-            // column leaves the list empty, and diffX[0] then throws in rectangle mode.
+            // column leaves the list empty, and only the row gaps then count in rectangle mode.
             for (int n = 1; n < posX.Count; n++)
                 diffX.Add(posX[n] - posX[n - 1]);
 
@@ -254,7 +264,7 @@ namespace LayoutViewCtrl
                     // A square uses the larger of the smallest column or row gap and the nearest
                     // distance divided by √2. On a grid spaced 10 apart: max(10, 7.07) = 10. A
                     // circle keeps the nearest distance as its diameter.
-                    minDif = Math.Max(Math.Min(diffX[0], diffY[0]), minDif / Math.Sqrt(2.0));
+                    minDif = Math.Max(Math.Min(diffX.Count > 0 ? diffX[0] : int.MaxValue, diffY.Count > 0 ? diffY[0] : int.MaxValue), minDif / Math.Sqrt(2.0));
                     break;
                 case EnDrawStyle.Circle:
                     break;

@@ -14,11 +14,21 @@ public class ExcDataReaderNet : ApplicationException
 }
 
 /// <summary>
-/// Has no Dispose, so the native reader and its memory are never released by this class.
+/// Dispose closes the raw data file and releases the native reader and its memory.
 /// </summary>
-public unsafe partial class CHippoDataReaderNet
+public unsafe partial class CHippoDataReaderNet : IDisposable
 {
     CHippoDataReader* m_pDataReader;
+
+    public void Dispose()
+    {
+        if (m_pDataReader != null)
+        {
+            m_pDataReader->Destruct();
+            Marshal.FreeHGlobal((IntPtr)m_pDataReader);
+            m_pDataReader = null;
+        }
+    }
 
 	public CHippoDataReaderNet()
     {

@@ -386,6 +386,12 @@ namespace HippoDataNetDll
                 return p;
         }
 
+        public void Destruct()
+        {
+            CloseRawDataFiles();
+            NativeTable.Remove(m_hHandle);
+        }
+
         public void SetFilename(string fileName)
         {
             File.FileName = fileName;

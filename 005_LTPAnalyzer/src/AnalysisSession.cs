@@ -179,7 +179,10 @@ class AnalysisSession
         }
 
         if (null != m_DataReaderNet)
+        {
             m_DataReaderNet.CloseRawDataFiles();
+            m_DataReaderNet.Dispose();
+        }
         m_DataReaderNet = new CHippoDataReaderNet();
         m_DataReaderNet.SetFilename(filename);
 
@@ -352,6 +355,7 @@ class AnalysisSession
         // The drug section is the only one whose Load takes the file version, because its layout
         // changes with the version.
         DrugRecording.Load(lHeader.GetFileVersion(), lArchive);
+        lHeader.Dispose();
         m_PropRecordings.Add(CPropTaskNet.enTask.DRUGPHASE, m_DrugRecording);
 
         m_PropLTPRecordings = new CPropLTPRecordingNet[3];
@@ -1415,25 +1419,25 @@ class AnalysisSession
         {
             vlocConfig.SaveConfig(vlocFileNameUIConfig);
         }
-        catch (System.UnauthorizedAccessException)
+        catch (System.UnauthorizedAccessException e)
         {
-
+            MessageBox.Show(e.Message);
         }
-        catch (System.IO.DirectoryNotFoundException)
+        catch (System.IO.DirectoryNotFoundException e)
         {
-
+            MessageBox.Show(e.Message);
         }
-        catch (System.IO.IOException)
+        catch (System.IO.IOException e)
         {
-
+            MessageBox.Show(e.Message);
         }
-        catch (System.Security.SecurityException)
+        catch (System.Security.SecurityException e)
         {
-
+            MessageBox.Show(e.Message);
         }
-        catch (Exception)
+        catch (Exception e)
         {
-
+            MessageBox.Show(e.Message);
         }
     }
 

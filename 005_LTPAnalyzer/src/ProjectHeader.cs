@@ -51,8 +51,7 @@ internal class ProjectHeader
       // number of properties included like: HIS filename, HFS filename, ... 
       writer.WriteElementString(m_xmlCountOfMetaData, dftOfflineProperties.ToString());
 
-      // Creator is stored under the HIS tag, but ReadHeader has no branch for that tag, so Creator
-      // is not restored.
+      // Creator is stored under the HIS tag and read back from it.
       writer.WriteElementString(m_xmlHISFileName, Creator);
 
       // Owner is kept under the MCD tag and read back from it.
@@ -106,6 +105,10 @@ internal class ProjectHeader
         {
           string s = reader.ReadString();
           PropertyCount = Int32.Parse(s);
+        }
+        if (reader.Name == m_xmlHISFileName)
+        {
+          Creator = reader.ReadString();
         }
         if (reader.Name == m_xmlMCDFileName)
         {

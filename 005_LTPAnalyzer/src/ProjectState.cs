@@ -150,6 +150,9 @@ internal class ProjectState
             PulseWidthParams analyzerParams = new PulseWidthParams();
 
             analyzerParams.Load(reader);
+            // An entry holding only the id leaves the reader on its end tag, with nothing to add.
+            if (reader.Name == m_xmlPropSessionChannelProps)
+              continue;
             // A repeated channel id in the file makes Add throw ArgumentException.
             ParamSets.Add(idChannel, analyzerParams);
 
@@ -175,6 +178,8 @@ internal class ProjectState
             RawDataRoiOffline channelRawRoi = new RawDataRoiOffline();
 
             channelRawRoi.Load(reader);
+            if (reader.Name == m_xmlPropSessionChannelProps)
+              continue;
             // Duplicate channel ids throw here as well.
             RawDataRois.Add(idChannel, channelRawRoi);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using System.Xml;				// read and write session XML files
 
@@ -20,15 +21,14 @@ internal class PulseWidthParams
   {
     writer.WriteStartElement(m_tag);
     {
-      // The number is formatted with the current culture, and double.Parse in Load uses the
-      // current culture too, so a file saved under one decimal separator may misread under
-      // another.
-      writer.WriteElementString("NoiseThresholdPW1", NoiseThresholdPw1.ToString());
+      // The number is formatted in the invariant culture, as double.Parse in Load reads it, so a
+      // file reads back the same under any decimal separator.
+      writer.WriteElementString("NoiseThresholdPW1", NoiseThresholdPw1.ToString(CultureInfo.InvariantCulture));
       writer.WriteElementString("AverageIntervalPW1", AverageIntervalPw1.ToString());
       // Responses are stored by enum name and parsed back by name.
       writer.WriteElementString("ResponsePW1", ResponsePw1.ToString());
 
-      writer.WriteElementString("NoiseThresholdPW2", NoiseThresholdPw2.ToString());
+      writer.WriteElementString("NoiseThresholdPW2", NoiseThresholdPw2.ToString(CultureInfo.InvariantCulture));
       writer.WriteElementString("AverageIntervalPW2", AverageIntervalPw2.ToString());
       writer.WriteElementString("ResponsePW2", ResponsePw2.ToString());
 
@@ -40,6 +40,10 @@ internal class PulseWidthParams
   {
     reader.Read();
     reader.MoveToContent();
+
+    // An entry saved from an empty dictionary holds only its channel id: nothing to load.
+    if (reader.NodeType == XmlNodeType.EndElement)
+      return;
 
     if (m_tag != reader.Name)
       throw new System.FieldAccessException("should not be here - no elments like <tigger/> defined!");
@@ -56,7 +60,7 @@ internal class PulseWidthParams
 
         if (reader.Name == "NoiseThresholdPW1")
         {
-          NoiseThresholdPw1 = double.Parse(reader.ReadString());
+          NoiseThresholdPw1 = double.Parse(reader.ReadString(), CultureInfo.InvariantCulture);
         }
         if (reader.Name == "AverageIntervalPW1")
         {
@@ -69,7 +73,7 @@ internal class PulseWidthParams
 
         if (reader.Name == "NoiseThresholdPW2")
         {
-          NoiseThresholdPw2 = double.Parse(reader.ReadString());
+          NoiseThresholdPw2 = double.Parse(reader.ReadString(), CultureInfo.InvariantCulture);
         }
         if (reader.Name == "AverageIntervalPW2")
         {

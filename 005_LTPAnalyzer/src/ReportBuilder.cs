@@ -164,6 +164,9 @@ internal class ReportBuilder
         }
         m_Report.SetParameterValue(StringTable.LookupString(26663), IoCurveStarted);
 
+        // A second preview or design of this builder fills the I/O table afresh.
+        m_IoCurveData.Tables.Clear();
+        m_IoCurveTable.Reset();
         m_IoCurveTable.Columns.Add(StringTable.LookupString(28751), typeof(ushort));
         m_IoCurveTable.Columns.Add(StringTable.LookupString(26683), typeof(int));
         m_IoCurveTable.Columns.Add(StringTable.LookupString(26680), typeof(int));

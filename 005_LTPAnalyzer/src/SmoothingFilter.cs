@@ -56,13 +56,14 @@ class SmoothingFilter
         if (coeffs.Length >= rawData.Length)
             return;
 
-        // The first and last numLeft samples are never written and keep their earlier Baseline
-        // values.
-        for (int i = numLeft; i < rawData.Length - numRight; i++)
+        // The first numLeft and last numRight samples have no full window: with ClipAtEdge they
+        // take the raw values, else they are never written and keep their earlier Baseline values.
+        for (int i = 0; i < rawData.Length; i++)
         {
-            if (clipAtEdge)
+            if (i < numLeft || i >= rawData.Length - numRight)
             {
-                savGolData[i] = rawData[i];
+                if (clipAtEdge)
+                    savGolData[i] = rawData[i];
                 continue;
             }
             double num = 0.0;

@@ -43,6 +43,7 @@ namespace LTPPropNetDll
                 // deleted.
                 Module1.DisposeXML(pDll);
                 Module1.delete((void*)pDll);
+                m_pXMLArchiveDll = null;
             }
         }
 

@@ -211,6 +211,7 @@ public class CPropIOCurveResultsNet : IDisposable
             // valid.
             Module1.bia(pPropIOCurveResults);
             Module1.delete(pPropIOCurveResults);
+            m_pPropIOCurveResults = null;
         }
     }
 
@@ -342,6 +343,7 @@ public class PerfusionDeviceInfoNet : IDisposable
             // bic runs before delete, in the same order as in CPropIOCurveResultsNet.
             Module1.bic(pPerfusionDeviceInfo);
             Module1.delete(pPerfusionDeviceInfo);
+            m_pPerfusionDeviceInfo = null;
         }
     }
 
@@ -485,7 +487,7 @@ public partial class CPropUIConfigNet : IDisposable
     }
 }
 
-public class CXmlFileHeaderNet
+public class CXmlFileHeaderNet : IDisposable
 {
     private unsafe CXmlFileHeader* m_pXmlFileHeader;
 
@@ -536,5 +538,10 @@ public class CXmlFileHeaderNet
         // The version comes straight from biv on the native header; no value is cached in managed
         // code.
         return Module1.biv(m_pXmlFileHeader);
+    }
+
+    public unsafe void Dispose()
+    {
+        Module1.Free(ref m_pXmlFileHeader);
     }
 }

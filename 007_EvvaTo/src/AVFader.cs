@@ -515,6 +515,8 @@ namespace EvvaTo {
             // edges stay white.
             if(!Enabled) {
                 TickColorInUse = _tickDisabledColor;
+                palePen.Dispose();
+                blackPen.Dispose();
                 palePen = new Pen(Color.White, 1);
                 blackPen = new Pen(TickColorInUse, 1);
             }
@@ -586,6 +588,8 @@ namespace EvvaTo {
                 if(_showInMinMaxArea) {
                     e.Graphics.FillRectangle(lSolidBrushInside, 5, n1, width - 11, n2 - n1);
                 }
+                lSolidBrushOutside.Dispose();
+                lSolidBrushInside.Dispose();
             }
 
             int n3;
@@ -598,6 +602,7 @@ namespace EvvaTo {
                 n3 = (int)(ybottom - (height * (_maxArea - _minRange) / (_maxRange - _minRange)));
                 n4 = (int)(ybottom - (height * (_minArea - _minRange) / (_maxRange - _minRange)));
                 e.Graphics.FillRectangle(lSolidBrushArea, 5, n3, width - 11, n4 - n3);
+                lSolidBrushArea.Dispose();
             }
 
             // Draw backdrop line
@@ -641,8 +646,9 @@ namespace EvvaTo {
                 string customText;
                 customText = OnCustomTickLabel(currentValue, ref major);
                 if(major) {
-                    e.Graphics.DrawString(customText != null ? customText : currentValue.ToString(_format), 
-                        this.Font,  new SolidBrush(TickColorInUse), width - 0, (float)currentY, sf);
+                    using(SolidBrush labelBrush = new SolidBrush(TickColorInUse))
+                        e.Graphics.DrawString(customText != null ? customText : currentValue.ToString(_format), 
+                            this.Font,  labelBrush, width - 0, (float)currentY, sf);
                 }
                 n++;
                 currentValue -= _tickFrequency;
@@ -665,7 +671,8 @@ namespace EvvaTo {
             r.Inflate(-1, -1);
             // Show a "bevel"
             // Inner area
-            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), r);
+            using(SolidBrush backBrush = new SolidBrush(this.BackColor))
+                e.Graphics.FillRectangle(backBrush, r);
             r.Inflate(-1, -3);
             e.Graphics.DrawLine(blackPen, r.Right - 1, r.Top, r.Left, r.Top);
             e.Graphics.DrawLine(palePen, r.Right - 1, r.Bottom - 1, r.Left, r.Bottom - 1);
@@ -684,6 +691,13 @@ namespace EvvaTo {
                 focusRect.Inflate(-2, -2);
                 ControlPaint.DrawFocusRectangle(e.Graphics, focusRect);
             }
+            tickPen.Dispose();
+            boldTickPen.Dispose();
+            palePen.Dispose();
+            blackPen.Dispose();
+            greyPen.Dispose();
+            hilitePen.Dispose();
+            sf.Dispose();
             // Sorting out the right height proportions
             if(recalcHeight)
                 MoveSlider();

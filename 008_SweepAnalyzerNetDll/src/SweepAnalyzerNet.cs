@@ -202,6 +202,7 @@ namespace SweepAnalyzerNetDll
             if (disposing)
             {
                 NativeHeap.Free(m_pPopSpike);
+                m_pPopSpike = null;
             }
         }
 
@@ -272,6 +273,7 @@ namespace SweepAnalyzerNetDll
             if (disposing)
             {
                 NativeHeap.Free(m_pfEPSP);
+                m_pfEPSP = null;
             }
         }
 
@@ -332,6 +334,7 @@ namespace SweepAnalyzerNetDll
             if (disposing)
             {
                 NativeHeap.Free(m_pRatioEPSP);
+                m_pRatioEPSP = null;
             }
         }
 
@@ -388,6 +391,7 @@ namespace SweepAnalyzerNetDll
             if (disposing)
             {
                 NativeHeap.Free(m_pRatioPS);
+                m_pRatioPS = null;
             }
         }
 
@@ -425,6 +429,7 @@ namespace SweepAnalyzerNetDll
                 {
                     p->Clear();
                     NativeHeap.Free(p);
+                    m_pPulse = null;
                 }
             }
         }
@@ -575,6 +580,7 @@ namespace SweepAnalyzerNetDll
                 {
                     p->Clear();
                     NativeHeap.Free(p);
+                    m_pSweep = null;
                 }
             }
 
@@ -800,6 +806,7 @@ namespace SweepAnalyzerNetDll
                 {
                     p->Clear();
                     NativeHeap.Free(p);
+                    m_pAnalyzer = null;
                 }
             }
         }
@@ -847,6 +854,7 @@ namespace SweepAnalyzerNetDll
                 {
                     p->Clear();
                     NativeHeap.Free(p);
+                    m_pAnalyzer = null;
                 }
             }
         }

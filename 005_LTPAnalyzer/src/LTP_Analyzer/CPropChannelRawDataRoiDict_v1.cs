@@ -127,6 +127,10 @@ namespace LTP_Analyzer
       reader.Read();
       reader.MoveToContent();
 
+      // An entry saved from an empty dictionary holds only its channel id: nothing to load.
+      if (reader.NodeType == XmlNodeType.EndElement)
+        return;
+
       if (m_tag != reader.Name)
         throw new System.FieldAccessException("should not be here - no elments like <tigger/> defined!");
 
