@@ -1,7 +1,7 @@
 /*
  * Stand-in for the three Windows functions that EvvaTo.BRANELORFilenameEdit calls from shlwapi.dll
  * and gdi32.dll, which Mono on Linux lacks: PathCompactPath, SelectObject and DeleteObject.
- * EvvaTo.dll.config maps them here (libshlwapi_gdi32.so, built by 007_EvvaTo/EvvaTo.csproj).
+ * EvvaTo.dll.config maps them here (libshlwapi_gdi32.so, built by EvvaTo/EvvaTo.csproj).
  * Under Mono, Graphics.GetHdc() hands out the libgdiplus GpGraphics and Font.ToHfont() the Font's
  * own libgdiplus GpFont, which the Font frees itself. SelectObject remembers the font selected into
  * each DC; PathCompactPath measures candidate texts in that font with libgdiplus (GdipMeasureString
