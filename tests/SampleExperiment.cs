@@ -1,5 +1,5 @@
 /*
- * Writes the sample experiment that ships with the program (005_LTPAnalyzer/Sample, see README):
+ * Writes the sample experiment that ships with the program (LTPAnalyzer/Sample, see README):
  * the experiment file through the LTPPropNetDll wrappers in AnalysisSession.OpenDataFile's order,
  * and its raw sweeps beside it.
  * Configuration "Slice 4x4", layout "Grid 4x4"; 10 kHz, 50 ms sweeps, stimulus at 10 ms; paired
