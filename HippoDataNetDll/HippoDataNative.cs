@@ -2,7 +2,8 @@
  * The native side of HippoDataNetDll, written in C#: blittable structs that the wrappers allocate
  * with Marshal.AllocHGlobal and reach through raw pointers. Managed state (the parsed catalogues,
  * the experiment file's header and the open raw data file) is kept in NativeTable under an int
- * handle that the struct holds. The files and their formats are described in README, section "003".
+ * handle that the struct holds. The files and their formats are described in README, in the
+ * HippoDataNetDll section.
  */
 using System;
 using System.Collections.Generic;
