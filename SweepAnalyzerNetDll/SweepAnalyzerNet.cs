@@ -498,19 +498,16 @@ namespace SweepAnalyzerNetDll
         /// </summary>
         public unsafe void SetPulse(CPulse* pulse)
         {
-            unsafe
+            CPulse* p = m_pPulse;
+            if (p != null)
             {
-                CPulse* p = m_pPulse;
-                if (p != null)
-                {
-                    p->Clear();
-                    NativeHeap.Free(p);
-                }
-
-                m_pPulse = (CPulse*)NativeHeap.Alloc(sizeof(CPulse));
-                *m_pPulse = new CPulse(pulse);
-                m_fEPSP = null;
+                p->Clear();
+                NativeHeap.Free(p);
             }
+
+            m_pPulse = (CPulse*)NativeHeap.Alloc(sizeof(CPulse));
+            *m_pPulse = new CPulse(pulse);
+            m_fEPSP = null;
         }
 
         /// <summary>
