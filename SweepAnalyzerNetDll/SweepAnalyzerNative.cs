@@ -596,13 +596,13 @@ namespace SweepAnalyzerNetDll
             }
             nb = Math.Max(nb, 0);
             ne = Math.Min(ne, count);
-            double mean = 0, var = 0;
+            double mean = 0, sumSquares = 0;
             for (int i = nb; i < ne; i++)
                 mean += s[i];
             mean = ne > nb ? mean / (ne - nb) : 0;
             for (int i = nb; i < ne; i++)
-                var += (s[i] - mean) * (s[i] - mean);
-            double noise = ne > nb ? Math.Sqrt(var / (ne - nb)) : 0;
+                sumSquares += (s[i] - mean) * (s[i] - mean);
+            double noise = ne > nb ? Math.Sqrt(sumSquares / (ne - nb)) : 0;
             for (int p = 0; p < pulses; p++)
             {
                 CPulse pulse = new CPulse();
