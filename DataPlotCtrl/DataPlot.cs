@@ -33,9 +33,9 @@ namespace DataPlotCtrl
             public bool Zoomed;
             public int ZoomedPlotID;
             public int ZoomedPlotIndex;
-            public ZoomEventArgs(bool z, int ID, int index)
+            public ZoomEventArgs(bool zoomed, int ID, int index)
             {
-                Zoomed = z;
+                Zoomed = zoomed;
                 ZoomedPlotID = ID;
                 ZoomedPlotIndex = index;
             }
@@ -151,8 +151,8 @@ namespace DataPlotCtrl
             for (int i = 0; i < PlotIDs.Length; i++)
             {
                 //first get electrode number belonging to the channel
-                int iel = configuration.ElectrodeNumber[SelectedSliceIDs[i] - 1]; 
-                ChannelNames[i] = MeaLayout.GetMeaLayoutChannelName(iel);
+                int electrode = configuration.ElectrodeNumber[SelectedSliceIDs[i] - 1]; 
+                ChannelNames[i] = MeaLayout.GetMeaLayoutChannelName(electrode);
             }
 
             for (int i = 0; i < SelectedSliceIDs.Length; i++)
@@ -167,10 +167,10 @@ namespace DataPlotCtrl
                 dataplot.SetToolstripVisible(false);
 
                 //make plot visible only if recordin
-                int iel = configuration.ElectrodeNumber[SelectedSliceIDs[i] - 1]; 
+                int electrode = configuration.ElectrodeNumber[SelectedSliceIDs[i] - 1]; 
                 // Only recording electrodes get the double-click handler, so disabled plots can
                 // never be zoomed.
-                if (meaLayout.IsRecording(iel))
+                if (meaLayout.IsRecording(electrode))
                 {
                     dataplot.plot1.Annotations.Text["AnnotationChannelName"].Text = ChannelNames[i];
                     dataplot.ChannelName = ChannelNames[i];

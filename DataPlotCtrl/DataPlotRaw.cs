@@ -47,7 +47,7 @@ namespace DataPlotCtrl
 			PlotChInfo = new IoPlotChInfo();
 
 			// now create a trace plot channel for each pathway
-			foreach(DataPlotPanel iDP in Plots)
+			foreach(DataPlotPanel panel in Plots)
 			{
 				// Three trace channels are added per plot, in a fixed order: Pathway 1, Pathway 2,
 				// Both. OnNewRawData writes by channel index 0, 1 and 2, so this order must hold
@@ -59,23 +59,23 @@ namespace DataPlotCtrl
 				ChannelTrace1.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.Pathway1);
 				ChannelTrace1.Name = "Pathway1";
 				ChannelTrace1.TitleText = "Pathway 1";
-				int ChID1 = iDP.plot1.Channels.Add(ChannelTrace1);
-				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChID1, (int)CPropStimulusNet.enStimulusPathway.Pathway1);
+				int ChID1 = panel.plot1.Channels.Add(ChannelTrace1);
+				PlotChInfo.SetTraceChannelInfo(panel.ID, ChID1, (int)CPropStimulusNet.enStimulusPathway.Pathway1);
 
 				ChannelTrace2.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.Pathway2);
 				ChannelTrace2.Name = "Pathway2";
 				ChannelTrace2.TitleText = "Pathway 2";
-				int ChID2 = iDP.plot1.Channels.Add(ChannelTrace2);
-				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChID2, (int)CPropStimulusNet.enStimulusPathway.Pathway2);
+				int ChID2 = panel.plot1.Channels.Add(ChannelTrace2);
+				PlotChInfo.SetTraceChannelInfo(panel.ID, ChID2, (int)CPropStimulusNet.enStimulusPathway.Pathway2);
 
 				ChannelTraceBoth.Color = GetTraceColor(CPropStimulusNet.enStimulusPathway.PathwayBoth);
 				ChannelTraceBoth.Name = "PathwayBoth";
 				ChannelTraceBoth.TitleText = "Both Pathways";
-				int ChIDBoth = iDP.plot1.Channels.Add(ChannelTraceBoth);
-				PlotChInfo.SetTraceChannelInfo(iDP.ID, ChIDBoth, (int)CPropStimulusNet.enStimulusPathway.PathwayBoth);
+				int ChIDBoth = panel.plot1.Channels.Add(ChannelTraceBoth);
+				PlotChInfo.SetTraceChannelInfo(panel.ID, ChIDBoth, (int)CPropStimulusNet.enStimulusPathway.PathwayBoth);
 				
-				((TextFormatDouble)iDP.plot1.XAxes[0].ScaleDisplay.TextFormatting).Precision = 0;
-				((TextFormatDouble)iDP.plot1.YAxes[0].ScaleDisplay.TextFormatting).Precision = 0;
+				((TextFormatDouble)panel.plot1.XAxes[0].ScaleDisplay.TextFormatting).Precision = 0;
+				((TextFormatDouble)panel.plot1.YAxes[0].ScaleDisplay.TextFormatting).Precision = 0;
 			}
 
 		}
@@ -98,15 +98,15 @@ namespace DataPlotCtrl
 				{
 					// SliceID is 1-based here; slice 1 reads ElectrodeNumber[0]. A SliceID of zero
 					// is out of range.
-					int idxElectrodeNumber = configuration.ElectrodeNumber[SliceID - 1];
+					int electrode = configuration.ElectrodeNumber[SliceID - 1];
 
-					if (meaLayout.IsRecording(idxElectrodeNumber))
+					if (meaLayout.IsRecording(electrode))
 					{
-						int idxPlotID = PlotIDs[i];
+						int PlotID = PlotIDs[i];
 
 						for (int p = 0; p < Plots.Count; p++)
 						{
-							if ((Plots[p]).ID == idxPlotID)
+							if ((Plots[p]).ID == PlotID)
 							{
 								// BeginUpdate/EndUpdate wrap the data add so the plot redraws once
 								// per sweep rather than on each change.

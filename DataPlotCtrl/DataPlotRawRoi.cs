@@ -166,11 +166,11 @@ namespace DataPlotCtrl
 
 			// Each plot gets the maximum ROI count for the data type. Two line annotations are
 			// created per ROI, and RoiColors must hold at least that many entries.
-			int RoiIDs = propAnalyzer.GetROIMaxCount(DataType);
+			int RoiCount = propAnalyzer.GetROIMaxCount(DataType);
 
 			for (int p = 0; p < Plots.Count; p++)
 			{
-				for (int r = 0; r < RoiIDs; r++)
+				for (int r = 0; r < RoiCount; r++)
 				{
 
 					CPlotROI ROI = new CPlotROI();
@@ -179,12 +179,12 @@ namespace DataPlotCtrl
 					ROI.ROIID = r;
 
 					RoiAnnotation ROIAnnotation = new RoiAnnotation();
-					int ChannelID = Plots[p].plot1.Annotations.Add(ROIAnnotation);
+					int AnnID = Plots[p].plot1.Annotations.Add(ROIAnnotation);
 					// SetRoiAnnotationProperties indexes Plots by p, the list position. The
 					// CPlotROI entries, by contrast, store the panel ID.
-					SetRoiAnnotationProperties(p, ChannelID, r, RoiColors[r]);
+					SetRoiAnnotationProperties(p, AnnID, r, RoiColors[r]);
 					
-					ROI.ROILine1ID = ChannelID;
+					ROI.ROILine1ID = AnnID;
 					ROIAnnotation.PlotID = ROI.PlotID;
 					ROIAnnotation.ROILineID = ROI.ROILine1ID;
 					// Both lines share one handler. The line that was dragged is identified by the
@@ -192,10 +192,10 @@ namespace DataPlotCtrl
 					ROIAnnotation.MouseUp += new MouseEventHandler(OnROIChanged);
 					
 					ROIAnnotation = new RoiAnnotation();
-					ChannelID = Plots[p].plot1.Annotations.Add(ROIAnnotation);
-					SetRoiAnnotationProperties(p, ChannelID, r, RoiColors[r]);
+					AnnID = Plots[p].plot1.Annotations.Add(ROIAnnotation);
+					SetRoiAnnotationProperties(p, AnnID, r, RoiColors[r]);
 					
-					ROI.ROILine2ID = ChannelID;
+					ROI.ROILine2ID = AnnID;
 					ROIAnnotation.PlotID = ROI.PlotID;
 					ROIAnnotation.ROILineID = ROI.ROILine2ID;
 					ROIAnnotation.MouseUp += new MouseEventHandler(OnROIChanged);
@@ -215,12 +215,12 @@ namespace DataPlotCtrl
 					ushort SliceID = propChannels.GetSliceID(m_ROIs[iROI].PlotID);
 					long T1 = propAnalyzer.GetROIBegin(DataType, SliceID, m_ROIs[iROI].ROIID);
 					long T2 = propAnalyzer.GetROIEnd(DataType, SliceID, m_ROIs[iROI].ROIID);
-					long MC = propAnalyzer.GetManualCursor(DataType, SliceID, m_ROIs[iROI].ROIID);
+					long ManualCursor = propAnalyzer.GetManualCursor(DataType, SliceID, m_ROIs[iROI].ROIID);
 						
-					bool flag = (propAnalyzer.GetDetectionMethod(
+					bool individualDetection = (propAnalyzer.GetDetectionMethod(
                     CPropAnalyzerNet.enAnDataType.rawdata) == enDetectionMethod.dmIndividual);
 
-					SetupROI(iROI,T1,T2,MC, flag);
+					SetupROI(iROI,T1,T2,ManualCursor, individualDetection);
 				}
 				else
 				{
@@ -244,8 +244,8 @@ namespace DataPlotCtrl
 					ushort SliceID = propChannels.GetSliceID(m_ROIs[iROI].PlotID);
 					long T1 = propAnalyzer.GetROIBegin(DataType, SliceID, m_ROIs[iROI].ROIID);
 					long T2 = propAnalyzer.GetROIEnd(DataType, SliceID, m_ROIs[iROI].ROIID);
-					long MC = propAnalyzer.GetManualCursor(DataType, SliceID, m_ROIs[iROI].ROIID);
-                    SetupROI(iROI, T1, T2, MC, (propAnalyzer.GetDetectionMethod(CPropAnalyzerNet.enAnDataType.rawdata) == enDetectionMethod.dmIndividual));
+					long ManualCursor = propAnalyzer.GetManualCursor(DataType, SliceID, m_ROIs[iROI].ROIID);
+                    SetupROI(iROI, T1, T2, ManualCursor, (propAnalyzer.GetDetectionMethod(CPropAnalyzerNet.enAnDataType.rawdata) == enDetectionMethod.dmIndividual));
 				}
 				else
 				{
@@ -417,7 +417,7 @@ namespace DataPlotCtrl
 				OnMouseUpROI(this, args);
 		}
 
-		private void SetupROI(int RoiIndex, long T1, long T2, long MC, bool ShowCursor)
+		private void SetupROI(int RoiIndex, long T1, long T2, long ManualCursor, bool ShowCursor)
 		{
 			int PlotID = m_ROIs[RoiIndex].PlotID;
 
@@ -512,10 +512,10 @@ namespace DataPlotCtrl
 									}
 								} // loop over responses
 
-                                var aData = new CPropUserInterface().m_PlotAnalyzerData;       // get plot data
+                                var plotData = new CPropUserInterface().m_PlotAnalyzerData;       // get plot data
 
 
-                                int OutputParameter = (int)aData.m_SelectedParameter;
+                                int OutputParameter = (int)plotData.m_SelectedParameter;
                                 CParameterResultNet Slopes = Pulses[iPulse].GetResults();
 
 							} // loop over pulses
@@ -557,7 +557,7 @@ namespace DataPlotCtrl
 					// written.
 					if (iPlotPnlTarget.ID == zoomedPlotID)
 					{
-						foreach (PlotChannelBase iChTps in iPlotPnlTarget.plot1.Channels)
+						foreach (PlotChannelBase channel in iPlotPnlTarget.plot1.Channels)
 						{
 							for (int p = 0; p < 2; p++)
 							{

@@ -315,7 +315,7 @@ namespace DataPlotCtrl
             if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 List<int> NonEmptyIDs = new List<int>();
-                int Ct = 0;
+                int ChID = 0;
                 foreach (DataPlotPanel Plot in Plots)
                 {
                     if (Plot.ID == zoomedPlotID)
@@ -323,8 +323,8 @@ namespace DataPlotCtrl
                         foreach (PlotChannelBase Channel in Plot.plot1.Channels)
                         {
                             if (Channel.Count > 0)
-                                NonEmptyIDs.Add(Ct);
-                            Ct++;
+                                NonEmptyIDs.Add(ChID);
+                            ChID++;
                         }
                         Plot.SaveRawDataChannels(saveFileDialog1.FileName, NonEmptyIDs);
                         return;
