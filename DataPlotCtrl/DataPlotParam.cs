@@ -307,17 +307,17 @@ namespace DataPlotCtrl
             // X is in days, so dX * 86,400,000,000 gives microseconds and the division by
             // 1,000,000 turns that into whole seconds. For example, X = 0.0625 gives T = 5400. The
             // cast truncates toward zero.
-            int tNS = (int)(dX * 86400000000.0 / 1000000.0 ); 
+            int seconds = (int)(dX * 86400000000.0 / 1000000.0 ); 
 
-            MouseUpRelValueEventArgs MShiftArgs = new MouseUpRelValueEventArgs() ; 
-            MShiftArgs.PlotID = plotID; 
-            MShiftArgs.SliceID = ((RelValueAnnotation)sender).SliceID;
-            MShiftArgs.T = tNS ;
-            MShiftArgs.X = dX; 
+            MouseUpRelValueEventArgs args = new MouseUpRelValueEventArgs() ; 
+            args.PlotID = plotID; 
+            args.SliceID = ((RelValueAnnotation)sender).SliceID;
+            args.T = seconds ;
+            args.X = dX; 
 
             if (EvtMouseUpRelValue != null)
             {
-                EvtMouseUpRelValue(this, MShiftArgs);
+                EvtMouseUpRelValue(this, args);
             }
 
         }
@@ -911,7 +911,7 @@ namespace DataPlotCtrl
                 List<int> channels = new List<int>();
                 List<string> descriptions = new List<string>();
 
-                string s = "# ";
+                string columns = "# ";
                 foreach (DataPlotPanel panel in Plots)
                 {
                     // Only the panel matching zoomedPlotID is exported.
@@ -921,16 +921,16 @@ namespace DataPlotCtrl
                         {
                             int ch = m_IO.GetIOCh(m_SelectedParameter, (CPropStimulusNet.enStimulusPathway)pw, 0);
                             channels.Add(ch);
-                            s += string.Format("Time\tpw{0}_{1}\t", pw + 1, 1);
+                            columns += string.Format("Time\tpw{0}_{1}\t", pw + 1, 1);
                             if ((int)m_SelectedParameter < CenParameterGlobal.NUM_AN_SINGLE_PARAMETERS_NET)
                             {
                                 ch = m_IO.GetIOCh(m_SelectedParameter, (CPropStimulusNet.enStimulusPathway)pw, 1);
                                 channels.Add(ch);
-                                s += string.Format("Time\tpw{0}_{1}\t", pw + 1, 2);
+                                columns += string.Format("Time\tpw{0}_{1}\t", pw + 1, 2);
                             }
                         }
                             descriptions.Add("# " + CLTPAnalyzerGlobal.GetParamName(m_SelectedParameter));
-                        descriptions.Add(s); 
+                        descriptions.Add(columns); 
                         panel.ExportChannelData(saveFileDialog1.FileName, channels, descriptions);
                        
                         break;
@@ -946,8 +946,8 @@ namespace DataPlotCtrl
                 List<int> channels = new List<int>();
                 List<string> descriptions = new List<string>();
 
-                string s = "# ";
-                string t = "# ";
+                string columns = "# ";
+                string names = "# ";
                 foreach (DataPlotPanel panel in Plots)
                 {
                     if (panel.ID == zoomedPlotID)
@@ -962,18 +962,18 @@ namespace DataPlotCtrl
                                 if (panel.plot1.Channels[ch].Count > 0)
                                 {
                                     channels.Add(ch);
-                                    s += string.Format("Time\tpw{0}_{1}\t", pw + 1, 1);
+                                    columns += string.Format("Time\tpw{0}_{1}\t", pw + 1, 1);
                                     // Each column name is followed by two tabs, so one name covers
                                     // both the time column and the value column.
-                                    t += CLTPAnalyzerGlobal.GetParamName(param) + "\t\t";
+                                    names += CLTPAnalyzerGlobal.GetParamName(param) + "\t\t";
                                     // The pulse-1 channel is added without checking whether it
                                     // holds points.
                                     if ((int)param < CenParameterGlobal.NUM_AN_SINGLE_PARAMETERS_NET)
                                     {
                                         ch = m_IO.GetIOCh(param, (CPropStimulusNet.enStimulusPathway)pw, 1);
                                         channels.Add(ch);
-                                        s += string.Format("Time\tpw{0}_{1}\t",  pw + 1, 2);
-                                        t += CLTPAnalyzerGlobal.GetParamName(param) + "\t\t";
+                                        columns += string.Format("Time\tpw{0}_{1}\t",  pw + 1, 2);
+                                        names += CLTPAnalyzerGlobal.GetParamName(param) + "\t\t";
                                     }
                                 }
                             }
@@ -981,8 +981,8 @@ namespace DataPlotCtrl
                         // The trailing tabs are trimmed so the header lines have no empty last
                         // column.
                         char[] trimChars = { '\t' };
-                        descriptions.Add(t.TrimEnd(trimChars));
-                        descriptions.Add(s.TrimEnd(trimChars));
+                        descriptions.Add(names.TrimEnd(trimChars));
+                        descriptions.Add(columns.TrimEnd(trimChars));
                         panel.ExportChannelData(saveFileDialog1.FileName, channels, descriptions);
 
                         break;
