@@ -205,7 +205,7 @@ namespace DataPlotCtrl
 
             // The map is keyed by the channel object itself. The click handler receives that
             // channel and uses it to look up the plot, pathway and per-point sweep data.
-            PlotChannelInfoMap.Add((PlotChannelTrace)channelTrace, PlotInfo);
+            PlotChannelInfoMap.Add(channelTrace, PlotInfo);
             PlotChannelInfoMap[channelTrace].SweepIDs = new List<int>(); 
             PlotChannelInfoMap[channelTrace].DoubleSweepIDs = new List<int>();
             PlotChannelInfoMap[channelTrace].Phases = new List<CPropTaskNet.enTask>(); 

@@ -106,7 +106,7 @@ namespace DataPlotCtrl
 
 						for (int p = 0; p < Plots.Count; p++)
 						{
-							if ((Plots[p]).ID == PlotID)
+							if (Plots[p].ID == PlotID)
 							{
 								// BeginUpdate/EndUpdate wrap the data add so the plot redraws once
 								// per sweep rather than on each change.

@@ -111,11 +111,11 @@ namespace DataPlotCtrl
 				// other response type keeps its existing fill.
 				if (propAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Somatic)
 				{
-					((PlotAnnotationRectangle)iPlotPnl.plot1.Annotations.Rectangle["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushSomatic;
+					iPlotPnl.plot1.Annotations.Rectangle["AnnotationSelect"].Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushSomatic;
 				}
 				else if (propAnalyzer.GetAnalysisResponseBoth(SliceID) == enResponse.Dendritic)
 				{
-					((PlotAnnotationRectangle)iPlotPnl.plot1.Annotations.Rectangle["AnnotationSelect"]).Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushDendritic;
+					iPlotPnl.plot1.Annotations.Rectangle["AnnotationSelect"].Fill.Brush.SolidColor = PropUserInterface.PlotColorScheme.SelAnnotationBrushDendritic;
 				}
 			}
 
