@@ -150,7 +150,7 @@ namespace DataPlotCtrl
                 {
                     // The loop value i is cast straight to enStimulusPathway, so pathways 0 and 1
                     // are assumed to be the only two.
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < CLTPAnalyzerGlobal.MAX_NUM_STIM_PATHWAYS; i++)
                     {
                         bool bVisible = true;
                         if (param == (enParameter)0)
@@ -307,7 +307,7 @@ namespace DataPlotCtrl
             // X is in days, so dX * 86,400,000,000 gives microseconds and the division by
             // 1,000,000 turns that into whole seconds. For example, X = 0.0625 gives T = 5400. The
             // cast truncates toward zero.
-            int seconds = (int)(dX * 86400000000.0 / 1000000.0 ); 
+            int seconds = (int)(dX * CLTPAnalyzerGlobal.PARAM_TIME_AXIS_RESOLUTION / CLTPAnalyzerGlobal.MUSEC_TO_SEC_D ); 
 
             MouseUpRelValueEventArgs args = new MouseUpRelValueEventArgs() ; 
             args.PlotID = plotID; 
@@ -697,7 +697,7 @@ namespace DataPlotCtrl
            // day, so X is in days. That is the unit the TimeHours axis style and the "HH:mm"
            // format expect. For example, a timestamp of 5,400,000,000 gives X = 0.0625, shown as
            // 01:30.
-           double dX = (((double)S.GetTimeStamp())/ 86400000000.0);
+           double dX = (((double)S.GetTimeStamp())/ CLTPAnalyzerGlobal.PARAM_TIME_AXIS_RESOLUTION);
 
             int ch = m_IO.GetIOCh(param, StimulusPathway, PulseIndex) ; 
             // AddXY returns the new point's index. That index is used below to give this one point
@@ -742,7 +742,7 @@ namespace DataPlotCtrl
             // are then refitted.
             foreach (enParameter pm in SweepParams )
             {
-                for (int pw = 0; pw < 2; pw++)
+                for (int pw = 0; pw < CLTPAnalyzerGlobal.MAX_NUM_STIM_PATHWAYS; pw++)
                 {
                     int ch = m_IO.GetIOCh(pm, (CPropStimulusNet.enStimulusPathway)pw, 0);
                     if (pm == m_SelectedParameter)
@@ -917,7 +917,7 @@ namespace DataPlotCtrl
                     // Only the panel matching zoomedPlotID is exported.
                     if (panel.ID == zoomedPlotID)
                     {
-                        for (int pw = 0; pw < 2; pw++)
+                        for (int pw = 0; pw < CLTPAnalyzerGlobal.MAX_NUM_STIM_PATHWAYS; pw++)
                         {
                             int ch = m_IO.GetIOCh(m_SelectedParameter, (CPropStimulusNet.enStimulusPathway)pw, 0);
                             channels.Add(ch);
@@ -954,7 +954,7 @@ namespace DataPlotCtrl
                     {
                         foreach (enParameter param in (enParameter[]) Enum.GetValues(typeof(enParameter)))
                         {
-                            for (int pw = 0; pw < 2; pw++)
+                            for (int pw = 0; pw < CLTPAnalyzerGlobal.MAX_NUM_STIM_PATHWAYS; pw++)
                             {
                                 int ch = m_IO.GetIOCh(param, (CPropStimulusNet.enStimulusPathway)pw, 0);
                                 // A pathway at pulse 0 with no points is left out. Its pulse-1

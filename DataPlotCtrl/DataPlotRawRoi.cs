@@ -129,7 +129,7 @@ namespace DataPlotCtrl
 				// Two iterations cover Pathway 1 and Pathway 2. PlotDetectedPeaks indexes the name
 				// arrays by (int)Pathway, so a Both pathway value outside 0..1 would have no
 				// marker channel.
-				for (int p = 0; p < 2;p++)
+				for (int p = 0; p < CLTPAnalyzerGlobal.MAX_NUM_STIM_PATHWAYS;p++)
 				{
 
 					PlotChannelTraceXY ChannelTracePeaks = new PlotChannelTraceXY();
@@ -400,8 +400,8 @@ namespace DataPlotCtrl
 					
 				// Annotation X is stored in units of value/1000, so X = 12.5 becomes T1 = 12500.
 				// The int cast truncates any fractional part.
-				int T1 = (int)(Plots[roi.PlotID].plot1.Annotations[Math.Min(roi.ROILineID, otherRoiLineID)].X * 1000);
-				int T2 = (int)(Plots[roi.PlotID].plot1.Annotations[Math.Max(roi.ROILineID, otherRoiLineID)].X * 1000);
+				int T1 = (int)(Plots[roi.PlotID].plot1.Annotations[Math.Min(roi.ROILineID, otherRoiLineID)].X * CLTPAnalyzerGlobal.MUSEC_TO_MSEC);
+				int T2 = (int)(Plots[roi.PlotID].plot1.Annotations[Math.Max(roi.ROILineID, otherRoiLineID)].X * CLTPAnalyzerGlobal.MUSEC_TO_MSEC);
 
 				// T1 comes from the ROI's first line and T2 from its second (added right after it,
 				// so with the higher ID), whichever of the two was dragged.
@@ -431,8 +431,8 @@ namespace DataPlotCtrl
 			Plots[PlotID].plot1.Annotations[m_ROIs[RoiIndex].ROILine2ID].Visible = true;
 
 			// Stored ROI times are divided by 1000 to get annotation X; T1 = 12500 gives X = 12.5.
-			Plots[PlotID].plot1.Annotations.Line[m_ROIs[RoiIndex].ROILine1ID].X = (double)T1 / 1000;
-			Plots[PlotID].plot1.Annotations.Line[m_ROIs[RoiIndex].ROILine2ID].X = (double)T2 / 1000;
+			Plots[PlotID].plot1.Annotations.Line[m_ROIs[RoiIndex].ROILine1ID].X = (double)T1 / CLTPAnalyzerGlobal.MUSEC_TO_MSEC;
+			Plots[PlotID].plot1.Annotations.Line[m_ROIs[RoiIndex].ROILine2ID].X = (double)T2 / CLTPAnalyzerGlobal.MUSEC_TO_MSEC;
 
 			Plots[PlotID].plot1.Annotations[m_ROIs[RoiIndex].ROILine1ID].Width = 0;
 			Plots[PlotID].plot1.Annotations[m_ROIs[RoiIndex].ROILine2ID].Width = 0;
@@ -449,7 +449,7 @@ namespace DataPlotCtrl
 		{
 			// The pre-stimulus duration and the paired-pulse interval are converted from µs to ms
 			// before they are added to the peak latencies.
-			double PreStimDuration = this.PropDataAcqDriver.GetPreStimulusDuration() / 1000.0;
+			double PreStimDuration = this.PropDataAcqDriver.GetPreStimulusDuration() / CLTPAnalyzerGlobal.MUSEC_TO_MSEC_D;
 			
 			int wPlotID = propChannels.GetPlotID(SliceID);
 			for (int p = 0; p < Plots.Count; p++)
@@ -488,7 +488,7 @@ namespace DataPlotCtrl
 						    PlotChannelBase chPlotSlopes = Plots[p].plot1.Channels[SlopeMarkerChannelNames[(int) Pathway]];
 						    chPlotSlopes.Clear();
 
-							double PairedPulseInterval = this.PropStimulus.GetPairedPulseISI() / 1000.0;
+							double PairedPulseInterval = this.PropStimulus.GetPairedPulseISI() / CLTPAnalyzerGlobal.MUSEC_TO_MSEC_D;
 
 							for (int iPulse = 0; iPulse < Pulses.Length; iPulse++)
 							{
@@ -497,7 +497,7 @@ namespace DataPlotCtrl
                                 for (uint iResponse = 0; iResponse < Responses.Length; iResponse++)
 								{
 									//first peak
-									double wLat1 = ((double)Responses[iResponse].FirstPeak.Lat / 1000) + PreStimDuration + (iPulse * PairedPulseInterval);
+									double wLat1 = ((double)Responses[iResponse].FirstPeak.Lat / CLTPAnalyzerGlobal.MUSEC_TO_MSEC) + PreStimDuration + (iPulse * PairedPulseInterval);
 								    chPlotMarkers.AddXY(wLat1, (double) Responses[iResponse].FirstPeak.Amp);
 
 									// Only dendritic responses carry second and third peaks that
@@ -505,8 +505,8 @@ namespace DataPlotCtrl
 									if (Responses[iResponse].ResponseType == ResponseTypeNet.DoubleMaximum)
 									{
 											//second peak
-										double wLat2 = ((double)Responses[iResponse].SecondPeak.Lat / 1000) + PreStimDuration + (iPulse * PairedPulseInterval);
-										double wLat3 = ((double)Responses[iResponse].ThirdPeak.Lat / 1000) + PreStimDuration + (iPulse * PairedPulseInterval);
+										double wLat2 = ((double)Responses[iResponse].SecondPeak.Lat / CLTPAnalyzerGlobal.MUSEC_TO_MSEC) + PreStimDuration + (iPulse * PairedPulseInterval);
+										double wLat3 = ((double)Responses[iResponse].ThirdPeak.Lat / CLTPAnalyzerGlobal.MUSEC_TO_MSEC) + PreStimDuration + (iPulse * PairedPulseInterval);
 								        chPlotMarkers.AddXY(wLat2, (double) Responses[iResponse].SecondPeak.Amp);
                                         chPlotMarkers.AddXY(wLat3, (double) Responses[iResponse].ThirdPeak.Amp);
 									}
@@ -559,7 +559,7 @@ namespace DataPlotCtrl
 					{
 						foreach (PlotChannelBase channel in iPlotPnlTarget.plot1.Channels)
 						{
-							for (int p = 0; p < 2; p++)
+							for (int p = 0; p < CLTPAnalyzerGlobal.MAX_NUM_STIM_PATHWAYS; p++)
 							{
 								if (ChID == PlotChInfo.GetTraceChannelID(iPlotPnlTarget.ID, p))
 								{
