@@ -525,7 +525,7 @@ namespace EvvaTo {
             int n = 0;
             // Counts the tick intervals on the scale: with MinRange 0, MaxRange 100 and
             // TickFrequency 5 it is 20.
-            double tickSpacing = (_maxRange - _minRange) / _tickFrequency;
+            double tickIntervals = (_maxRange - _minRange) / _tickFrequency;
             double currentValue = _maxRange;
             // Find out the biggest string width/height
             double currentY;
@@ -559,7 +559,7 @@ namespace EvvaTo {
             // gives 103.
             height = Height - (int)(biggestLabelSize.Height + 4);
             // Calculate step in pixel space
-            double delta = height/tickSpacing;
+            double delta = height/tickIntervals;
 
             // The margin uses integer division: Height 120 and height 103 give ytop 8 and ybottom
             // 112. A value v maps to y = ybottom - height * (v - MinRange) / (MaxRange -
@@ -567,41 +567,41 @@ namespace EvvaTo {
             double ytop = (Height - height) / 2;
             double ybottom = Height - ytop;
             double offset;
-            int n1;
-            int n2;
+            int maxValueY;
+            int minValueY;
 
-            // n1 is the y of Maximum, one pixel higher, and n2 the y of Minimum; y grows downward.
-            // For a range of 0..100, height 103 and Maximum 80, n1 = (int)(111 - 82.4) = 28. The
-            // bands run from x 5 to width - 6.
+            // maxValueY is the y of Maximum, one pixel higher, and minValueY the y of Minimum; y grows
+            // downward. For a range of 0..100, height 103 and Maximum 80, maxValueY is
+            // (int)(111 - 82.4) = 28. The bands run from x 5 to width - 6.
             if(_showOutUpperMinMaxArea || _showOutLowerMinMaxArea || _showInMinMaxArea) {
-                n1 = (int)(ybottom - 1 - (height * (_maxValue - _minRange) / (_maxRange - _minRange)));
-                n2 = (int)(ybottom - (height * (_minValue - _minRange) / (_maxRange - _minRange)));
+                maxValueY = (int)(ybottom - 1 - (height * (_maxValue - _minRange) / (_maxRange - _minRange)));
+                minValueY = (int)(ybottom - (height * (_minValue - _minRange) / (_maxRange - _minRange)));
 
                 SolidBrush lSolidBrushOutside = new SolidBrush(_outSideColor);
                 SolidBrush lSolidBrushInside = new SolidBrush(_inSideColor);
                 if(_showOutUpperMinMaxArea) {
-                    e.Graphics.FillRectangle(lSolidBrushOutside, 5, n2, width - 11, (float)(ybottom - n2));
+                    e.Graphics.FillRectangle(lSolidBrushOutside, 5, minValueY, width - 11, (float)(ybottom - minValueY));
                 }
                 if(_showOutLowerMinMaxArea) {
-                    e.Graphics.FillRectangle(lSolidBrushOutside, 5, (float)ytop, width - 11, n1 - (float)ytop);
+                    e.Graphics.FillRectangle(lSolidBrushOutside, 5, (float)ytop, width - 11, maxValueY - (float)ytop);
                 }
                 if(_showInMinMaxArea) {
-                    e.Graphics.FillRectangle(lSolidBrushInside, 5, n1, width - 11, n2 - n1);
+                    e.Graphics.FillRectangle(lSolidBrushInside, 5, maxValueY, width - 11, minValueY - maxValueY);
                 }
                 lSolidBrushOutside.Dispose();
                 lSolidBrushInside.Dispose();
             }
 
-            int n3;
-            int n4;
+            int maxAreaY;
+            int minAreaY;
             // Uses the same mapping for MinArea and MaxArea. This band is drawn after the min/max
             // bands, so it covers them where they overlap.
             if(_showArea) {
                 SolidBrush lSolidBrushArea = new SolidBrush(_AreaColor);
 
-                n3 = (int)(ybottom - (height * (_maxArea - _minRange) / (_maxRange - _minRange)));
-                n4 = (int)(ybottom - (height * (_minArea - _minRange) / (_maxRange - _minRange)));
-                e.Graphics.FillRectangle(lSolidBrushArea, 5, n3, width - 11, n4 - n3);
+                maxAreaY = (int)(ybottom - (height * (_maxArea - _minRange) / (_maxRange - _minRange)));
+                minAreaY = (int)(ybottom - (height * (_minArea - _minRange) / (_maxRange - _minRange)));
+                e.Graphics.FillRectangle(lSolidBrushArea, 5, maxAreaY, width - 11, minAreaY - maxAreaY);
                 lSolidBrushArea.Dispose();
             }
 
