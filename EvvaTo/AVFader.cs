@@ -566,7 +566,6 @@ namespace EvvaTo {
             // MinRange).
             double ytop = (Height - height) / 2;
             double ybottom = Height - ytop;
-            double offset;
             int maxValueY;
             int minValueY;
 
@@ -648,7 +647,7 @@ namespace EvvaTo {
                 if(major) {
                     using(SolidBrush labelBrush = new SolidBrush(TickColorInUse))
                         e.Graphics.DrawString(customText != null ? customText : currentValue.ToString(_format), 
-                            this.Font,  labelBrush, width - 0, (float)currentY, sf);
+                            this.Font,  labelBrush, width, (float)currentY, sf);
                 }
                 n++;
                 currentValue -= _tickFrequency;
@@ -722,7 +721,6 @@ namespace EvvaTo {
                 if(newPos > Maximum)
                     newPos = Maximum;
                 Value = newPos;
-                string.Format("key up. Value: {0}",Value);
                 OnValueChangeFinished();
             }
             // Down and Left decrease the value the same way that Up and Right increase it.
@@ -733,7 +731,6 @@ namespace EvvaTo {
                 if(newPos < Minimum)
                     newPos = Minimum;
                 Value = newPos;
-                string.Format("key down. Value: {0}",Value);
                 OnValueChangeFinished();
             }
             if(e.KeyCode == Keys.PageUp) {
@@ -743,7 +740,6 @@ namespace EvvaTo {
                 if(newPos > Maximum)
                     newPos = Maximum;
                 Value = newPos;
-                string.Format("key PgUp. Value: {0}",Value);
                 OnValueChangeFinished();
             }
             if(e.KeyCode == Keys.PageDown) {
@@ -753,7 +749,6 @@ namespace EvvaTo {
                 if(newPos < Minimum)
                     newPos = Minimum;
                 Value = newPos;
-                string.Format("key PgDown. Value: {0}",Value);
                 OnValueChangeFinished();
             }
             return;
