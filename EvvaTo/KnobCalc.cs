@@ -3,6 +3,8 @@
  * directions and can read the Min and Max bounds set through the constructor or through SetMin and
  * SetMax.
  */
+using System;
+
 namespace EvvaTo {
     abstract class KnobCalc {
         // hält absolute Werte von Min Max, die von unseren Ber. benutzt werden es handelt sich um absolute GUI Werte
@@ -37,7 +39,7 @@ namespace EvvaTo {
         public double DegFromValRad(double val) {
             // Converts the angle from DegFromVal to radians: 90 degrees gives about 1.5708.
             double deg = DegFromVal(val);
-            return deg * 3.141592653589793 / 180; ;
+            return deg * Math.PI / 180;
         }
 
     }
