@@ -25,7 +25,7 @@ namespace LTPAnalyzer.Tests
             return count;
         }
 
-        /// <summary>Job 18: the layout is drawn over the photo; without it the reference electrode is filled.</summary>
+        /// <summary>The layout is drawn over the photo; without it the reference electrode is filled.</summary>
         [Fact]
         public void LayoutOverAPhoto_SetImageAndRemoveImage()
         {
