@@ -353,8 +353,8 @@ namespace LTPAnalyzerGlobal
                                         // TimeValue_sec is 90 (integer division) and TimeValue is
                                         // about 0.00104, the time in days, because the divisor
                                         // 86,400,000,000 is one day in microseconds.
-                                        DataVal.TimeValue_sec = (int)(S.GetTimeStamp() / 1000000);
-                                        DataVal.TimeValue = ((Double)S.GetTimeStamp()) / (60000000.0 * 1440);
+                                        DataVal.TimeValue_sec = (int)(S.GetTimeStamp() / CLTPAnalyzerGlobal.MUSEC_TO_SEC);
+                                        DataVal.TimeValue = S.GetTimeStamp() / CLTPAnalyzerGlobal.PARAM_TIME_AXIS_RESOLUTION;
                                         DataVal.ParamValue = val;
                                         ResVal.Add(DataVal);
                                     }
@@ -398,8 +398,8 @@ namespace LTPAnalyzerGlobal
                                     if (!double.IsNaN(val))
                                     {
                                         CDataTraceValue DataVal = new CDataTraceValue();
-                                        DataVal.TimeValue_sec = (int)(S.GetTimeStamp() / 1000000);
-                                        DataVal.TimeValue = ((Double)S.GetTimeStamp()) / (60000000.0 * 1440);
+                                        DataVal.TimeValue_sec = (int)(S.GetTimeStamp() / CLTPAnalyzerGlobal.MUSEC_TO_SEC);
+                                        DataVal.TimeValue = S.GetTimeStamp() / CLTPAnalyzerGlobal.PARAM_TIME_AXIS_RESOLUTION;
                                         DataVal.ParamValue = val;
                                         ResVal.Add(DataVal);
                                     }
