@@ -34,8 +34,7 @@ namespace LTPAnalyzerGlobal {
 		//default settings of x-axis range continuous mode
 		const int                       DEFAULT_CONTINUOUS_X_RANGE_MIN = 0;
 		/// <summary>
-		/// Continuous mode shows 20 s from 0; SetMode writes these same numbers as literals, so a
-		/// change here has no effect there.
+		/// Continuous mode shows 20 s from 0.
 		/// </summary>
 		const int                       DEFAULT_CONTINUOUS_X_RANGE_SPAN = 20;
 		const string                    DEFAULT_CONTINUOUS_X_UNIT = "s";
@@ -43,7 +42,7 @@ namespace LTPAnalyzerGlobal {
 		//default settings of x-axis range triggered mode
 		const int                       DEFAULT_TRIGGERED_X_RANGE_MIN = 0;
 		/// <summary>
-		/// Triggered mode shows 100 ms from 0, again repeated as literals in SetMode.
+		/// Triggered mode shows 100 ms from 0.
 		/// </summary>
 		const int                       DEFAULT_TRIGGERED_X_RANGE_SPAN = 100;
 		const string                    DEFAULT_TRIGGERED_X_UNIT = "ms";
@@ -67,14 +66,14 @@ namespace LTPAnalyzerGlobal {
             public void SetMode(DisplayMode Mode) {
                 m_Mode = Mode;
                 if (m_Mode == DisplayMode.continuous) {
-                    m_PlotAxesDefs.m_strXUnit = "s";
-                    m_PlotAxesDefs.m_dXMin = 0;
-                    m_PlotAxesDefs.m_dXSpan = 20;
+                    m_PlotAxesDefs.m_strXUnit = DEFAULT_CONTINUOUS_X_UNIT;
+                    m_PlotAxesDefs.m_dXMin = DEFAULT_CONTINUOUS_X_RANGE_MIN;
+                    m_PlotAxesDefs.m_dXSpan = DEFAULT_CONTINUOUS_X_RANGE_SPAN;
                 }
                 if (m_Mode == DisplayMode.triggered) {
-                    m_PlotAxesDefs.m_strXUnit = "ms";
-                    m_PlotAxesDefs.m_dXMin = 0;
-                    m_PlotAxesDefs.m_dXSpan = 100;
+                    m_PlotAxesDefs.m_strXUnit = DEFAULT_TRIGGERED_X_UNIT;
+                    m_PlotAxesDefs.m_dXMin = DEFAULT_TRIGGERED_X_RANGE_MIN;
+                    m_PlotAxesDefs.m_dXSpan = DEFAULT_TRIGGERED_X_RANGE_SPAN;
                 }
             }
 		}
