@@ -299,8 +299,7 @@ namespace LTPAnalyzerGlobal
         public CSlice GetSlice(UInt16 SliceID)
         {
             CSlice CS = null;
-            bool HasS = Slices.TryGetValue(SliceID, out CS);
-            if (HasS)
+            if (Slices.TryGetValue(SliceID, out CS))
             {
                 return CS;
             }

@@ -180,11 +180,11 @@ namespace LTPAnalyzerGlobal {
 
                 // Indexer assignment adds or replaces, so calling this twice does not throw on
                 // duplicate keys.
-                ROILines[(ushort)0] = Color.FromArgb(0,0,0);
-                ROILines[(ushort)1] = Color.FromArgb(0, 255, 0);
+                ROILines[0] = Color.FromArgb(0,0,0);
+                ROILines[1] = Color.FromArgb(0, 255, 0);
 
-                ManualCursors[(ushort)0] = Color.FromArgb(0, 255, 0);
-                ManualCursors[(ushort)1] = Color.FromArgb(255, 0, 0);
+                ManualCursors[0] = Color.FromArgb(0, 255, 0);
+                ManualCursors[1] = Color.FromArgb(255, 0, 0);
 
                 ExpResROILines[(int)enExpEffectDirection.eeNone] = Color.FromArgb(0, 0, 0);
                 ExpResROILines[(int)enExpEffectDirection.eeEnhancing] = Color.FromArgb(0, 255, 0);
