@@ -315,9 +315,9 @@ namespace LTPAnalyzerGlobal
         /// </summary>
         public void ClearSweepsExperiment()
         {
-            foreach (KeyValuePair<UInt16,CSlice> IT in Slices)
+            foreach (KeyValuePair<UInt16,CSlice> entry in Slices)
             {
-                IT.Value.GetElectrode().m_Sweeps.Clear();
+                entry.Value.GetElectrode().m_Sweeps.Clear();
             }
         }
 
@@ -330,13 +330,13 @@ namespace LTPAnalyzerGlobal
         public List<CDataTraceValue> GetExperimentResultParamValues(UInt16 SliceID, enParameter Param, CPropStimulusNet.enStimulusPathway pw, int PulseIndex, List<CPropTaskNet.enTask> SelPhases)
         {
             List<CDataTraceValue> ResVal = new List<CDataTraceValue>();
-            CSlice SliceIT = Slices[SliceID];
+            CSlice slice = Slices[SliceID];
 
             foreach (CPropTaskNet.enTask task in SelPhases)
             {
-                if (SliceIT.GetElectrode().m_Sweeps.ContainsKey(task))
+                if (slice.GetElectrode().m_Sweeps.ContainsKey(task))
                 {
-                    foreach (SweepAnalyzerNetDll.CSweepNet S in SliceIT.GetElectrode().m_Sweeps[task])
+                    foreach (SweepAnalyzerNetDll.CSweepNet S in slice.GetElectrode().m_Sweeps[task])
                     {
                         Double val;
                         if (S != null)
@@ -376,13 +376,13 @@ namespace LTPAnalyzerGlobal
         {
             List<CDataTraceValue> ResVal = new List<CDataTraceValue>();
 
-            CSlice SliceIT = Slices[SliceID];
+            CSlice slice = Slices[SliceID];
 
             foreach (CPropTaskNet.enTask task in SelPhases)
             {
-                if (SliceIT.GetElectrode().m_Sweeps.ContainsKey(task))
+                if (slice.GetElectrode().m_Sweeps.ContainsKey(task))
                 {
-                    foreach (SweepAnalyzerNetDll.CSweepNet S in SliceIT.GetElectrode().m_Sweeps[task])
+                    foreach (SweepAnalyzerNetDll.CSweepNet S in slice.GetElectrode().m_Sweeps[task])
                     {
                         Double val;
                         if (S != null)
@@ -525,10 +525,10 @@ namespace LTPAnalyzerGlobal
             {
                 return false;
             }
-            CSlice sIT = Slices[SliceID];
-            if (sIT.GetElectrode().m_Sweeps.ContainsKey(Phase))
+            CSlice slice = Slices[SliceID];
+            if (slice.GetElectrode().m_Sweeps.ContainsKey(Phase))
             {
-                if (sIT.GetElectrode().GetSweepExperiment(Phase, SweepID) == null)
+                if (slice.GetElectrode().GetSweepExperiment(Phase, SweepID) == null)
                 {
                     return false;
                 }
@@ -544,14 +544,14 @@ namespace LTPAnalyzerGlobal
         /// </summary>
         public void CalcRelativeValues(CPropTaskNet.enTask Phase, UInt16 SliceID, int PulseIndex, CBaselineAverage Averages, CRelativeValues RelValues)
         {
-            CSlice sIT = Slices[SliceID];
-            if (sIT.GetElectrode().m_Sweeps.ContainsKey(Phase))
+            CSlice slice = Slices[SliceID];
+            if (slice.GetElectrode().m_Sweeps.ContainsKey(Phase))
             {
-                int size = sIT.GetElectrode().m_Sweeps[Phase].Count;
+                int size = slice.GetElectrode().m_Sweeps[Phase].Count;
 
                 for (int i = 0; i < size; ++i)
                 {
-                    SweepAnalyzerNetDll.CSweepNet sweep = sIT.GetElectrode().GetSweepExperiment(Phase, i);
+                    SweepAnalyzerNetDll.CSweepNet sweep = slice.GetElectrode().GetSweepExperiment(Phase, i);
                     if (sweep != null)
                     {
                         foreach (enParameter ParamIndex in Enum.GetValues(typeof(enParameter)))
@@ -591,22 +591,22 @@ namespace LTPAnalyzerGlobal
         {
             CBaselineAverage Averages = new CBaselineAverage();
             enParameter[] ParamValuesArray = (enParameter[])Enum.GetValues(typeof(enParameter));
-            CSlice sIT = Slices[SliceID];
-            if (sIT.GetElectrode().m_Sweeps.ContainsKey(Phase))
+            CSlice slice = Slices[SliceID];
+            if (slice.GetElectrode().m_Sweeps.ContainsKey(Phase))
             {
-                int size = sIT.GetElectrode().m_Sweeps[Phase].Count;
+                int size = slice.GetElectrode().m_Sweeps[Phase].Count;
 
                 for (int i = 0; i < size; ++i)
                 {
-                    SweepAnalyzerNetDll.CSweepNet sweep = sIT.GetElectrode().GetSweepExperiment(Phase, i);
+                    SweepAnalyzerNetDll.CSweepNet sweep = slice.GetElectrode().GetSweepExperiment(Phase, i);
                     if (sweep != null)
                     {
-                        double va = 0;
+                        double val = 0;
                         foreach (enParameter par in ParamValuesArray)
                         {
-                            if (GetResultParamValue(sweep, PulseIndex, par, out va) && !double.IsNaN(va))
+                            if (GetResultParamValue(sweep, PulseIndex, par, out val) && !double.IsNaN(val))
                             {
-                                Averages.AddValue(CPropStimulusNet.IntToPathway(sweep.GetPathway()), par, PulseIndex, va);
+                                Averages.AddValue(CPropStimulusNet.IntToPathway(sweep.GetPathway()), par, PulseIndex, val);
                             }
                         }
                     }
