@@ -150,14 +150,10 @@ namespace LTPAnalyzerGlobal {
 			public Color GridLines;
 
 			public CPlotColorScheme() {
-				LoadFromIni();
+				SetDefaultColors();
 			}
 
-			/// <summary>
-			/// Despite the name, only fixed literals are assigned here; nothing is read from a
-			/// file.
-			/// </summary>
-			private void LoadFromIni() {
+			private void SetDefaultColors() {
 				//initialize all color variables
 				PlotBackground = Color.FromArgb(255, 255, 255);
 				PlotBackgroundEmpty = Color.FromArgb(255, 255, 204);
@@ -206,13 +202,13 @@ namespace LTPAnalyzerGlobal {
 			public Color StimSelectionRight;
 
 			public CViewColorScheme() {
-				LoadFromIni();
+				SetDefaultColors();
 			}
 
 			/// <summary>
 			/// Both view backgrounds start as the same colour.
 			/// </summary>
-			private void LoadFromIni() {
+			private void SetDefaultColors() {
 				RawDataViewBackground = Color.FromArgb(199, 213, 228);
 				AnalyzerViewBackground = Color.FromArgb(199, 213, 228);
 				StimSelBackground = Color.FromArgb(255, 255, 204);
