@@ -486,49 +486,49 @@ class AnalysisSession
             {
                 int[] li_data;
                 long ll_timestamp;
-                int li_gain;
+                int li_sweepId;
 
-                m_DataReaderNet.ReadSweep(vlocSlice, SelTask, li_inbuffers, false, out li_data, out ll_timestamp, out li_gain);
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.PathwayBoth, li_data, ll_timestamp, li_gain);
+                m_DataReaderNet.ReadSweep(vlocSlice, SelTask, li_inbuffers, false, out li_data, out ll_timestamp, out li_sweepId);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.PathwayBoth, li_data, ll_timestamp, li_sweepId);
                 continue;
             }
 
             if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
             {
-                int liGain;
+                int liSweepId;
                 long llTimestamp;
                 ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
-                    vlocSelSlices, vlocSliceIdx, out liGain, out llTimestamp);
+                    vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
                 // The export flags choose between the baseline-corrected trace and the plain
                 // samples of the frame. The current flag applies to pathway 1 and the trace flag
                 // to pathway 2.
                 if (m_EnableExportCurrent)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
                     m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path1);
-                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway1, vlocSlice, AnalyzerResults, liGain);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway1, vlocSlice, AnalyzerResults, liSweepId);
                 }
             }
 
             if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
             {
-                int liGain;
+                int liSweepId;
                 long llTimestamp;
                 ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, false,
-                    vlocSelSlices, vlocSliceIdx, out liGain, out llTimestamp);
+                    vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
                 if (m_EnableExportTrace)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
                     m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path2);
-                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2, vlocSlice, AnalyzerResults, liGain);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2, vlocSlice, AnalyzerResults, liSweepId);
                 }
             }
 
@@ -537,27 +537,27 @@ class AnalysisSession
             if (!Stimulus.GetStimPathway1Selected() || !Stimulus.GetStimPathway2Selected())
                 continue;
 
-            int liBothGain;
+            int liBothSweepId;
             long llBothTimestamp;
             // With both pathways selected, pathway 1 is read by index, with aReadNext false.
             // Pathway 2 is then read as the next sweep, with aReadNext true. The pathway 2 read
             // depends on this pathway 1 read having placed the reader just before it.
             if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
-                vlocSelSlices, vlocSliceIdx, out liBothGain, out llBothTimestamp) == 0)
+                vlocSelSlices, vlocSliceIdx, out liBothSweepId, out llBothTimestamp) == 0)
             {
-                Trace.WriteLine(string.Format(StringTable.LookupString(32369), SelTask, liBothGain));
+                Trace.WriteLine(string.Format(StringTable.LookupString(32369), SelTask, liBothSweepId));
             }
             else
             {
                 if (m_EnableExportCurrent)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
+                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
                     m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path1);
-                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway1, vlocSlice, AnalyzerResults, liBothGain);
+                    ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway1, vlocSlice, AnalyzerResults, liBothSweepId);
                 }
             }
 
@@ -567,21 +567,21 @@ class AnalysisSession
                 continue;
 
             if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, true,
-                vlocSelSlices, vlocSliceIdx, out liBothGain, out llBothTimestamp) == 0)
+                vlocSelSlices, vlocSliceIdx, out liBothSweepId, out llBothTimestamp) == 0)
             {
-                Trace.WriteLine(string.Format(StringTable.LookupString(32314), SelTask, liBothGain));
+                Trace.WriteLine(string.Format(StringTable.LookupString(32314), SelTask, liBothSweepId));
                 continue;
             }
 
             if (m_EnableExportTrace)
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothGain);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
             else
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothGain);
+                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
 
             if (Window.AnalyzerTabIsSelected())
             {
                 m_SweepAnalyzer.ProcessResponse(vlocSlice, vlocFrame_Path2);
-                ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2, vlocSlice, AnalyzerResults, liBothGain);
+                ((DataPlotRawRoi)vlocPlot).PlotDetectedPeaks(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2, vlocSlice, AnalyzerResults, liBothSweepId);
             }
         }
     }
@@ -591,9 +591,9 @@ class AnalysisSession
     /// </summary>
     private int ReadAndFilterSweep(CPropTaskNet.enTask SelTask, bool aBothPathways, int sweepIndex, ChannelAcquisition aFrame,
         CPropStimulusNet.enStimulusPathway aSelPathway, bool aReadNext, ushort[] aSelChannels, int aSelChannelIndex,
-        out int gainOneSweep, out long timeOneSweep)
+        out int sweepIdOneSweep, out long timeOneSweep)
     {
-        int vlocSweepSize = ReadOneSweepIntoFrame(aSelChannels[aSelChannelIndex], out gainOneSweep, out timeOneSweep,
+        int vlocSweepSize = ReadOneSweepIntoFrame(aSelChannels[aSelChannelIndex], out sweepIdOneSweep, out timeOneSweep,
             aReadNext, SelTask, aSelPathway, sweepIndex, aBothPathways, aFrame);
         // A sweep with 0 samples is not smoothed. The length is still returned, so callers can
         // treat 0 as a failed read.
@@ -1263,19 +1263,19 @@ class AnalysisSession
     private void LoadSweep(ushort aSlice, CPropTaskNet.enTask SelTask, CPropStimulusNet.enStimulusPathway aSelPathway, bool aBothPathways,
         int sweepIndex, ChannelAcquisition aFrame, bool aReadNext)
     {
-        int liGain;
+        int liSweepId;
         long ll_timestamp;
-        int vlocSweepSize = ReadOneSweepIntoFrame(aSlice, out liGain, out ll_timestamp, aReadNext, SelTask, aSelPathway, sweepIndex, aBothPathways, aFrame);
+        int vlocSweepSize = ReadOneSweepIntoFrame(aSlice, out liSweepId, out ll_timestamp, aReadNext, SelTask, aSelPathway, sweepIndex, aBothPathways, aFrame);
 
         // The sweep info is cached even when the read returned no samples. The cache therefore
         // holds one entry per attempted read.
-        CSweepInfoCache vlocSweepInfo = new CSweepInfoCache(liGain, sweepIndex, SelTask, aSelPathway, ll_timestamp);
+        CSweepInfoCache vlocSweepInfo = new CSweepInfoCache(liSweepId, sweepIndex, SelTask, aSelPathway, ll_timestamp);
         m_CacheCalcSweepInfos.Add(aSlice, vlocSweepInfo);
 
         // An empty sweep is logged and skipped: nothing is filtered, detected or plotted for it.
         if (vlocSweepSize == 0)
         {
-            Trace.WriteLine(string.Format(StringTable.LookupString(32067), aSelPathway, SelTask, liGain));
+            Trace.WriteLine(string.Format(StringTable.LookupString(32067), aSelPathway, SelTask, liSweepId));
             return;
         }
 
@@ -1283,13 +1283,13 @@ class AnalysisSession
 
         if (m_ConfirmReadWaveformsAgain)
         {
-            Window.RoiPlot.OnNewRawData(aSlice, sweepIndex, aSelPathway, aFrame.GetSliceBaseline(aSlice), ll_timestamp, liGain);
+            Window.RoiPlot.OnNewRawData(aSlice, sweepIndex, aSelPathway, aFrame.GetSliceBaseline(aSlice), ll_timestamp, liSweepId);
         }
 
         // Detection runs on the smoothed frame, so smoothing must come first.
         m_SweepAnalyzer.ProcessResponse(aSlice, aFrame);
 
-        Window.ParamPlot.PlotCompoundData(SelTask, aSlice, sweepIndex, liGain, aSelPathway,
+        Window.ParamPlot.PlotCompoundData(SelTask, aSlice, sweepIndex, liSweepId, aSelPathway,
             Stimulus.GetStimulusParadigm(), AnalyzerResults);
     }
 
@@ -1297,7 +1297,7 @@ class AnalysisSession
     /// read a sweep of one slice into the frame
     /// </summary>
     /// <returns>number of samples read</returns>
-    private int ReadOneSweepIntoFrame(ushort aSlice, out int aGain, out long ll_Timestamp, bool aReadNext,
+    private int ReadOneSweepIntoFrame(ushort aSlice, out int aSweepId, out long ll_Timestamp, bool aReadNext,
         CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway Pathway, int li_inbuffers, bool aBothPathways,
         ChannelAcquisition aFrame)
     {
@@ -1306,20 +1306,20 @@ class AnalysisSession
 
         if (!aReadNext)
         {
-            li_Retval = m_DataReaderNet.ReadSweep(aSlice, t, li_inbuffers, aBothPathways, out li_data, out ll_Timestamp, out aGain);
+            li_Retval = m_DataReaderNet.ReadSweep(aSlice, t, li_inbuffers, aBothPathways, out li_data, out ll_Timestamp, out aSweepId);
         }
         else
         {
             // ReadNextSweep continues from the previous read and ignores the task and the sweep
             // index. The caller must already have read the sweep that comes before it.
-            li_Retval = m_DataReaderNet.ReadNextSweep(aSlice, out li_data, out ll_Timestamp, out aGain);
+            li_Retval = m_DataReaderNet.ReadNextSweep(aSlice, out li_data, out ll_Timestamp, out aSweepId);
         }
 
         aFrame.SetTask(t);
         aFrame.SetPathway(Pathway);
         aFrame.SetStimulusType(GetStimType(t));
         // li_data is assumed non-null after either read. The return codes above are not checked.
-        aFrame.StoreSweepData(aSlice, li_data, li_data.Length, ll_Timestamp, aGain, false);
+        aFrame.StoreSweepData(aSlice, li_data, li_data.Length, ll_Timestamp, aSweepId, false);
 
         return li_data.Length;
     }

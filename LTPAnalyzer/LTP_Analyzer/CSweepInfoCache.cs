@@ -11,15 +11,15 @@ namespace LTP_Analyzer
     public class CSweepInfoCache
     {
         public int SweepID;
-        int mDistanceSectionsInMicrometers;
+        int mSweepIndex;
         public CPropTaskNet.enTask Phase;
         public CPropStimulusNet.enStimulusPathway Pathway;
         public Int64 TimeStamp;
 
-        public CSweepInfoCache(int ID, int dsi, CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway pw, Int64 ts)
+        public CSweepInfoCache(int ID, int sweepIndex, CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway pw, Int64 ts)
         {
             SweepID = ID;
-            mDistanceSectionsInMicrometers = dsi;
+            mSweepIndex = sweepIndex;
             Phase = t;
             Pathway = pw;
             TimeStamp = ts;
