@@ -452,8 +452,8 @@ class AnalysisSession
     /// Reads one sweep of all selected slices and shows it in the active raw data plot
     /// </summary>
     /// <param name="SelTask"></param>
-    /// <param name="li_inbuffers"></param>
-    public void ProcessSweep(CPropTaskNet.enTask SelTask, int li_inbuffers)
+    /// <param name="sweepIndex"></param>
+    public void ProcessSweep(CPropTaskNet.enTask SelTask, int sweepIndex)
     {
         // The sweep analyzer keeps no references of its own between calls. The current properties
         // are pushed in before every run, because Analyzer can be replaced by
@@ -488,8 +488,8 @@ class AnalysisSession
                 long ll_timestamp;
                 int li_sweepId;
 
-                m_DataReaderNet.ReadSweep(vlocSlice, SelTask, li_inbuffers, false, out li_data, out ll_timestamp, out li_sweepId);
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.PathwayBoth, li_data, ll_timestamp, li_sweepId);
+                m_DataReaderNet.ReadSweep(vlocSlice, SelTask, sweepIndex, false, out li_data, out ll_timestamp, out li_sweepId);
+                vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.PathwayBoth, li_data, ll_timestamp, li_sweepId);
                 continue;
             }
 
@@ -497,15 +497,15 @@ class AnalysisSession
             {
                 int liSweepId;
                 long llTimestamp;
-                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
+                ReadAndFilterSweep(SelTask, false, sweepIndex, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
                     vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
                 // The export flags choose between the baseline-corrected trace and the plain
                 // samples of the frame. The current flag applies to pathway 1 and the trace flag
                 // to pathway 2.
                 if (m_EnableExportCurrent)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
@@ -518,12 +518,12 @@ class AnalysisSession
             {
                 int liSweepId;
                 long llTimestamp;
-                ReadAndFilterSweep(SelTask, false, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, false,
+                ReadAndFilterSweep(SelTask, false, sweepIndex, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, false,
                     vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
                 if (m_EnableExportTrace)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
@@ -542,7 +542,7 @@ class AnalysisSession
             // With both pathways selected, pathway 1 is read by index, with aReadNext false.
             // Pathway 2 is then read as the next sweep, with aReadNext true. The pathway 2 read
             // depends on this pathway 1 read having placed the reader just before it.
-            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
+            if (ReadAndFilterSweep(SelTask, true, sweepIndex, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
                 vlocSelSlices, vlocSliceIdx, out liBothSweepId, out llBothTimestamp) == 0)
             {
                 Trace.WriteLine(string.Format(StringTable.LookupString(32369), SelTask, liBothSweepId));
@@ -550,9 +550,9 @@ class AnalysisSession
             else
             {
                 if (m_EnableExportCurrent)
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
                 else
-                    vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
 
                 if (Window.AnalyzerTabIsSelected())
                 {
@@ -563,10 +563,10 @@ class AnalysisSession
 
             // Pathway 2 can have one sweep fewer than pathway 1. For example, with 5 pathway 1
             // sweeps and 4 pathway 2 sweeps, index 4 has no pathway 2 sweep and is skipped here.
-            if (li_inbuffers >= GetSweepCount(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2))
+            if (sweepIndex >= GetSweepCount(SelTask, CPropStimulusNet.enStimulusPathway.Pathway2))
                 continue;
 
-            if (ReadAndFilterSweep(SelTask, true, li_inbuffers, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, true,
+            if (ReadAndFilterSweep(SelTask, true, sweepIndex, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, true,
                 vlocSelSlices, vlocSliceIdx, out liBothSweepId, out llBothTimestamp) == 0)
             {
                 Trace.WriteLine(string.Format(StringTable.LookupString(32314), SelTask, liBothSweepId));
@@ -574,9 +574,9 @@ class AnalysisSession
             }
 
             if (m_EnableExportTrace)
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
+                vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
             else
-                vlocPlot.OnNewRawData(vlocSlice, li_inbuffers, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
+                vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
 
             if (Window.AnalyzerTabIsSelected())
             {
@@ -947,13 +947,13 @@ class AnalysisSession
             {
                 break;
             }
-            int li_bufferSize = GetSweepCountForTask(vlocTaskPath);
+            int sweepCount = GetSweepCountForTask(vlocTaskPath);
 
-            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1);
-            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2);
+            int sweepCountPathway1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1);
+            int sweepCountPathway2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2);
 
 
-            for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
+            for (int sweepIndex = 0; sweepIndex < sweepCount; sweepIndex++)
             {
                 // Fresh frames are created for each sweep index, so no samples from the previous
                 // sweep carry over.
@@ -978,28 +978,28 @@ class AnalysisSession
                         int[] vlocSweep_Samps;
                         long vlocLongIndex;
                         int vlocGain;
-                        m_DataReaderNet.ReadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, false, out vlocSweep_Samps, out vlocLongIndex, out vlocGain);
+                        m_DataReaderNet.ReadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, sweepIndex, false, out vlocSweep_Samps, out vlocLongIndex, out vlocGain);
                     }
                     else
                     {
                         if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
                         {
-                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1, false, li_buffers, vlocFrame_Path1, false);
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1, false, sweepIndex, vlocFrame_Path1, false);
                         }
 
                         if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                         {
-                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2, false, li_buffers, vlocFrame_Path2, false);
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2, false, sweepIndex, vlocFrame_Path2, false);
                         }
 
                         if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                         {
-                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1, true, li_buffers, vlocFrame_Path1, false);
+                            LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1, true, sweepIndex, vlocFrame_Path1, false);
                             // This is the same rule as in ProcessSweep: the last index has no
                             // pathway 2 sweep when the two pathway counts differ.
-                            if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
+                            if ((sweepIndex != sweepCount - 1) || (sweepCountPathway1 == sweepCountPathway2))
                             {
-                                LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2, true, li_buffers, vlocFrame_Path2, true);
+                                LoadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2, true, sweepIndex, vlocFrame_Path2, true);
                             }
                         }
                     }
@@ -1013,8 +1013,8 @@ class AnalysisSession
                 }
 
                 //forward progress
-                MyOnProgress(this, li_buffers);
-            } // for (int li_buffers
+                MyOnProgress(this, sweepIndex);
+            } // for (int sweepIndex
         }
 
         // Baseline names are set only after a complete run, because the cache of a run that was
@@ -1040,36 +1040,36 @@ class AnalysisSession
             if (CPropTaskNet.IsHFSTask(vlocTaskPath))
                 continue;
 
-            int li_bufferSize = GetSweepCountForTask(vlocTaskPath);
-            int li_bufferSize1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1);
-            int li_bufferSize2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2);
+            int sweepCount = GetSweepCountForTask(vlocTaskPath);
+            int sweepCountPathway1 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway1);
+            int sweepCountPathway2 = GetSweepCount(vlocTaskPath, CPropStimulusNet.enStimulusPathway.Pathway2);
 
-            for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
+            for (int sweepIndex = 0; sweepIndex < sweepCount; sweepIndex++)
             {
                 for (int vlocSliceIdx = 0; vlocSliceIdx < vlocSelSlices.Length; vlocSliceIdx++)
                 {
                     if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
                     {
-                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.Pathway1);
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1);
                     }
 
                     if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.Pathway2);
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2);
                     }
 
                     if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, li_buffers, CPropStimulusNet.enStimulusPathway.Pathway1);
-                        if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
+                        PlotSweepParams(vlocSelSlices[vlocSliceIdx], vlocTaskPath, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1);
+                        if ((sweepIndex != sweepCount - 1) || (sweepCountPathway1 == sweepCountPathway2))
                         {
                             // Results store the sweeps of both pathways interleaved: pathway 1 at
                             // index 2n and pathway 2 at 2n+1. For example, sweep 3 maps to 6 and
                             // 7.
-                            CSweepNet vlocExperSweep = AnalyzerResults.GetSlice(vlocSelSlices[vlocSliceIdx]).GetElectrode().GetSweepExperiment(vlocTaskPath, li_buffers * 2 + 1);
+                            CSweepNet vlocExperSweep = AnalyzerResults.GetSlice(vlocSelSlices[vlocSliceIdx]).GetElectrode().GetSweepExperiment(vlocTaskPath, sweepIndex * 2 + 1);
                             if (vlocExperSweep != null)
                             {
-                                Window.ParamPlot.PlotCompoundData(vlocTaskPath, vlocSelSlices[vlocSliceIdx], li_buffers, vlocExperSweep.GetIndex(), CPropStimulusNet.IntToPathway(vlocExperSweep.GetPathway()),
+                                Window.ParamPlot.PlotCompoundData(vlocTaskPath, vlocSelSlices[vlocSliceIdx], sweepIndex, vlocExperSweep.GetIndex(), CPropStimulusNet.IntToPathway(vlocExperSweep.GetPathway()),
                                     Stimulus.GetStimulusParadigm(), AnalyzerResults);
                             }
                         }
@@ -1217,31 +1217,31 @@ class AnalysisSession
                 if (CPropTaskNet.IsHFSTask(vlocTask))
                     continue;
 
-                int li_bufferSize = GetSweepCountForTask(vlocTask);
-                int li_bufferSize1 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.Pathway1);
-                int li_bufferSize2 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.Pathway2);
+                int sweepCount = GetSweepCountForTask(vlocTask);
+                int sweepCountPathway1 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.Pathway1);
+                int sweepCountPathway2 = GetSweepCount(vlocTask, CPropStimulusNet.enStimulusPathway.Pathway2);
 
-                for (int li_buffers = 0; li_buffers < li_bufferSize; li_buffers++)
+                for (int sweepIndex = 0; sweepIndex < sweepCount; sweepIndex++)
                 {
                     if (Stimulus.GetStimPathway1Selected() && !Stimulus.GetStimPathway2Selected())
                     {
-                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.Pathway1,
+                        PlotRelValue(vlocTask, vlocSlice, sweepIndex, sweepIndex * 2, CPropStimulusNet.enStimulusPathway.Pathway1,
                             AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                     }
 
                     if (!Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.Pathway2,
+                        PlotRelValue(vlocTask, vlocSlice, sweepIndex, sweepIndex * 2, CPropStimulusNet.enStimulusPathway.Pathway2,
                             AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                     }
 
                     if (Stimulus.GetStimPathway1Selected() && Stimulus.GetStimPathway2Selected())
                     {
-                        PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2, CPropStimulusNet.enStimulusPathway.Pathway1,
+                        PlotRelValue(vlocTask, vlocSlice, sweepIndex, sweepIndex * 2, CPropStimulusNet.enStimulusPathway.Pathway1,
                             AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
-                        if ((li_buffers != li_bufferSize - 1) || (li_bufferSize1 == li_bufferSize2))
+                        if ((sweepIndex != sweepCount - 1) || (sweepCountPathway1 == sweepCountPathway2))
                         {
-                            PlotRelValue(vlocTask, vlocSlice, li_buffers, li_buffers * 2 + 1, CPropStimulusNet.enStimulusPathway.Pathway2,
+                            PlotRelValue(vlocTask, vlocSlice, sweepIndex, sweepIndex * 2 + 1, CPropStimulusNet.enStimulusPathway.Pathway2,
                                 AnalyzerResults, RelativeValues.GetRelValues(vlocSlice, vlocTask));
                         }
                     }
@@ -1298,7 +1298,7 @@ class AnalysisSession
     /// </summary>
     /// <returns>number of samples read</returns>
     private int ReadOneSweepIntoFrame(ushort aSlice, out int aSweepId, out long ll_Timestamp, bool aReadNext,
-        CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway Pathway, int li_inbuffers, bool aBothPathways,
+        CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway Pathway, int sweepIndex, bool aBothPathways,
         ChannelAcquisition aFrame)
     {
         int[] li_data;
@@ -1306,7 +1306,7 @@ class AnalysisSession
 
         if (!aReadNext)
         {
-            li_Retval = m_DataReaderNet.ReadSweep(aSlice, t, li_inbuffers, aBothPathways, out li_data, out ll_Timestamp, out aSweepId);
+            li_Retval = m_DataReaderNet.ReadSweep(aSlice, t, sweepIndex, aBothPathways, out li_data, out ll_Timestamp, out aSweepId);
         }
         else
         {
