@@ -147,10 +147,10 @@ class AnalysisSession
     /// <summary>
     /// ctor
     /// </summary>
-    /// <param name="t"></param>
-    public AnalysisSession(MainForm t)
+    /// <param name="window"></param>
+    public AnalysisSession(MainForm window)
     {
-        Window = t;
+        Window = window;
 
         UserInterface = new CPropUserInterface();
 
@@ -210,15 +210,15 @@ class AnalysisSession
         // write the old file's settings under the new file's name.
         m_GuidNum = new System.Guid(m_DataReaderNet.GetGuidAsString());
 
-        AnalyzerConfigFile vlocProp = new AnalyzerConfigFile();
+        AnalyzerConfigFile vlocConfigFile = new AnalyzerConfigFile();
         string vlocFileNameUIConfig;
         bool vlocIsUIConfigAvail = false;
 
         vlocFileNameUIConfig = AppPaths.GetSweepFilePath(filename, m_GuidNum);
-        vlocProp.PropAnalyzer = Analyzer;
+        vlocConfigFile.PropAnalyzer = Analyzer;
         // When no per-file settings exist yet, the file is treated as a new recording.
         // SetPlotPropertiesRawData then builds default ROIs instead of restoring the saved ones.
-        if (vlocProp.LoadConfig(vlocFileNameUIConfig))
+        if (vlocConfigFile.LoadConfig(vlocFileNameUIConfig))
         {
             vlocIsUIConfigAvail = true;
         }
@@ -385,13 +385,13 @@ class AnalysisSession
         // only when a per-file settings file was found.
         if (vlocIsUIConfigAvail)
         {
-            foreach (KeyValuePair<ushort, PulseWidthParams> vloc_Keypair in vlocProp.ChannelSettings.ParamSets)
+            foreach (KeyValuePair<ushort, PulseWidthParams> vloc_Keypair in vlocConfigFile.ChannelSettings.ParamSets)
             {
                 Analyzer.SetNoiseThresholdBoth(vloc_Keypair.Key, vloc_Keypair.Value.NoiseThresholdPw1);
             }
 
-            Window.SetSelectedParamDendritic(vlocProp.ChannelSettings.UiConfig.ParamSelectDendritic.ParamSelectIndex);
-            Window.SetSelectedParamSomatic(vlocProp.ChannelSettings.UiConfig.ParamSelectSomatic.ParamSelectIndex);
+            Window.SetSelectedParamDendritic(vlocConfigFile.ChannelSettings.UiConfig.ParamSelectDendritic.ParamSelectIndex);
+            Window.SetSelectedParamSomatic(vlocConfigFile.ChannelSettings.UiConfig.ParamSelectSomatic.ParamSelectIndex);
         }
 
 
@@ -414,9 +414,9 @@ class AnalysisSession
         // point.
         Channels.ResetPlotIDs(m_MeaLayout.GetSelectedMeaLayoutDesc().PlotIDs);
 
-        Dictionary<ushort, ushort[]> map1 = Channels.CreateSliceElectrodesMap();
+        Dictionary<ushort, ushort[]> sliceElectrodesMap = Channels.CreateSliceElectrodesMap();
 
-        AnalyzerResults = new CAnalyzerResults(map1);
+        AnalyzerResults = new CAnalyzerResults(sliceElectrodesMap);
 
         m_SweepAnalyzer = new ExperimentRecorder(AnalyzerResults);
 
@@ -443,7 +443,7 @@ class AnalysisSession
 
         // This has to run last, because it needs Analyzer, Stimulus, DataAcqDriver, Channels and
         // the selected layout to be in place.
-        SetPlotPropertiesRawData(vlocIsUIConfigAvail, vlocProp);
+        SetPlotPropertiesRawData(vlocIsUIConfigAvail, vlocConfigFile);
 
         return true;
     }
@@ -743,18 +743,18 @@ class AnalysisSession
     /// <summary>
     /// Set the layout for the raw data plot window, calculate rows and columns and initialize ROIs
     /// </summary>
-    /// <param name="analysis_mode"></param>
-    /// <param name="r"></param>
-    private void SetPlotPropertiesRawData(bool analysis_mode, AnalyzerConfigFile r)
+    /// <param name="aHasSavedSettings"></param>
+    /// <param name="aConfigFile"></param>
+    private void SetPlotPropertiesRawData(bool aHasSavedSettings, AnalyzerConfigFile aConfigFile)
     {
         Window.RawDataPlotSelect.PropDataAcqDriver = DataAcqDriver;
         Window.RawDataPlotSelect.PropChannels = Channels;
         int li_buffMsec = DataAcqDriver.GetMilliSecondsPerBuffer();
 
-        if (analysis_mode)
+        if (aHasSavedSettings)
         {
-            NetDataMapper.PushRawDataRois(Analyzer, r.ChannelSettings.RawDataRois);
-            NetDataMapper.PushAnalyzerParams(Analyzer, r.ChannelSettings.ParamSets);
+            NetDataMapper.PushRawDataRois(Analyzer, aConfigFile.ChannelSettings.RawDataRois);
+            NetDataMapper.PushAnalyzerParams(Analyzer, aConfigFile.ChannelSettings.ParamSets);
         }
         else //Wenn die Daten von einer neuen Messung sind, dann die Analyzer einstellen
         {
@@ -873,11 +873,11 @@ class AnalysisSession
         IniConfigSource vlocAppSource = new IniConfigSource(vlocAppIni);
 
         Color[] plotcolor = new Color[2];
-        Color lObj = Color.FromArgb(vlocAppSource.Configs[StringTable.LookupString(32220)].GetInt(StringTable.LookupString(32212), -65536)); //Red
-        Color lObj2 = Color.FromArgb(vlocAppSource.Configs[StringTable.LookupString(32220)].GetInt(StringTable.LookupString(32170), -16711936)); // Lime
+        Color roiColor1 = Color.FromArgb(vlocAppSource.Configs[StringTable.LookupString(32220)].GetInt(StringTable.LookupString(32212), -65536)); //Red
+        Color roiColor2 = Color.FromArgb(vlocAppSource.Configs[StringTable.LookupString(32220)].GetInt(StringTable.LookupString(32170), -16711936)); // Lime
 
-        plotcolor[0] = lObj;
-        plotcolor[1] = lObj2;
+        plotcolor[0] = roiColor1;
+        plotcolor[1] = roiColor2;
 
         Window.RoiPlot.CreatePlots(plotcolor);//Oscilloscope-Grid
 
@@ -892,9 +892,9 @@ class AnalysisSession
         dpParam.Rows = Channels.GetSelectedForMeasurement().Length; // Plotrows = slices
         dpParam.Cols = 1;
 
-        IniConfigSource configplot3 = new IniConfigSource(vlocAppIni);
+        IniConfigSource vlocPlotSource = new IniConfigSource(vlocAppIni);
 
-        int plot_point_size = configplot3.Configs[StringTable.LookupString(32160)].GetInt(StringTable.LookupString(32182), 2);
+        int plot_point_size = vlocPlotSource.Configs[StringTable.LookupString(32160)].GetInt(StringTable.LookupString(32182), 2);
 
 
         dpParam.MarkerSize = plot_point_size;
@@ -1298,7 +1298,7 @@ class AnalysisSession
     /// </summary>
     /// <returns>number of samples read</returns>
     private int ReadOneSweepIntoFrame(ushort aSlice, out int aSweepId, out long ll_Timestamp, bool aReadNext,
-        CPropTaskNet.enTask t, CPropStimulusNet.enStimulusPathway Pathway, int sweepIndex, bool aBothPathways,
+        CPropTaskNet.enTask aTask, CPropStimulusNet.enStimulusPathway Pathway, int sweepIndex, bool aBothPathways,
         ChannelAcquisition aFrame)
     {
         int[] li_data;
@@ -1306,7 +1306,7 @@ class AnalysisSession
 
         if (!aReadNext)
         {
-            li_Retval = m_DataReaderNet.ReadSweep(aSlice, t, sweepIndex, aBothPathways, out li_data, out ll_Timestamp, out aSweepId);
+            li_Retval = m_DataReaderNet.ReadSweep(aSlice, aTask, sweepIndex, aBothPathways, out li_data, out ll_Timestamp, out aSweepId);
         }
         else
         {
@@ -1315,9 +1315,9 @@ class AnalysisSession
             li_Retval = m_DataReaderNet.ReadNextSweep(aSlice, out li_data, out ll_Timestamp, out aSweepId);
         }
 
-        aFrame.SetTask(t);
+        aFrame.SetTask(aTask);
         aFrame.SetPathway(Pathway);
-        aFrame.SetStimulusType(GetStimType(t));
+        aFrame.SetStimulusType(GetStimType(aTask));
         // li_data is assumed non-null after either read. The return codes above are not checked.
         aFrame.StoreSweepData(aSlice, li_data, li_data.Length, ll_Timestamp, aSweepId, false);
 
