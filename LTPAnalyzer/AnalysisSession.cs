@@ -96,9 +96,9 @@ class AnalysisSession
     }
 
     //objects
-    private bool m_EnableExportCurrent = true;
-    private bool m_EnableExportTrace = true;
-    private bool m_ConfirmReadWaveformsAgain = true;
+    private bool m_ShowSmoothedPathway1 = true;
+    private bool m_ShowSmoothedPathway2 = true;
+    private bool m_PlotEachAnalysedSweep = true;
 
     public MainForm Window;
     public bool StopRequested;
@@ -165,16 +165,16 @@ class AnalysisSession
     public bool OpenDataFile(string filename)
     {
         m_ConfigurationsNet = new CConfigurationsNet();
-        string lstr_ConfigIni;
+        string lstr_CommonDataDir;
         int li_Retval = 1;
 
-        lstr_ConfigIni = AppPaths.CommonDataDirectory();
+        lstr_CommonDataDir = AppPaths.CommonDataDirectory();
         // A non-zero return means the configuration catalogue could not be read. The open is then
         // aborted before any state of the current file is touched.
-        li_Retval = m_ConfigurationsNet.ReadAvailableConfigurations(lstr_ConfigIni);
+        li_Retval = m_ConfigurationsNet.ReadAvailableConfigurations(lstr_CommonDataDir);
         if (li_Retval != 0)
         {
-            MessageBox.Show(string.Format(StringTable.LookupString(32554), lstr_ConfigIni));
+            MessageBox.Show(string.Format(StringTable.LookupString(32554), lstr_CommonDataDir));
             return false;
         }
 
@@ -214,7 +214,7 @@ class AnalysisSession
         string vlocFileNameUIConfig;
         bool vlocIsUIConfigAvail = false;
 
-        vlocFileNameUIConfig = AppPaths.GetSweepFilePath(filename, m_GuidNum);
+        vlocFileNameUIConfig = AppPaths.GetAnalyzerSettingsFilePath(filename, m_GuidNum);
         vlocConfigFile.PropAnalyzer = Analyzer;
         // When no per-file settings exist yet, the file is treated as a new recording.
         // SetPlotPropertiesRawData then builds default ROIs instead of restoring the saved ones.
@@ -240,7 +240,7 @@ class AnalysisSession
         MeaLayout = new CMeaLayoutNet();
 
         // load all layouts (necessary to display amplifier name)
-        m_MeaLayout.ReadAvailableLayouts(lstr_ConfigIni);
+        m_MeaLayout.ReadAvailableLayouts(lstr_CommonDataDir);
         bool layoutFileFound = false;
         // Only layouts that belong to the recording's amplifier are searched. A layout name that
         // is valid for another amplifier still counts as not found.
@@ -432,13 +432,13 @@ class AnalysisSession
         IniConfigSource vlocSource = new IniConfigSource(AppPaths.ResultsFilePath());
         // A missing key falls back to true, but the named INI section itself has to exist for the
         // Configs lookup to return a section.
-        m_ConfirmReadWaveformsAgain = vlocSource.Configs[StringTable.LookupString(32444)].GetBoolean(StringTable.LookupString(32432),
+        m_PlotEachAnalysedSweep = vlocSource.Configs[StringTable.LookupString(32444)].GetBoolean(StringTable.LookupString(32432),
             true);
 
         IniConfigSource vlocOfflineAnalysisSource = new IniConfigSource(AppPaths.SettingsFilePath());
-        m_EnableExportCurrent = vlocOfflineAnalysisSource.Configs[StringTable.LookupString(32408)].GetBoolean(StringTable.LookupString(32367),
+        m_ShowSmoothedPathway1 = vlocOfflineAnalysisSource.Configs[StringTable.LookupString(32408)].GetBoolean(StringTable.LookupString(32367),
             true);
-        m_EnableExportTrace = vlocOfflineAnalysisSource.Configs[StringTable.LookupString(32408)]
+        m_ShowSmoothedPathway2 = vlocOfflineAnalysisSource.Configs[StringTable.LookupString(32408)]
             .GetBoolean(StringTable.LookupString(32352), true);
 
         // This has to run last, because it needs Analyzer, Stimulus, DataAcqDriver, Channels and
@@ -499,10 +499,9 @@ class AnalysisSession
                 long llTimestamp;
                 ReadAndFilterSweep(SelTask, false, sweepIndex, vlocFrame_Path1, CPropStimulusNet.enStimulusPathway.Pathway1, false,
                     vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
-                // The export flags choose between the baseline-corrected trace and the plain
-                // samples of the frame. The current flag applies to pathway 1 and the trace flag
-                // to pathway 2.
-                if (m_EnableExportCurrent)
+                // These flags choose between the smoothed trace and the plain samples of the
+                // frame, one flag for each pathway.
+                if (m_ShowSmoothedPathway1)
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
                 else
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
@@ -520,7 +519,7 @@ class AnalysisSession
                 long llTimestamp;
                 ReadAndFilterSweep(SelTask, false, sweepIndex, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, false,
                     vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
-                if (m_EnableExportTrace)
+                if (m_ShowSmoothedPathway2)
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
                 else
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
@@ -549,7 +548,7 @@ class AnalysisSession
             }
             else
             {
-                if (m_EnableExportCurrent)
+                if (m_ShowSmoothedPathway1)
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
                 else
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
@@ -573,7 +572,7 @@ class AnalysisSession
                 continue;
             }
 
-            if (m_EnableExportTrace)
+            if (m_ShowSmoothedPathway2)
                 vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
             else
                 vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
@@ -964,7 +963,7 @@ class AnalysisSession
                 vlocFrame_Path2.ConfigureAcquisition(Channels, DataAcqDriver);
 
                 // When waveforms are shown, the ROI plot keeps only the current sweep.
-                if (m_ConfirmReadWaveformsAgain)
+                if (m_PlotEachAnalysedSweep)
                 {
                     Window.RoiPlot.ClearAllData();
                 }
@@ -1281,7 +1280,7 @@ class AnalysisSession
 
         m_Filter.SmoothSlice(aSlice, aFrame);
 
-        if (m_ConfirmReadWaveformsAgain)
+        if (m_PlotEachAnalysedSweep)
         {
             Window.RoiPlot.OnNewRawData(aSlice, sweepIndex, aSelPathway, aFrame.GetSliceBaseline(aSlice), ll_timestamp, liSweepId);
         }
@@ -1398,7 +1397,7 @@ class AnalysisSession
         if (FilePath == null || FilePath == "")
             return;
 
-        string vlocFileNameUIConfig = AppPaths.GetSweepFilePath(FilePath, m_GuidNum);
+        string vlocFileNameUIConfig = AppPaths.GetAnalyzerSettingsFilePath(FilePath, m_GuidNum);
         AnalyzerConfigFile vlocConfig = new AnalyzerConfigFile();
         vlocConfig.PropAnalyzer = Analyzer;
         vlocConfig.PropChannels = Channels;

@@ -27,7 +27,7 @@ static class AppPaths
     /// The analyzer settings of a data file, named after the file and its GUID, so files of the
     /// same name from different experiments keep their own settings.
     /// </summary>
-    public static string GetSweepFilePath(string dataFile, Guid guid)
+    public static string GetAnalyzerSettingsFilePath(string dataFile, Guid guid)
     {
         string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LTPAnalyzer");
         Directory.CreateDirectory(folder);
