@@ -502,7 +502,7 @@ class AnalysisSession
                 // These flags choose between the smoothed trace and the plain samples of the
                 // frame, one flag for each pathway.
                 if (m_ShowSmoothedPathway1)
-                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSmoothed(vlocSlice), llTimestamp, liSweepId);
                 else
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
 
@@ -520,7 +520,7 @@ class AnalysisSession
                 ReadAndFilterSweep(SelTask, false, sweepIndex, vlocFrame_Path2, CPropStimulusNet.enStimulusPathway.Pathway2, false,
                     vlocSelSlices, vlocSliceIdx, out liSweepId, out llTimestamp);
                 if (m_ShowSmoothedPathway2)
-                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llTimestamp, liSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSmoothed(vlocSlice), llTimestamp, liSweepId);
                 else
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llTimestamp, liSweepId);
 
@@ -549,7 +549,7 @@ class AnalysisSession
             else
             {
                 if (m_ShowSmoothedPathway1)
-                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
+                    vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSmoothed(vlocSlice), llBothTimestamp, liBothSweepId);
                 else
                     vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway1, vlocFrame_Path1.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
 
@@ -573,7 +573,7 @@ class AnalysisSession
             }
 
             if (m_ShowSmoothedPathway2)
-                vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceBaseline(vlocSlice), llBothTimestamp, liBothSweepId);
+                vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSmoothed(vlocSlice), llBothTimestamp, liBothSweepId);
             else
                 vlocPlot.OnNewRawData(vlocSlice, sweepIndex, CPropStimulusNet.enStimulusPathway.Pathway2, vlocFrame_Path2.GetSliceSamples(vlocSlice), llBothTimestamp, liBothSweepId);
 
@@ -1282,7 +1282,7 @@ class AnalysisSession
 
         if (m_PlotEachAnalysedSweep)
         {
-            Window.RoiPlot.OnNewRawData(aSlice, sweepIndex, aSelPathway, aFrame.GetSliceBaseline(aSlice), ll_timestamp, liSweepId);
+            Window.RoiPlot.OnNewRawData(aSlice, sweepIndex, aSelPathway, aFrame.GetSliceSmoothed(aSlice), ll_timestamp, liSweepId);
         }
 
         // Detection runs on the smoothed frame, so smoothing must come first.

@@ -16,7 +16,7 @@ class ChannelAcquisition
     private class SliceData
     {
         public Int32[] Samples;
-        public Int32[] Baseline;
+        public Int32[] Smoothed;
 
         ~SliceData()
         {
@@ -40,7 +40,7 @@ class ChannelAcquisition
     {
         GlobalConversionFactorMuVolt = 0.0;
         GlobalVoltageRangeMinMuVolt = 0.0;
-        GlobalRawOffset = 0.0;
+        GlobalGain = 0.0;
         mHWChannelNumber = 0;
         mTimeStamp = 0;
         SweepID = 0;
@@ -65,16 +65,16 @@ class ChannelAcquisition
         foreach (UInt16 slice in slices)
         {
             ChannelEntry ps = new ChannelEntry(slice);
-            // Samples and Baseline start with equal length; the smoothing filter indexes both with
+            // Samples and Smoothed start with equal length; the smoothing filter indexes both with
             // the same positions.
             ps.Data.Samples = new Int32[samples];
-            ps.Data.Baseline = new Int32[samples];
+            ps.Data.Smoothed = new Int32[samples];
             mSlices.Add(ps);
         }
 
         GlobalConversionFactorMuVolt = dataAcq.GetConversionFactorMuVolt();
         GlobalVoltageRangeMinMuVolt = dataAcq.GetVoltageRangeMinMuVolt();
-        GlobalRawOffset = dataAcq.GetGain();
+        GlobalGain = dataAcq.GetGain();
         mHWChannelNumber = dataAcq.GetHWChannelNumber();
     }
 
@@ -100,7 +100,7 @@ class ChannelAcquisition
 
         if (found)
         {
-            // Replaces the buffer, so its length may no longer match Baseline.
+            // Replaces the buffer, so its length may no longer match Smoothed.
             mSlices[nPlotNum].Data.Samples = dataRaw;
         }
     }
@@ -142,13 +142,13 @@ class ChannelAcquisition
         return null;
     }
 
-    public Int32[] GetSliceBaseline(UInt16 usSliceID)
+    public Int32[] GetSliceSmoothed(UInt16 usSliceID)
     {
         for (UInt16 u = 0; u < mSlices.Count; u++)
         {
             if (mSlices[u].SliceId == usSliceID)
             {
-                return mSlices[u].Data.Baseline;
+                return mSlices[u].Data.Smoothed;
             }
         }
         return null;
@@ -214,7 +214,7 @@ class ChannelAcquisition
 
     double GlobalConversionFactorMuVolt;
     double GlobalVoltageRangeMinMuVolt;
-    double GlobalRawOffset;
+    double GlobalGain;
 
     Int64 mTimeStamp;
     Int32 SweepID;

@@ -61,7 +61,7 @@ class ExperimentRecorder
         {
             analyzer.SetExperimentParameter(ep);
             analyzer.SetUserParameter(up);
-            analyzer.Analyze(frame.GetSliceBaseline(slice), sweep);
+            analyzer.Analyze(frame.GetSliceSmoothed(slice), sweep);
         }
         AnalyzerResults.GetSlice(slice).GetElectrode().AddSweepExperiment(frame.GetTask(), sweep, frame.GetSweepId());
     }

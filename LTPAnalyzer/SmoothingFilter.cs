@@ -51,13 +51,13 @@ class SmoothingFilter
     public void SmoothSlice(ushort sliceID, ChannelAcquisition pData)
     {
         int[] rawData = pData.GetSliceSamples(sliceID);
-        int[] savGolData = pData.GetSliceBaseline(sliceID);
+        int[] savGolData = pData.GetSliceSmoothed(sliceID);
         // Skips traces no longer than the window, which would leave no full window to compute.
         if (coeffs.Length >= rawData.Length)
             return;
 
         // The first numLeft and last numRight samples have no full window: with ClipAtEdge they
-        // take the raw values, else they are never written and keep their earlier Baseline values.
+        // take the raw values, else they are never written and keep their earlier smoothed values.
         for (int i = 0; i < rawData.Length; i++)
         {
             if (i < numLeft || i >= rawData.Length - numRight)

@@ -389,7 +389,7 @@ namespace LTPAnalyzer.Tests
             int[] raw = Enumerable.Range(0, 1000).Select(i => i % 2 == 0 ? 100 : -100).ToArray();
             frame.StoreSweepData(Dendritic, raw, raw.Length, 0, 0, false);
             filter.SmoothSlice(Dendritic, frame);
-            int[] smoothed = frame.GetSliceBaseline(Dendritic);
+            int[] smoothed = frame.GetSliceSmoothed(Dendritic);
             Assert.Equal(raw.Take(4).Concat(raw.Skip(996)), smoothed.Take(4).Concat(smoothed.Skip(996)));
             Assert.All(smoothed.Skip(4).Take(992), v => Assert.InRange(v, -50, 50));
         }
