@@ -20,7 +20,7 @@ namespace LTP_Analyzer
             this.InitializeComponent();
         }
 
-        private void DisplayErrorCountSettingsDialog_Load(object sender, EventArgs e)
+        private void DisplaySettingsDialog_Load(object sender, EventArgs e)
         {
             this.DisplayXMLFile();
         }
@@ -110,7 +110,7 @@ namespace LTP_Analyzer
             base.Name = "DisplayErrorCountSettingsDialog";
             base.StartPosition = FormStartPosition.CenterParent;
             this.Text = "Display partial settings";
-            base.Load += new EventHandler(this.DisplayErrorCountSettingsDialog_Load);
+            base.Load += new EventHandler(this.DisplaySettingsDialog_Load);
             this.ResumeLayout(false);
         }
     }

@@ -64,10 +64,10 @@ namespace LTP_Analyzer
         /// </summary>
         private void m_lbxNumPoints_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int newNumPoints = (int)m_lbxNumPoints.SelectedItem;
-            if (newNumPoints <= NumPoints)
+            int newOrder = (int)m_lbxNumPoints.SelectedItem;
+            if (newOrder <= NumPoints)
             {
-                Order = newNumPoints;
+                Order = newOrder;
                 return;
             }
             MessageBox.Show("Number of points to the left must be smaller or equal to number of data points");
@@ -76,10 +76,10 @@ namespace LTP_Analyzer
 
         private void m_lbxOrder_SelectedIndexChanged(object sender, EventArgs e)
         {
-            int newOrder = (int)m_lbxOrder.SelectedItem;
-            if (Order <= newOrder)
+            int newNumPoints = (int)m_lbxOrder.SelectedItem;
+            if (Order <= newNumPoints)
             {
-                NumPoints = newOrder;
+                NumPoints = newNumPoints;
                 return;
             }
             MessageBox.Show("Number of points to the left must be smaller or equal to number of data points");
