@@ -1370,7 +1370,7 @@ class AnalysisSession
         }
     }
 
-    public void SetYAxisScale2(double aMin, double aMax, enResponse aResponse)
+    public void SetParamYAxisScale(double aMin, double aMax, enResponse aResponse)
     {
         if (Window.RoiPlot.PropChannels == null)
             return;

@@ -93,7 +93,7 @@ class AnalyzerConfigFile
 			GeneralSettings.WriteHeader(writer);
 			writer.WriteStartElement(PROP_CHANNEL);
 
-			// Assign this before Save2, which writes the channel section.
+			// Assign this before Save, which writes the channel section.
 			ChannelSettings.Channels = PropChannels;
 			ushort[] actives = PropChannels.GetSelectedForMeasurement();
 			Dictionary<ushort, RawDataRoiOffline> rawRoisOfflineDic = new Dictionary<ushort, RawDataRoiOffline>();
@@ -122,7 +122,7 @@ class AnalyzerConfigFile
 
 			CPropUIConfigOffline propUiConOff = new CPropUIConfigOffline();
 
-			ChannelSettings.Save2(writer);
+			ChannelSettings.Save(writer);
 
 			// Closes PropChannel first, then properties.
 			writer.WriteEndElement();

@@ -370,7 +370,7 @@ namespace LTP_Analyzer
                 return;
             double min, max;
             comboYAxis.GetCurrentAxisValues(out min, out max);
-            Session.SetYAxisScale2(min, max, response);
+            Session.SetParamYAxisScale(min, max, response);
         }
 
         private void comboElectrode_SelectedIndexChanged(object sender, EventArgs e)

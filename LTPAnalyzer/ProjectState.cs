@@ -37,7 +37,7 @@ internal class ProjectState
   /// Write order matters to nothing in Load, which dispatches on element names, but all three
   /// sections sit inside the single list element.
   /// </summary>
-  public void Save2(XmlWriter writer)
+  public void Save(XmlWriter writer)
   {
     writer.WriteStartElement(m_xmlSessionListTag);
 
