@@ -409,7 +409,7 @@ class AnalysisSession
             IoCurveResults = null; //for old files
         }
 
-        int lActCh = (int)m_ConfigurationsNet.GetSelectedConfiguration().NumberOfHWChannelsPerMEA;
+        int lActCh = m_ConfigurationsNet.GetSelectedConfiguration().NumberOfHWChannelsPerMEA;
         // Plot IDs are reset from the selected layout, so the layout must be selected before this
         // point.
         Channels.ResetPlotIDs(m_MeaLayout.GetSelectedMeaLayoutDesc().PlotIDs);
@@ -425,7 +425,7 @@ class AnalysisSession
         m_Filter = new SmoothingFilter();
         // The smoothing filter is configured from the Filter properties loaded above, or from the
         // fixed fallback values for old files.
-        m_Filter.Configure((int)Filter.GetInterval(), (int)Filter.GetOrder());
+        m_Filter.Configure(Filter.GetInterval(), Filter.GetOrder());
 
 
         //read user interface settings from INI

@@ -33,8 +33,8 @@ class ExperimentRecorder
         ep.PreStimulusTime = DataAcqDriver.GetPreStimulusDuration();
         ep.InterStimulusTime = Stimulus.GetPairedPulseISI();
         ep.SampleRate = DataAcqDriver.GetSamplingFrequency();
-        ep.Response = (CExperimentParameterNet.enResponse)(int)Analyzer.GetAnalysisResponse(slice, pwIndex);
-        ep.StimulusType = (CExperimentParameterNet.enStimulusParadigm)(int)Stimulus.GetStimulusParadigm();
+        ep.Response = (CExperimentParameterNet.enResponse)Analyzer.GetAnalysisResponse(slice, pwIndex);
+        ep.StimulusType = (CExperimentParameterNet.enStimulusParadigm)Stimulus.GetStimulusParadigm();
 
         CUserParameterNet up = new CUserParameterNet();
         up.thresholdFactor = Analyzer.GetNoiseThreshold(slice, pwIndex);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -230,7 +229,7 @@ internal class ReportBuilder
             {
                 // Data source names are 1-based, so index 0 becomes name number 1.
                 string DataName = string.Format(StringTable.LookupString(26575), i + 1);
-                m_Report.RegisterData((IEnumerable)ValueMap.GetDataTraceValueTable(i), DataName);
+                m_Report.RegisterData(ValueMap.GetDataTraceValueTable(i), DataName);
             }
             SetChartProperties(i, ValueMap);
         }
@@ -263,7 +262,7 @@ internal class ReportBuilder
         // The task object must be both a CPropTimingNet and a CPropRecordingNet. If it is not a
         // timing object, `as` yields null and the calls below throw.
         CPropTimingNet Timing = m_Session.GetRecording(Task) as CPropTimingNet;
-        m_Report.SetParameterValue(StringTable.LookupString(EnabledId), ((CPropRecordingNet)Timing).IsRecordingEnabled());
+        m_Report.SetParameterValue(StringTable.LookupString(EnabledId), Timing.IsRecordingEnabled());
         m_Report.SetParameterValue(StringTable.LookupString(PresetTimeId), Timing.GetPresetRecordingTime() / MicrosecondsPerMinute);
         m_Report.SetParameterValue(StringTable.LookupString(ActualTimeId), Timing.GetActualRecordingTime() / MicrosecondsPerMinute);
     }
