@@ -400,7 +400,7 @@ class AnalysisSession
         Perfusion.Load(lArchive);
 
         ///////////////////
-        //v1.3: IO Curve
+        // IO curve
         IoCurveResults = new CPropIOCurveResultsNet();
         // A non-zero result means the file holds no IO curve section. IoCurveResults is then null,
         // and callers must check for that.
@@ -421,7 +421,6 @@ class AnalysisSession
         m_SweepAnalyzer = new ExperimentRecorder(AnalyzerResults);
 
 
-        //v1.4:
         m_Filter = new SmoothingFilter();
         // The smoothing filter is configured from the Filter properties loaded above, or from the
         // fixed fallback values for old files.

@@ -42,7 +42,6 @@ class AnalyzerConfigFile
 			{
 				txtreader.Read();
 
-				// Параметры анализатора.
 				txtreader.MoveToContent();
 				GeneralSettings.ReadHeader(txtreader);
 				// Reading stops at the first PropChannel end tag, so anything after that section
@@ -89,7 +88,6 @@ class AnalyzerConfigFile
 			writer.WriteProcessingInstruction("xml", "version='1.0' encoding='UTF-8'");
 			writer.WriteStartElement("properties");
 
-			// Параметры анализатора.
 			GeneralSettings.WriteHeader(writer);
 			writer.WriteStartElement(PROP_CHANNEL);
 

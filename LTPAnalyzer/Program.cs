@@ -26,13 +26,13 @@ static class Program
     {
       Application.Run(new MainForm());
     }
-    catch (FileLoadException ex) // in solution  file resources/globalization/english(us).resx
+    catch (FileLoadException ex)
     {
       Trace.WriteLine(ex.FileName);
       // The resource string takes the failing file name as its single format argument.
       MessageBox.Show(string.Format(LTP_Analyzer.Properties.Resources.messageApplicationFailureSSE, ex.FileName), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
     }
-    catch (FileNotFoundException ex) // in solution  file resources/globalization/english(us).resx
+    catch (FileNotFoundException ex)
     {
       Trace.WriteLine(ex.FileName);
       MessageBox.Show(string.Format(LTP_Analyzer.Properties.Resources.messageApplicationFailureSSE, ex.FileName), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
