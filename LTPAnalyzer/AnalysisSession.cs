@@ -203,7 +203,7 @@ class AnalysisSession
 
         FilePath = filename;
 
-        string gstrSelectedConfiguration;
+        string selectedConfiguration;
 
         // The GUID is taken only after the previous file's settings were saved above, because
         // saveAnalyzerSettings builds its target path from m_GuidNum. Moving this line up would
@@ -230,11 +230,11 @@ class AnalysisSession
 
 
         // Get the configuration and load the layouts accordingly
-        gstrSelectedConfiguration = m_DataReaderNet.GetNameOfSelectedConfiguration();
+        selectedConfiguration = m_DataReaderNet.GetNameOfSelectedConfiguration();
 
-        m_ConfigurationsNet.SelectConfigurationFromName(gstrSelectedConfiguration);
+        m_ConfigurationsNet.SelectConfigurationFromName(selectedConfiguration);
 
-        string gstrSelectedLayout = m_DataReaderNet.GetNameOfSelectedLayout();
+        string selectedLayout = m_DataReaderNet.GetNameOfSelectedLayout();
 
         m_Configuration = m_ConfigurationsNet.GetSelectedConfiguration();
         MeaLayout = new CMeaLayoutNet();
@@ -246,7 +246,7 @@ class AnalysisSession
         // is valid for another amplifier still counts as not found.
         foreach (LayoutDescNet ldn in m_MeaLayout.GetAvailableMeaLayouts(m_Configuration.Amplifier))
         {
-            if (ldn.Name == gstrSelectedLayout)
+            if (ldn.Name == selectedLayout)
             {
                 // SelectMeaLayout returns 0 on success. Any other value means the layout entry
                 // exists but its file could not be loaded.
@@ -264,7 +264,7 @@ class AnalysisSession
         }
         if (!layoutFileFound)
         {
-            MessageBox.Show("Error: Requested Layout(" + gstrSelectedLayout + ") for file '" + filename + "' not available.");
+            MessageBox.Show("Error: Requested Layout(" + selectedLayout + ") for file '" + filename + "' not available.");
             return false;
         }
 
@@ -804,32 +804,32 @@ class AnalysisSession
         ushort[] vlocSelForStimPath1 = Channels.GetSelectedForStimPathway1();
         ushort[] vlocSelForStimPath2 = Channels.GetSelectedForStimPathway2();
 
-        uint vlocuintMaxSliceNum = Channels.GetMaxSliceNumber();
+        uint vlocMaxSliceNum = Channels.GetMaxSliceNumber();
 
         //init all first
-        for (uint vlocuintIdx = 0; vlocuintIdx < vlocuintMaxSliceNum; ++vlocuintIdx)
+        for (uint vlocIdx = 0; vlocIdx < vlocMaxSliceNum; ++vlocIdx)
         {
-            vlocChannels.SetSelect((ushort)(vlocuintIdx + 1), false);
-            vlocChannels.SetSelectForStimulation((ushort)(vlocuintIdx + 1), CPropChannelsNet.enSelStates.SSNormal);
-            vlocChannels.SetPlotID((ushort)(vlocuintIdx + 1), ushort.MaxValue);
+            vlocChannels.SetSelect((ushort)(vlocIdx + 1), false);
+            vlocChannels.SetSelectForStimulation((ushort)(vlocIdx + 1), CPropChannelsNet.enSelStates.SSNormal);
+            vlocChannels.SetPlotID((ushort)(vlocIdx + 1), ushort.MaxValue);
         }
 
         //stim sliceIds
-        for (uint vlocuintIdx = 0; vlocuintIdx < vlocSelForStimPath1.Length; ++vlocuintIdx)
+        for (uint vlocIdx = 0; vlocIdx < vlocSelForStimPath1.Length; ++vlocIdx)
         {
-            vlocChannels.SetSelectForStimulation(vlocSelForStimPath1[vlocuintIdx], CPropChannelsNet.enSelStates.SSSelectedLeft);
+            vlocChannels.SetSelectForStimulation(vlocSelForStimPath1[vlocIdx], CPropChannelsNet.enSelStates.SSSelectedLeft);
         }
-        for (uint vlocuintIdx = 0; vlocuintIdx < vlocSelForStimPath2.Length; ++vlocuintIdx)
+        for (uint vlocIdx = 0; vlocIdx < vlocSelForStimPath2.Length; ++vlocIdx)
         {
-            vlocChannels.SetSelectForStimulation(vlocSelForStimPath2[vlocuintIdx], CPropChannelsNet.enSelStates.SSSelectedRight);
+            vlocChannels.SetSelectForStimulation(vlocSelForStimPath2[vlocIdx], CPropChannelsNet.enSelStates.SSSelectedRight);
         }
 
         //selected for measurement sliceIds
         ushort vlocPlotId;
-        ushort vlocuintMaxPlotNum;
+        ushort vlocPlotCount;
         // Plot IDs are numbered 0, 1, 2 and so on, in the order the slices were selected for
         // measurement. Each row of the ROI and parameter plots follows this order.
-        for (vlocuintMaxPlotNum = (ushort)vlocSelForMeas.Length, vlocPlotId = 0; vlocPlotId < vlocuintMaxPlotNum; ++vlocPlotId)
+        for (vlocPlotCount = (ushort)vlocSelForMeas.Length, vlocPlotId = 0; vlocPlotId < vlocPlotCount; ++vlocPlotId)
         {
             vlocChannels.SetPlotID(vlocSelForMeas[vlocPlotId], vlocPlotId);
             vlocChannels.SetSelect(vlocSelForMeas[vlocPlotId], true);
@@ -910,11 +910,11 @@ class AnalysisSession
     /// The handler is called only if one is attached. The index passed is the sweep within the
     /// current task, so it starts again at 0 for each task.
     /// </summary>
-    private void MyOnProgress(object isender, int p_lusCurrSweepIdx)
+    private void OnSweepCompleted(object sender, int sweepIndex)
     {
         if (SweepCompleted != null)
         {
-            SweepCompleted(isender, p_lusCurrSweepIdx);
+            SweepCompleted(sender, sweepIndex);
         }
     }
 
@@ -1011,7 +1011,7 @@ class AnalysisSession
                 }
 
                 //forward progress
-                MyOnProgress(this, sweepIndex);
+                OnSweepCompleted(this, sweepIndex);
             } // for (int sweepIndex
         }
 
