@@ -30,16 +30,16 @@ class SmoothingFilter
         SetData(nl, nl, mm);
     }
 
-    void SetData(int m, int mr, int mm)
+    void SetData(int nl, int nr, int mm)
     {
-        numLeft = m;
-        numRight = mr;
-        coeffs = new double[m + mr + 1];
+        numLeft = nl;
+        numRight = nr;
+        coeffs = new double[nl + nr + 1];
 
         NrLibNet.CNrFilterNet.savgol(ref coeffs,
                 coeffs.Length,
-                m,
-                mr,
+                nl,
+                nr,
                 0, // DifferenciationOrder
                 mm);
     }
