@@ -37,7 +37,6 @@ class AnalyzerConfigFile
 			// With no resolver, DTD and external entity references in the file are not fetched
 			// while reading.
 			txtreader.XmlResolver = null;
-			XmlReaderSettings settings = new XmlReaderSettings();
 			try
 			{
 				txtreader.Read();
@@ -73,10 +72,9 @@ class AnalyzerConfigFile
 
 	public void SaveConfig(string filename)
 	{
-		System.Text.Encoding enc = null;
 		// A null encoding makes the writer emit UTF-8 without an encoding declaration, so one is
 		// written by hand below.
-		XmlTextWriter txtwriter = new XmlTextWriter(filename, enc);
+		XmlTextWriter txtwriter = new XmlTextWriter(filename, null);
 
 		XmlWriterSettings settings = new XmlWriterSettings();
 		settings.Indent = false;
@@ -117,8 +115,6 @@ class AnalyzerConfigFile
 
 			ChannelSettings.SetRawDataRois(rawRoisOfflineDic);
 			ChannelSettings.SetParamSets(paramsOfflineDic);
-
-			CPropUIConfigOffline propUiConOff = new CPropUIConfigOffline();
 
 			ChannelSettings.Save(writer);
 
