@@ -897,9 +897,9 @@ class AnalysisSession
 
         dpParam.MarkerSize = plot_point_size;
         dpParam.CreatePlots();
-        // 8.64e10 is the number of microseconds in a day. If the recording time is in
+        // PARAM_TIME_AXIS_RESOLUTION is a day in microseconds. If the recording time is in
         // microseconds, the x axis ends at the total in days; for example, 4.32e10 gives 0.5.
-        dpParam.SetXAxesScaleRange(0.0, GetTotalRecordingTime() / 8.64e+10);
+        dpParam.SetXAxesScaleRange(0.0, GetTotalRecordingTime() / CLTPAnalyzerGlobal.PARAM_TIME_AXIS_RESOLUTION);
     }
 
     /// <summary>
@@ -1188,19 +1188,19 @@ class AnalysisSession
             CRelativeValues vlocRelValues = new CRelativeValues();
             // Response 0 is always averaged. Response 1 is averaged only for paired pulse, because
             // only that paradigm produces a second response.
-            CAnalyzerResults.CBaselineAverage vlocAverage1 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, 0);
+            CAnalyzerResults.CBaselineAverage vlocAverage1 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, CLTPAnalyzerGlobal.PP_INDEX1);
             foreach (CPropTaskNet.enTask vlocTask in listTasks)
             {
                 if (!CPropTaskNet.IsHFSTask(vlocTask))
                 {
-                    AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, 0, vlocAverage1, vlocRelValues);
+                    AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, CLTPAnalyzerGlobal.PP_INDEX1, vlocAverage1, vlocRelValues);
                 }
                 if (Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse)
                 {
-                    CAnalyzerResults.CBaselineAverage vlocAverage2 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, 1);
+                    CAnalyzerResults.CBaselineAverage vlocAverage2 = AnalyzerResults.CalcBaselineAverage(aBaselineTask, vlocSlice, CLTPAnalyzerGlobal.PP_INDEX2);
                     if (!CPropTaskNet.IsHFSTask(vlocTask))
                     {
-                        AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, 1, vlocAverage2, vlocRelValues);
+                        AnalyzerResults.CalcRelativeValues(vlocTask, vlocSlice, CLTPAnalyzerGlobal.PP_INDEX2, vlocAverage2, vlocRelValues);
                     }
                 }
                 // The same CRelativeValues instance is stored for every task of a slice.

@@ -304,13 +304,13 @@ internal class ReportBuilder
 
     private void AddPathwayTraces(CDataTraceValueTable Table, ushort SliceID, enParameter Param, CPropStimulusNet.enStimulusPathway Pathway)
     {
-        Table.AddDataTrace(GetTraceValues(SliceID, Param, Pathway, 0), Pathway, 0);
+        Table.AddDataTrace(GetTraceValues(SliceID, Param, Pathway, CLTPAnalyzerGlobal.PP_INDEX1), Pathway, CLTPAnalyzerGlobal.PP_INDEX1);
         // A second trace, for pulse 1, is added only in paired-pulse mode and only for parameters
         // in the single-pulse range.
         if (m_Session.Stimulus.GetStimulusParadigm() == CPropStimulusNet.enStimulusParadigm.spPairedPulse
             && (int)Param < CenParameterGlobal.NUM_AN_SINGLE_PARAMETERS_NET)
         {
-            Table.AddDataTrace(GetTraceValues(SliceID, Param, Pathway, 1), Pathway, 1);
+            Table.AddDataTrace(GetTraceValues(SliceID, Param, Pathway, CLTPAnalyzerGlobal.PP_INDEX2), Pathway, CLTPAnalyzerGlobal.PP_INDEX2);
         }
     }
 
