@@ -689,7 +689,7 @@ class AnalysisSession
 
     public int GetSweepCount(CPropTaskNet.enTask SelTask, CPropStimulusNet.enStimulusPathway aCurSelPath)
     {
-        // A task that is not in the map, such as enUndefined, counts as having no sweeps.
+        // A task that is not in the map, such as NIL, counts as having no sweeps.
         if (!m_PropRecordings.ContainsKey(SelTask))
             return 0;
         return m_PropRecordings[SelTask].GetNumberOfSweeps(aCurSelPath);
@@ -725,7 +725,7 @@ class AnalysisSession
         }
 
         // Pathway 2 is applied after pathway 1, so a position selected for both ends up as
-        // enSelStim2.
+        // SSSelectedRight.
         vlocSelForStim = Channels.GetSelectedForStimPathway2();
         for (int vlocIdx = 0; vlocIdx < vlocSelForStim.Length; ++vlocIdx)
         {
