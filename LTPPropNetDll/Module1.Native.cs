@@ -463,46 +463,46 @@ internal unsafe partial class Module1
 
     // CAnalyzerParams: index 0 pathway 1, index 1 pathway 2
 
-    internal static void bgy(CAnalyzerParams* p, int pw, double v) => p->NoiseThreshold[pw] = v;
-    internal static void bgx(CAnalyzerParams* p, int pw, int v) => p->AverageInterval[pw] = v;
-    internal static void bgw(CAnalyzerParams* p, int pw, EnResponse v) => p->Response[pw] = (int)v;
-    internal static double bgv(CAnalyzerParams* p, int pw) => p->NoiseThreshold[pw];
-    internal static int bgu(CAnalyzerParams* p, int pw) => p->AverageInterval[pw];
-    internal static EnResponse bgt(CAnalyzerParams* p, int pw) => (EnResponse)p->Response[pw];
+    internal static void SetNoiseThreshold(CAnalyzerParams* p, int pw, double v) => p->NoiseThreshold[pw] = v;
+    internal static void SetAverageInterval(CAnalyzerParams* p, int pw, int v) => p->AverageInterval[pw] = v;
+    internal static void SetResponse(CAnalyzerParams* p, int pw, EnResponse v) => p->Response[pw] = (int)v;
+    internal static double GetNoiseThreshold(CAnalyzerParams* p, int pw) => p->NoiseThreshold[pw];
+    internal static int GetAverageInterval(CAnalyzerParams* p, int pw) => p->AverageInterval[pw];
+    internal static EnResponse GetResponse(CAnalyzerParams* p, int pw) => (EnResponse)p->Response[pw];
 
     // CPropExpMea, CPropImageInfo, CPropUIConfig, CXmlFileHeader
 
-    internal static void bhl(CPropExpMea* p, int h) => Save(p, h);
-    internal static int bhk(CPropExpMea* p, int h) => Load(p, h);
-    internal static void bho(CPropImageInfo* p, int h) => Save(p, h);
-    internal static int bhn(CPropImageInfo* p, int h) => Load(p, h);
-    internal static void bit(CPropUIConfig* p, int h) => Save(p, h);
-    internal static int bis(CPropUIConfig* p, int h) => Load(p, h);
+    internal static void SaveExpMea(CPropExpMea* p, int h) => Save(p, h);
+    internal static int LoadExpMea(CPropExpMea* p, int h) => Load(p, h);
+    internal static void SaveImageInfo(CPropImageInfo* p, int h) => Save(p, h);
+    internal static int LoadImageInfo(CPropImageInfo* p, int h) => Load(p, h);
+    internal static void SaveUIConfig(CPropUIConfig* p, int h) => Save(p, h);
+    internal static int LoadUIConfig(CPropUIConfig* p, int h) => Load(p, h);
 
     /// <summary>A new header: the current file version and a new GUID.</summary>
-    internal static CXmlFileHeader* biy(CXmlFileHeader* p)
+    internal static CXmlFileHeader* InitFileHeader(CXmlFileHeader* p)
     {
         p->Version = CurrentFileVersion;
         SetStr(p->Guid, 40, System.Guid.NewGuid().ToString());
         return p;
     }
 
-    internal static void bix(CXmlFileHeader* p, int h) => Save(p, h);
+    internal static void SaveFileHeader(CXmlFileHeader* p, int h) => Save(p, h);
 
     /// <summary>
     /// Reads the header at the cursor without moving past it (ReadNext does that); true when the
     /// section there is not the header.
     /// </summary>
-    internal static bool biw(CXmlFileHeader* p, int h) => LoadElement(p, h, false) == null;
+    internal static bool LoadFileHeader(CXmlFileHeader* p, int h) => LoadElement(p, h, false) == null;
 
-    internal static int biv(CXmlFileHeader* p) => p->Version;
+    internal static int GetFileVersion(CXmlFileHeader* p) => p->Version;
 
     // CPropIOCurveResults: the curves of the IO curve measurement, each fitted at one or more
     // response fractions (Index).
 
-    internal static CPropIOCurveResults* bib(CPropIOCurveResults* p) => p;
+    internal static CPropIOCurveResults* InitIOCurveResults(CPropIOCurveResults* p) => p;
 
-    internal static void bia(CPropIOCurveResults* p)
+    internal static void ClearIOCurves(CPropIOCurveResults* p)
     {
         if (p->Curves != null)
             delete(p->Curves);
@@ -510,19 +510,19 @@ internal unsafe partial class Module1
         p->Count = 0;
     }
 
-    internal static void bhz(CPropIOCurveResults* p, int h)
+    internal static void SaveIOCurveResults(CPropIOCurveResults* p, int h)
     {
         XmlElement e = SaveElement(p, h);
         for (int i = 0; i < p->Count; i++)
             Put(AddElement(e, "IOCurve"), typeof(IOCurve), (byte*)&p->Curves[i]);
     }
 
-    internal static int bhy(CPropIOCurveResults* p, int h)
+    internal static int LoadIOCurveResults(CPropIOCurveResults* p, int h)
     {
         XmlElement e = LoadElement(p, h);
         if (e == null)
             return 1;
-        bia(p);
+        ClearIOCurves(p);
         XmlNodeList curves = e.GetElementsByTagName("IOCurve");
         p->Curves = (IOCurve*)@new((uint)(curves.Count * sizeof(IOCurve)));
         foreach (XmlElement c in curves)
@@ -554,7 +554,7 @@ internal unsafe partial class Module1
         return false;
     }
 
-    internal static int bhx(CPropIOCurveResults* p, ushort s)
+    internal static int GetNumIOCurves(CPropIOCurveResults* p, ushort s)
     {
         int n = 0;
         for (int i = 0; i < p->Count; i++)
@@ -563,28 +563,28 @@ internal unsafe partial class Module1
         return n;
     }
 
-    internal static bool bhw(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitValid != 0;
-    internal static int bhs(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitAmplitude;
-    internal static double bhr(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitResponse;
-    internal static int bhq(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitResponseFraction;
-    internal static bool bhv(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw) => AnyCurve(p, s, pw, false);
-    internal static bool bhv(CPropIOCurveResults* p, ushort s) => AnyCurve(p, s, null, false);
-    internal static bool bhu(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw) => AnyCurve(p, s, pw, true);
-    internal static bool bhu(CPropIOCurveResults* p, ushort s) => AnyCurve(p, s, null, true);
-    internal static bool bht(CPropIOCurveResults* p) => p->Count > 0;
+    internal static bool IsIOCurveFitValid(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitValid != 0;
+    internal static int GetFitAmplitude(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitAmplitude;
+    internal static double GetFitResponse(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitResponse;
+    internal static int GetFitResponseFraction(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw, int i) => Curve(p, s, pw, i).FitResponseFraction;
+    internal static bool HasValidIOCurve(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw) => AnyCurve(p, s, pw, false);
+    internal static bool HasValidIOCurve(CPropIOCurveResults* p, ushort s) => AnyCurve(p, s, null, false);
+    internal static bool HasValidIOCurveFit(CPropIOCurveResults* p, ushort s, EnStimulusPathway pw) => AnyCurve(p, s, pw, true);
+    internal static bool HasValidIOCurveFit(CPropIOCurveResults* p, ushort s) => AnyCurve(p, s, null, true);
+    internal static bool WasIOCurveStarted(CPropIOCurveResults* p) => p->Count > 0;
 
     // PerfusionDeviceInfo, CPropPerfusion
 
-    internal static PerfusionDeviceInfo* bir(PerfusionDeviceInfo* p) => p;
-    internal static void bic(PerfusionDeviceInfo* p) { }
-    internal static bool biq(PerfusionDeviceInfo* p) => p->System == enKnownPerfusionSystemsNet.enManual;
-    internal static bool bip(PerfusionDeviceInfo* p) => p->System == enKnownPerfusionSystemsNet.enAlaVc3;
-    internal static bool bio(PerfusionDeviceInfo* p) => p->System == enKnownPerfusionSystemsNet.enPPS5;
-    internal static void bik(CPropPerfusion* p, int h) => Save(p, h);
-    internal static int bil(CPropPerfusion* p, int h) => Load(p, h);
-    internal static enKnownPerfusionSystemsNet bij(CPropPerfusion* p) => p->Device.System;
+    internal static PerfusionDeviceInfo* InitPerfusionDeviceInfo(PerfusionDeviceInfo* p) => p;
+    internal static void DestroyPerfusionDeviceInfo(PerfusionDeviceInfo* p) { }
+    internal static bool IsManualPerfusion(PerfusionDeviceInfo* p) => p->System == enKnownPerfusionSystemsNet.enManual;
+    internal static bool IsAlaVc3(PerfusionDeviceInfo* p) => p->System == enKnownPerfusionSystemsNet.enAlaVc3;
+    internal static bool IsPPS5(PerfusionDeviceInfo* p) => p->System == enKnownPerfusionSystemsNet.enPPS5;
+    internal static void SavePerfusion(CPropPerfusion* p, int h) => Save(p, h);
+    internal static int LoadPerfusion(CPropPerfusion* p, int h) => Load(p, h);
+    internal static enKnownPerfusionSystemsNet GetPerfusionSystem(CPropPerfusion* p) => p->Device.System;
     /// <summary>Pumps 0 to 3 of the PPS5 system.</summary>
-    internal static bool bif(CPropPerfusion* p, int i) => p->PumpOn[i] != 0;
-    internal static int bie(CPropPerfusion* p, int i) => p->PumpVelocity[i];
-    internal static int bid(CPropPerfusion* p) => p->PPS5NonDrugPhaseRingerVelocity;
+    internal static bool GetPumpOn(CPropPerfusion* p, int i) => p->PumpOn[i] != 0;
+    internal static int GetPumpVelocity(CPropPerfusion* p, int i) => p->PumpVelocity[i];
+    internal static int GetPPS5NonDrugPhaseRingerVelocity(CPropPerfusion* p) => p->PPS5NonDrugPhaseRingerVelocity;
 }

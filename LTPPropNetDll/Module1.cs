@@ -39,22 +39,22 @@ internal partial class Module1
     {
         // Index 0 holds pulse window 1 and index 1 pulse window 2, both here and when reading
         // back.
-        bgy(@params, 0, paramsNet.NoiseThreshold_PW1);
-        bgy(@params, 1, paramsNet.NoiseThreshold_PW2);
-        bgx(@params, 0, paramsNet.AverageInterval_PW1);
-        bgx(@params, 1, paramsNet.AverageInterval_PW2);
-        bgw(@params, 0, ToNativeResponse(paramsNet.Response_PW1));
-        bgw(@params, 1, ToNativeResponse(paramsNet.Response_PW2));
+        SetNoiseThreshold(@params, 0, paramsNet.NoiseThreshold_PW1);
+        SetNoiseThreshold(@params, 1, paramsNet.NoiseThreshold_PW2);
+        SetAverageInterval(@params, 0, paramsNet.AverageInterval_PW1);
+        SetAverageInterval(@params, 1, paramsNet.AverageInterval_PW2);
+        SetResponse(@params, 0, ToNativeResponse(paramsNet.Response_PW1));
+        SetResponse(@params, 1, ToNativeResponse(paramsNet.Response_PW2));
     }
 
     internal static unsafe void FromNativeAnalyzerParams(CAnalyzerParams* @params, CAnalyzerParamsNet paramsNet)
     {
-        paramsNet.NoiseThreshold_PW1 = bgv(@params, 0);
-        paramsNet.NoiseThreshold_PW2 = bgv(@params, 1);
-        paramsNet.AverageInterval_PW1 = bgu(@params, 0);
-        paramsNet.AverageInterval_PW2 = bgu(@params, 1);
-        paramsNet.Response_PW1 = FromNativeResponse(bgt(@params, 0));
-        paramsNet.Response_PW2 = FromNativeResponse(bgt(@params, 1));
+        paramsNet.NoiseThreshold_PW1 = GetNoiseThreshold(@params, 0);
+        paramsNet.NoiseThreshold_PW2 = GetNoiseThreshold(@params, 1);
+        paramsNet.AverageInterval_PW1 = GetAverageInterval(@params, 0);
+        paramsNet.AverageInterval_PW2 = GetAverageInterval(@params, 1);
+        paramsNet.Response_PW1 = FromNativeResponse(GetResponse(@params, 0));
+        paramsNet.Response_PW2 = FromNativeResponse(GetResponse(@params, 1));
     }
 
     private static EnResponse ToNativeResponse(enResponse response)

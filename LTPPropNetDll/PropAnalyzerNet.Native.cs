@@ -254,18 +254,18 @@ namespace LTPPropNetDll
         private static void CLR_PropAnalyzer_SetIOFitFunction(CPropAnalyzer* p, EnFitFunction f) => p->IOFitFunction = f;
         private static int CLR_PropAnalyzer_GetIOMinSamples(CPropAnalyzer* p) => p->IOMinSamples;
         private static void CLR_PropAnalyzer_SetIOMinSamples(CPropAnalyzer* p, int n) => p->IOMinSamples = n;
-        private static double CLR_PropAnalyzer_GetNoiseThresholdBoth(CPropAnalyzer* p, ushort s) => Module1.bgv(Par(p, s), 0);
-        private static double CLR_PropAnalyzer_GetNoiseThreshold(CPropAnalyzer* p, ushort s, int pw) => Module1.bgv(Par(p, s), pw);
-        private static void CLR_PropAnalyzer_SetNoiseThresholdBoth(CPropAnalyzer* p, ushort s, double v) { Module1.bgy(Par(p, s), 0, v); Module1.bgy(Par(p, s), 1, v); }
-        private static void CLR_PropAnalyzer_SetNoiseThreshold(CPropAnalyzer* p, ushort s, int pw, double v) => Module1.bgy(Par(p, s), pw, v);
-        private static int CLR_PropAnalyzer_GetAverageIntervalBoth(CPropAnalyzer* p, ushort s) => Module1.bgu(Par(p, s), 0);
-        private static int CLR_PropAnalyzer_GetAverageInterval(CPropAnalyzer* p, ushort s, int pw) => Module1.bgu(Par(p, s), pw);
-        private static void CLR_PropAnalyzer_SetAverageIntervalBoth(CPropAnalyzer* p, ushort s, int v) { Module1.bgx(Par(p, s), 0, v); Module1.bgx(Par(p, s), 1, v); }
-        private static void CLR_PropAnalyzer_SetAverageInterval(CPropAnalyzer* p, ushort s, int pw, int v) => Module1.bgx(Par(p, s), pw, v);
-        private static EnResponse CLR_PropAnalyzer_GetAnalysisResponseBoth(CPropAnalyzer* p, ushort s) => Module1.bgt(Par(p, s), 0);
-        private static EnResponse CLR_PropAnalyzer_GetAnalysisResponse2(CPropAnalyzer* p, ushort s, int pw) => Module1.bgt(Par(p, s), pw);
-        private static void CLR_PropAnalyzer_SetAnalysisResponseBoth(CPropAnalyzer* p, ushort s, CPropAnalyzer.EnResponse r) { Module1.bgw(Par(p, s), 0, (EnResponse)r); Module1.bgw(Par(p, s), 1, (EnResponse)r); }
-        private static void CLR_PropAnalyzer_SetAnalysisResponse2(CPropAnalyzer* p, ushort s, int pw, CPropAnalyzer.EnResponse r) => Module1.bgw(Par(p, s), pw, (EnResponse)r);
+        private static double CLR_PropAnalyzer_GetNoiseThresholdBoth(CPropAnalyzer* p, ushort s) => Module1.GetNoiseThreshold(Par(p, s), 0);
+        private static double CLR_PropAnalyzer_GetNoiseThreshold(CPropAnalyzer* p, ushort s, int pw) => Module1.GetNoiseThreshold(Par(p, s), pw);
+        private static void CLR_PropAnalyzer_SetNoiseThresholdBoth(CPropAnalyzer* p, ushort s, double v) { Module1.SetNoiseThreshold(Par(p, s), 0, v); Module1.SetNoiseThreshold(Par(p, s), 1, v); }
+        private static void CLR_PropAnalyzer_SetNoiseThreshold(CPropAnalyzer* p, ushort s, int pw, double v) => Module1.SetNoiseThreshold(Par(p, s), pw, v);
+        private static int CLR_PropAnalyzer_GetAverageIntervalBoth(CPropAnalyzer* p, ushort s) => Module1.GetAverageInterval(Par(p, s), 0);
+        private static int CLR_PropAnalyzer_GetAverageInterval(CPropAnalyzer* p, ushort s, int pw) => Module1.GetAverageInterval(Par(p, s), pw);
+        private static void CLR_PropAnalyzer_SetAverageIntervalBoth(CPropAnalyzer* p, ushort s, int v) { Module1.SetAverageInterval(Par(p, s), 0, v); Module1.SetAverageInterval(Par(p, s), 1, v); }
+        private static void CLR_PropAnalyzer_SetAverageInterval(CPropAnalyzer* p, ushort s, int pw, int v) => Module1.SetAverageInterval(Par(p, s), pw, v);
+        private static EnResponse CLR_PropAnalyzer_GetAnalysisResponseBoth(CPropAnalyzer* p, ushort s) => Module1.GetResponse(Par(p, s), 0);
+        private static EnResponse CLR_PropAnalyzer_GetAnalysisResponse2(CPropAnalyzer* p, ushort s, int pw) => Module1.GetResponse(Par(p, s), pw);
+        private static void CLR_PropAnalyzer_SetAnalysisResponseBoth(CPropAnalyzer* p, ushort s, CPropAnalyzer.EnResponse r) { Module1.SetResponse(Par(p, s), 0, (EnResponse)r); Module1.SetResponse(Par(p, s), 1, (EnResponse)r); }
+        private static void CLR_PropAnalyzer_SetAnalysisResponse2(CPropAnalyzer* p, ushort s, int pw, CPropAnalyzer.EnResponse r) => Module1.SetResponse(Par(p, s), pw, (EnResponse)r);
         private static void CLR_PropAnalyzer_SetFilterOption(CPropAnalyzer* p, CPropAnalyzer.EnFilterOption f) => p->FilterOption = f;
         private static CPropAnalyzer.EnFilterOption CLR_PropAnalyzer_GetFilterOption(CPropAnalyzer* p) => p->FilterOption;
         private static void CLR_PropAnalyzer_SetTask(CPropAnalyzer* p, CPropAnalyzer.EnPropAnalyzerTask t) => p->Task = t;

@@ -26,14 +26,14 @@ public partial class CPropExpMeaNet : IDisposable
     {
         // The archive argument is the int read 4 bytes past the start of the native archive
         // object, not the CXMLArchiveNet itself; every Save and Load here passes it the same way.
-        Module1.bhl(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveExpMea(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        // The int from bhk is returned as is; no success or failure mapping happens in managed
-        // code.
-        return Module1.bhk(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        // The int from LoadExpMea is returned as is; no success or failure mapping happens in
+        // managed code.
+        return Module1.LoadExpMea(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     /// <summary>
@@ -136,13 +136,13 @@ public partial class CPropImageInfoNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.bho(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveImageInfo(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        // The int from bhn is handed back unchanged, as in the other Load methods.
-        return Module1.bhn(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        // The int from LoadImageInfo is handed back unchanged, as in the other Load methods.
+        return Module1.LoadImageInfo(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -165,21 +165,21 @@ public class CPropIOCurveResultsNet : IDisposable
     private unsafe CPropIOCurveResults* m_pPropIOCurveResults;
 
     /// <summary>
-    /// Allocates 12 bytes of native memory and runs Module1.bib on them; bib's return value, not
-    /// the raw allocation, becomes m_pPropIOCurveResults.
+    /// Allocates 12 bytes of native memory and runs Module1.InitIOCurveResults on them; its return
+    /// value, not the raw allocation, becomes m_pPropIOCurveResults.
     /// </summary>
     public unsafe CPropIOCurveResultsNet()
     {
         CPropIOCurveResults* ptr = (CPropIOCurveResults*)Module1.@new(12u);
-        // bPhc stays false only if bib throws, which tells the finally block to free the raw
-        // allocation so the memory is not lost while the exception propagates.
+        // bPhc stays false only if InitIOCurveResults throws, which tells the finally block to free
+        // the raw allocation so the memory is not lost while the exception propagates.
         bool bPhc = false;
         CPropIOCurveResults* result;
         try
         {
             if (ptr != null)
             {
-                result = Module1.bib(ptr);
+                result = Module1.InitIOCurveResults(ptr);
                 bPhc = true;
             }
             else
@@ -207,9 +207,9 @@ public class CPropIOCurveResultsNet : IDisposable
         CPropIOCurveResults* pPropIOCurveResults = m_pPropIOCurveResults;
         if (pPropIOCurveResults != null)
         {
-            // bia runs before delete, so the native object is torn down while its memory is still
-            // valid.
-            Module1.bia(pPropIOCurveResults);
+            // ClearIOCurves runs before delete, so the native object is torn down while its memory is
+            // still valid.
+            Module1.ClearIOCurves(pPropIOCurveResults);
             Module1.delete(pPropIOCurveResults);
             m_pPropIOCurveResults = null;
         }
@@ -217,18 +217,18 @@ public class CPropIOCurveResultsNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.bhz(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveIOCurveResults(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        return Module1.bhy(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadIOCurveResults(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int GetNumIOCurves(ushort SliceID)
     {
         // SliceID is passed through as given, with no range check in managed code.
-        return Module1.bhx(m_pPropIOCurveResults, SliceID);
+        return Module1.GetNumIOCurves(m_pPropIOCurveResults, SliceID);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -236,54 +236,54 @@ public class CPropIOCurveResultsNet : IDisposable
     {
         // The managed pathway enum is cast straight to the native EnStimulusPathway, so both enums
         // must keep matching numeric values.
-        return Module1.bhw(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+        return Module1.IsIOCurveFitValid(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
     }
 
     public unsafe int GetFitAmplitude(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
     {
-        return Module1.bhs(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+        return Module1.GetFitAmplitude(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
     }
 
     public unsafe double GetFitResponse(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
     {
-        return Module1.bhr(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+        return Module1.GetFitResponse(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
     }
 
     public unsafe int GetFitResponseFraction(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy, int IOCurveIndex)
     {
-        return Module1.bhq(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
+        return Module1.GetFitResponseFraction(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy, IOCurveIndex);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool HasValidIOCurve(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy)
     {
-        return Module1.bhv(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy);
+        return Module1.HasValidIOCurve(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool HasValidIOCurve(ushort SliceID)
     {
-        // The overload without a pathway calls the two-argument form of bhv; HasValidIOCurveFit
-        // below calls bhu the same way.
-        return Module1.bhv(m_pPropIOCurveResults, SliceID);
+        // The overload without a pathway calls the two-argument form of Module1.HasValidIOCurve;
+        // HasValidIOCurveFit below calls Module1.HasValidIOCurveFit the same way.
+        return Module1.HasValidIOCurve(m_pPropIOCurveResults, SliceID);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool HasValidIOCurveFit(ushort SliceID, CPropStimulusNet.enStimulusPathway pthwy)
     {
-        return Module1.bhu(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy);
+        return Module1.HasValidIOCurveFit(m_pPropIOCurveResults, SliceID, (EnStimulusPathway)pthwy);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool HasValidIOCurveFit(ushort SliceID)
     {
-        return Module1.bhu(m_pPropIOCurveResults, SliceID);
+        return Module1.HasValidIOCurveFit(m_pPropIOCurveResults, SliceID);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool WasIOCurveStarted()
     {
-        return Module1.bht(m_pPropIOCurveResults);
+        return Module1.WasIOCurveStarted(m_pPropIOCurveResults);
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -308,7 +308,7 @@ public class PerfusionDeviceInfoNet : IDisposable
     public unsafe PerfusionDeviceInfoNet()
     {
         // Uses the same allocate-then-initialize pattern as CPropIOCurveResultsNet, here with 40
-        // bytes and bir as the initializer.
+        // bytes and InitPerfusionDeviceInfo as the initializer.
         PerfusionDeviceInfo* ptr = (PerfusionDeviceInfo*)Module1.@new(40u);
         bool bPhc = false;
         PerfusionDeviceInfo* result;
@@ -316,7 +316,7 @@ public class PerfusionDeviceInfoNet : IDisposable
         {
             if (ptr != null)
             {
-                result = Module1.bir(ptr);
+                result = Module1.InitPerfusionDeviceInfo(ptr);
                 bPhc = true;
             }
             else
@@ -340,8 +340,9 @@ public class PerfusionDeviceInfoNet : IDisposable
         PerfusionDeviceInfo* pPerfusionDeviceInfo = m_pPerfusionDeviceInfo;
         if (pPerfusionDeviceInfo != null)
         {
-            // bic runs before delete, in the same order as in CPropIOCurveResultsNet.
-            Module1.bic(pPerfusionDeviceInfo);
+            // DestroyPerfusionDeviceInfo runs before delete, in the same order as in
+            // CPropIOCurveResultsNet.
+            Module1.DestroyPerfusionDeviceInfo(pPerfusionDeviceInfo);
             Module1.delete(pPerfusionDeviceInfo);
             m_pPerfusionDeviceInfo = null;
         }
@@ -352,19 +353,19 @@ public class PerfusionDeviceInfoNet : IDisposable
     {
         // Each device check forwards to its own Module1 function and returns that result as a
         // bool.
-        return Module1.biq(m_pPerfusionDeviceInfo);
+        return Module1.IsManualPerfusion(m_pPerfusionDeviceInfo);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool IsAlaVc3()
     {
-        return Module1.bip(m_pPerfusionDeviceInfo);
+        return Module1.IsAlaVc3(m_pPerfusionDeviceInfo);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool IsPPS5()
     {
-        return Module1.bio(m_pPerfusionDeviceInfo);
+        return Module1.IsPPS5(m_pPerfusionDeviceInfo);
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -396,37 +397,37 @@ public partial class CPropPerfusionNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.bik(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SavePerfusion(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        return Module1.bil(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadPerfusion(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe enKnownPerfusionSystemsNet GetPerfusionSystem()
     {
         // The native result is cast without a range check, so a value with no matching member
         // comes back as an unnamed enum value.
-        return (enKnownPerfusionSystemsNet)Module1.bij(m_pPerfusion);
+        return (enKnownPerfusionSystemsNet)Module1.GetPerfusionSystem(m_pPerfusion);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe bool GetPumpOn(int i)
     {
-        // Pump index i goes to bif unchecked; GetPumpVelocity passes its index to bie the same
-        // way.
-        return Module1.bif(m_pPerfusion, i);
+        // Pump index i goes to Module1.GetPumpOn unchecked; GetPumpVelocity passes its index to
+        // Module1.GetPumpVelocity the same way.
+        return Module1.GetPumpOn(m_pPerfusion, i);
     }
 
     public unsafe int GetPumpVelocity(int i)
     {
-        return Module1.bie(m_pPerfusion, i);
+        return Module1.GetPumpVelocity(m_pPerfusion, i);
     }
 
     public unsafe int GetPPS5NonDrugPhaseRingerVelocity()
     {
-        return Module1.bid(m_pPerfusion);
+        return Module1.GetPPS5NonDrugPhaseRingerVelocity(m_pPerfusion);
     }
 
     /// <summary>
@@ -463,13 +464,13 @@ public partial class CPropUIConfigNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.bit(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveUIConfig(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        // The int from bis is returned unchanged.
-        return Module1.bis(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        // The int from LoadUIConfig is returned unchanged.
+        return Module1.LoadUIConfig(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -494,7 +495,7 @@ public class CXmlFileHeaderNet : IDisposable
     public unsafe CXmlFileHeaderNet()
     {
         // Uses the same allocate-then-initialize pattern as the other constructors, with 200 bytes
-        // and biy as the initializer.
+        // and InitFileHeader as the initializer.
         CXmlFileHeader* ptr = (CXmlFileHeader*)Module1.@new(200u);
         bool bPhc = false;
         CXmlFileHeader* result;
@@ -502,7 +503,7 @@ public class CXmlFileHeaderNet : IDisposable
         {
             if (ptr != null)
             {
-                result = Module1.biy(ptr);
+                result = Module1.InitFileHeader(ptr);
                 bPhc = true;
             }
             else
@@ -523,21 +524,21 @@ public class CXmlFileHeaderNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.bix(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveFileHeader(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        // biw yields a bool, which is mapped to 1 for true and 0 for false so that this Load
-        // returns an int like the other wrappers.
-        return Module1.biw(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4)) ? 1 : 0;
+        // LoadFileHeader yields a bool, which is mapped to 1 for true and 0 for false so that this
+        // Load returns an int like the other wrappers.
+        return Module1.LoadFileHeader(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4)) ? 1 : 0;
     }
 
     public unsafe int GetFileVersion()
     {
-        // The version comes straight from biv on the native header; no value is cached in managed
-        // code.
-        return Module1.biv(m_pXmlFileHeader);
+        // The version comes straight from Module1.GetFileVersion on the native header; no value is
+        // cached in managed code.
+        return Module1.GetFileVersion(m_pXmlFileHeader);
     }
 
     public unsafe void Dispose()
