@@ -43,7 +43,7 @@ public partial class CPropExpMeaNet : IDisposable
     {
         if (disposing)
         {
-            bjz();
+            BasicDispose();
         }
     }
 
@@ -149,7 +149,7 @@ public partial class CPropImageInfoNet : IDisposable
     {
         if (disposing)
         {
-            bka();
+            BasicDispose();
         }
     }
 
@@ -433,7 +433,7 @@ public partial class CPropPerfusionNet : IDisposable
     /// <summary>
     /// On .NET Framework 4, a corrupted-state exception such as an access violation would skip the
     /// finally block below unless this attribute is present; with it, the device-info wrapper is
-    /// still disposed if bkd fails that way.
+    /// still disposed if BasicDispose fails that way.
     /// </summary>
     [HandleProcessCorruptedStateExceptions]
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -442,7 +442,7 @@ public partial class CPropPerfusionNet : IDisposable
         {
             try
             {
-                bkd();
+                BasicDispose();
             }
             finally
             {
@@ -477,7 +477,7 @@ public partial class CPropUIConfigNet : IDisposable
     {
         if (disposing)
         {
-            bke();
+            BasicDispose();
         }
     }
 

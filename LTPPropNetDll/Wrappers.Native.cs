@@ -182,7 +182,7 @@ namespace LTPPropNetDll
             m_pPropExpMea = Module1.New<CPropExpMea>();
         }
 
-        private unsafe void bjz()
+        private unsafe void BasicDispose()
         {
             Module1.Free(ref m_pPropExpMea);
         }
@@ -205,7 +205,7 @@ namespace LTPPropNetDll
             m_PropImageInfo = Module1.New<CPropImageInfo>();
         }
 
-        private unsafe void bka()
+        private unsafe void BasicDispose()
         {
             Module1.Free(ref m_PropImageInfo);
         }
@@ -219,7 +219,7 @@ namespace LTPPropNetDll
             m_PerfusionDeviceInfo = new PerfusionDeviceInfoNet();
         }
 
-        private unsafe void bkd()
+        private unsafe void BasicDispose()
         {
             Module1.Free(ref m_pPerfusion);
         }
@@ -248,7 +248,7 @@ namespace LTPPropNetDll
             m_pPropUIConfig = Module1.New<CPropUIConfig>();
         }
 
-        private unsafe void bke()
+        private unsafe void BasicDispose()
         {
             Module1.Free(ref m_pPropUIConfig);
         }
