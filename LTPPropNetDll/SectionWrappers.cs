@@ -1,9 +1,9 @@
 /*
  * Exposes native settings objects to managed code, with each wrapper holding a pointer to its
  * native object. Callers create a wrapper, then call Save or Load with a CXMLArchiveNet, and
- * finally call Dispose. Save and Load read the int stored four bytes into the archive's native
+ * finally call Dispose. Save and Load read the handle held in the archive's native
  * object and pass it, with the wrapped pointer, to a Module1 function. Getters either read ints
- * straight from native memory at fixed offsets or forward to Module1 calls, so they always show
+ * straight from the fields of the native object or forward to Module1 calls, so they always show
  * the current native state. The constructors of CPropIOCurveResultsNet, PerfusionDeviceInfoNet and
  * CXmlFileHeaderNet allocate and initialize their native object, and disposal runs a native
  * release step.
@@ -24,16 +24,16 @@ public partial class CPropExpMeaNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        // The archive argument is the int read 4 bytes past the start of the native archive
+        // The archive argument is the handle held in the native archive
         // object, not the CXMLArchiveNet itself; every Save and Load here passes it the same way.
-        Module1.SaveExpMea(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveExpMea(m_pPropExpMea, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
         // The int from LoadExpMea is returned as is; no success or failure mapping happens in
         // managed code.
-        return Module1.LoadExpMea(m_pPropExpMea, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadExpMea(m_pPropExpMea, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     /// <summary>
@@ -59,13 +59,13 @@ public partial class CPropExpMeaNet : IDisposable
 public partial class CPropImageInfoNet : IDisposable
 {
     /// <summary>
-    /// Pointer into native memory that all six properties read from at fixed byte offsets.
+    /// Pointer into native memory that all six properties read from.
     /// </summary>
     private unsafe CPropImageInfo* m_PropImageInfo;
 
     /// <summary>
-    /// Reads the int 80 bytes into the native object; the next five properties read offsets 84 to
-    /// 100, each 4 bytes apart. Every read goes straight to native memory, so values changed on the
+    /// Reads the field of the same name in the native object, as do the next five properties.
+    /// Every read goes straight to native memory, so values changed on the
     /// native side show up at once.
     /// </summary>
     public int IDEl1
@@ -74,7 +74,7 @@ public partial class CPropImageInfoNet : IDisposable
         {
             unsafe
             {
-                return *(int*)((nint)m_PropImageInfo + 80);
+                return m_PropImageInfo->IDEl1;
             }
         }
     }
@@ -85,7 +85,7 @@ public partial class CPropImageInfoNet : IDisposable
         {
             unsafe
             {
-                return *(int*)((nint)m_PropImageInfo + 84);
+                return m_PropImageInfo->IDEl2;
             }
         }
     }
@@ -96,7 +96,7 @@ public partial class CPropImageInfoNet : IDisposable
         {
             unsafe
             {
-                return *(int*)((nint)m_PropImageInfo + 88);
+                return m_PropImageInfo->XPosEl1;
             }
         }
     }
@@ -107,7 +107,7 @@ public partial class CPropImageInfoNet : IDisposable
         {
             unsafe
             {
-                return *(int*)((nint)m_PropImageInfo + 92);
+                return m_PropImageInfo->YPosEl1;
             }
         }
     }
@@ -118,7 +118,7 @@ public partial class CPropImageInfoNet : IDisposable
         {
             unsafe
             {
-                return *(int*)((nint)m_PropImageInfo + 96);
+                return m_PropImageInfo->XPosEl2;
             }
         }
     }
@@ -129,20 +129,20 @@ public partial class CPropImageInfoNet : IDisposable
         {
             unsafe
             {
-                return *(int*)((nint)m_PropImageInfo + 100);
+                return m_PropImageInfo->YPosEl2;
             }
         }
     }
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.SaveImageInfo(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveImageInfo(m_PropImageInfo, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
         // The int from LoadImageInfo is handed back unchanged, as in the other Load methods.
-        return Module1.LoadImageInfo(m_PropImageInfo, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadImageInfo(m_PropImageInfo, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -217,12 +217,12 @@ public class CPropIOCurveResultsNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.SaveIOCurveResults(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveIOCurveResults(m_pPropIOCurveResults, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        return Module1.LoadIOCurveResults(m_pPropIOCurveResults, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadIOCurveResults(m_pPropIOCurveResults, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int GetNumIOCurves(ushort SliceID)
@@ -397,12 +397,12 @@ public partial class CPropPerfusionNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.SavePerfusion(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SavePerfusion(m_pPerfusion, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
-        return Module1.LoadPerfusion(m_pPerfusion, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadPerfusion(m_pPerfusion, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe enKnownPerfusionSystemsNet GetPerfusionSystem()
@@ -464,13 +464,13 @@ public partial class CPropUIConfigNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.SaveUIConfig(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveUIConfig(m_pPropUIConfig, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
         // The int from LoadUIConfig is returned unchanged.
-        return Module1.LoadUIConfig(m_pPropUIConfig, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        return Module1.LoadUIConfig(m_pPropUIConfig, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -524,14 +524,14 @@ public class CXmlFileHeaderNet : IDisposable
 
     public unsafe void Save(CXMLArchiveNet XMLArchiveNet)
     {
-        Module1.SaveFileHeader(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4));
+        Module1.SaveFileHeader(m_pXmlFileHeader, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle);
     }
 
     public unsafe int Load(CXMLArchiveNet XMLArchiveNet)
     {
         // LoadFileHeader yields a bool, which is mapped to 1 for true and 0 for false so that this
         // Load returns an int like the other wrappers.
-        return Module1.LoadFileHeader(m_pXmlFileHeader, *(int*)((nint)XMLArchiveNet.m_pXMLArchiveDll + 4)) ? 1 : 0;
+        return Module1.LoadFileHeader(m_pXmlFileHeader, XMLArchiveNet.m_pXMLArchiveDll->m_hHandle) ? 1 : 0;
     }
 
     public unsafe int GetFileVersion()

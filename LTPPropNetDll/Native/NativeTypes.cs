@@ -20,7 +20,7 @@ namespace LTPPropNetDll
     {
         /// <summary>The enArchiveMode the archive was opened with.</summary>
         internal int m_iMode;
-        /// <summary>Handle of the open document in Module1's table; the wrappers read it at +4.</summary>
+        /// <summary>Handle of the open document in Module1's table.</summary>
         internal int m_hHandle;
         internal CXMLArchive* pXMLArchive;
     }
@@ -131,7 +131,7 @@ namespace LTPPropNetDll
 
     internal unsafe struct CPropImageInfo
     {
-        /// <summary>The photo of the slice on the MEA; the six ints after it start at +80.</summary>
+        /// <summary>The photo of the slice on the MEA.</summary>
         public fixed sbyte ImageFile[80];
         public int IDEl1;
         public int IDEl2;
