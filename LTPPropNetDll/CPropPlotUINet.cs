@@ -115,25 +115,25 @@ namespace LTPPropNetDll
                 Min = s->dMin;
                 Max = s->dMax;
                 {
-                    void* s0;
+                    void* labelChars;
                     // When capacity() exceeds 0xf, the first pointer-sized field of strLabel is
                     // taken as the address of the characters; otherwise they are read from
                     // strLabel's own storage. new String(sbyte*) then copies bytes up to the first
                     // zero byte.
                     if (s->strLabel.capacity() > 0xf)
-                        s0 = *(Byte**)&s->strLabel;
+                        labelChars = *(Byte**)&s->strLabel;
                     else
-                        s0 = &s->strLabel;
-                    Label = new String((sbyte*)s0);
+                        labelChars = &s->strLabel;
+                    Label = new String((sbyte*)labelChars);
                 }
                 {
                     // Same two-way choice as for Label, applied to strUnit.
-                    void* t1;
+                    void* unitChars;
                     if (s->strUnit.capacity() > 0xf)
-                        t1 = *(Byte**)&s->strUnit;
+                        unitChars = *(Byte**)&s->strUnit;
                     else
-                        t1 = &s->strUnit;
-                    Unit = new String((sbyte*)t1);
+                        unitChars = &s->strUnit;
+                    Unit = new String((sbyte*)unitChars);
                 }
                 UnitIndex = s->iUnitIndex;
                 Tag = s->iTag;

@@ -171,28 +171,28 @@ public class CPropIOCurveResultsNet : IDisposable
     public unsafe CPropIOCurveResultsNet()
     {
         CPropIOCurveResults* ptr = (CPropIOCurveResults*)Module1.@new(12u);
-        // bPhc stays false only if InitIOCurveResults throws, which tells the finally block to free
-        // the raw allocation so the memory is not lost while the exception propagates.
-        bool bPhc = false;
+        // initialized stays false only if InitIOCurveResults throws, which tells the finally block
+        // to free the raw allocation so the memory is not lost while the exception propagates.
+        bool initialized = false;
         CPropIOCurveResults* result;
         try
         {
             if (ptr != null)
             {
                 result = Module1.InitIOCurveResults(ptr);
-                bPhc = true;
+                initialized = true;
             }
             else
             {
                 // If the allocation returned null, the wrapper is left holding a null pointer
                 // instead of throwing.
                 result = null;
-                bPhc = true;
+                initialized = true;
             }
         }
         finally
         {
-            if (!bPhc)
+            if (!initialized)
             {
                 Module1.delete(ptr);
             }
@@ -310,24 +310,24 @@ public class PerfusionDeviceInfoNet : IDisposable
         // Uses the same allocate-then-initialize pattern as CPropIOCurveResultsNet, here with 40
         // bytes and InitPerfusionDeviceInfo as the initializer.
         PerfusionDeviceInfo* ptr = (PerfusionDeviceInfo*)Module1.@new(40u);
-        bool bPhc = false;
+        bool initialized = false;
         PerfusionDeviceInfo* result;
         try
         {
             if (ptr != null)
             {
                 result = Module1.InitPerfusionDeviceInfo(ptr);
-                bPhc = true;
+                initialized = true;
             }
             else
             {
                 result = null;
-                bPhc = true;
+                initialized = true;
             }
         }
         finally
         {
-            if (!bPhc)
+            if (!initialized)
             {
                 Module1.delete(ptr);
             }
@@ -497,24 +497,24 @@ public class CXmlFileHeaderNet : IDisposable
         // Uses the same allocate-then-initialize pattern as the other constructors, with 200 bytes
         // and InitFileHeader as the initializer.
         CXmlFileHeader* ptr = (CXmlFileHeader*)Module1.@new(200u);
-        bool bPhc = false;
+        bool initialized = false;
         CXmlFileHeader* result;
         try
         {
             if (ptr != null)
             {
                 result = Module1.InitFileHeader(ptr);
-                bPhc = true;
+                initialized = true;
             }
             else
             {
                 result = null;
-                bPhc = true;
+                initialized = true;
             }
         }
         finally
         {
-            if (!bPhc)
+            if (!initialized)
             {
                 Module1.delete(ptr);
             }
