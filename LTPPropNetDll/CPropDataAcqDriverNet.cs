@@ -33,13 +33,11 @@ namespace LTPPropNetDll
         }
         unsafe public int GetNumberOfPreStimulusSamples()
         {
-            // The native count is cast to int before it is returned.
-            return (int)Module1.GetNumberOfPreStimulusSamples(m_pPropDataAcqDriver);
+            return Module1.GetNumberOfPreStimulusSamples(m_pPropDataAcqDriver);
         }
         unsafe public int GetPreStimulusDuration()
         {
-            // Cast to int in the same way as the sample count above.
-            return (int)Module1.GetPreStimulusDuration(m_pPropDataAcqDriver);
+            return Module1.GetPreStimulusDuration(m_pPropDataAcqDriver);
         }
         unsafe public int GetSamplingFrequency()
         {

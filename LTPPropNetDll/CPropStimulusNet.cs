@@ -114,8 +114,8 @@ namespace LTPPropNetDll
         unsafe public long GetPhaseDuration()
         {
             // The duration is a 64-bit value in both directions. SetPhaseDuration takes a long,
-            // and the getter casts the native value to long.
-            return (long)Module1.GetPhaseDuration(m_pPropStimulus);
+            // and the getter returns the native value as a long.
+            return Module1.GetPhaseDuration(m_pPropStimulus);
         }
         unsafe public int GetPairedPulseISI()
         {

@@ -42,7 +42,7 @@ namespace LTPPropNetDll
                 // The XML is shut down while the object still exists, and only then is its memory
                 // deleted.
                 Module1.DisposeXML(pDll);
-                Module1.delete((void*)pDll);
+                Module1.delete(pDll);
                 m_pXMLArchiveDll = null;
             }
         }

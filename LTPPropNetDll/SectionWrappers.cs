@@ -407,9 +407,9 @@ public partial class CPropPerfusionNet : IDisposable
 
     public unsafe enKnownPerfusionSystemsNet GetPerfusionSystem()
     {
-        // The native result is cast without a range check, so a value with no matching member
+        // The native result is returned without a range check, so a value with no matching member
         // comes back as an unnamed enum value.
-        return (enKnownPerfusionSystemsNet)Module1.GetPerfusionSystem(m_pPerfusion);
+        return Module1.GetPerfusionSystem(m_pPerfusion);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
