@@ -12,9 +12,9 @@ internal partial class Module1
     {
         int* roi = (int*)traceroi;
         enAnPulse pulse = roiNet.Pulse;
-        // Pulse codes are 0 for the default value, 1 for paired1 and 2 for paired2. Any other
+        // Pulse codes are 0 for single, 1 for paired1 and 2 for paired2. Any other
         // value only asserts in debug builds and leaves the first slot unwritten.
-        if (pulse == default(enAnPulse))
+        if (pulse == enAnPulse.single)
         {
             roi[0] = 0;
         }
