@@ -75,7 +75,7 @@ internal unsafe partial class Module1
         p[n] = 0;
     }
 
-    internal static byte B(bool b)
+    internal static byte ToFlag(bool b)
     {
         return b ? (byte)1 : (byte)0;
     }
@@ -308,8 +308,8 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void SetSelect(CPropChannels* p, ushort s, bool b) { if (IsSlice(s)) p->Selected[s - 1] = B(b); }
-    internal static void SetSelectForMeasurement(CPropChannels* p, ushort s, bool b) { if (IsSlice(s)) p->Measurement[s - 1] = B(b); }
+    internal static void SetSelect(CPropChannels* p, ushort s, bool b) { if (IsSlice(s)) p->Selected[s - 1] = ToFlag(b); }
+    internal static void SetSelectForMeasurement(CPropChannels* p, ushort s, bool b) { if (IsSlice(s)) p->Measurement[s - 1] = ToFlag(b); }
     internal static void SetSelectForStimulation(CPropChannels* p, ushort s, EnSelStates st) { if (IsSlice(s)) p->StimState[s - 1] = (int)st; }
     internal static void SetPlotID(CPropChannels* p, ushort s, ushort plot) { if (IsSlice(s)) p->PlotID[s - 1] = plot; }
     internal static int GetPlotID(CPropChannels* p, ushort s) => IsSlice(s) ? p->PlotID[s - 1] : ushort.MaxValue;
@@ -351,7 +351,7 @@ internal unsafe partial class Module1
     internal static void SetGain(CPropDataAcqDriver* p, int v) => p->Gain = v;
     internal static void SetGainFactor(CPropDataAcqDriver* p, double v) => p->GainFactor = v;
     internal static bool GetInvertedSignal(CPropDataAcqDriver* p) => p->InvertedSignal != 0;
-    internal static void SetInvertedSignal(CPropDataAcqDriver* p, bool v) => p->InvertedSignal = B(v);
+    internal static void SetInvertedSignal(CPropDataAcqDriver* p, bool v) => p->InvertedSignal = ToFlag(v);
     internal static int GetHWChannelNumber(CPropDataAcqDriver* p) => p->HWChannelNumber;
     internal static void SetHWChannelNumber(CPropDataAcqDriver* p, ushort v) => p->HWChannelNumber = v;
     internal static int GetTimeStepInMuSec(CPropDataAcqDriver* p) => 1000000 / p->SamplingFrequency;
@@ -387,8 +387,8 @@ internal unsafe partial class Module1
     internal static void SetAmplitudeStimPathway2(CPropStimulus* p, uint v) => p->AmplitudeStimPathway2 = v;
     internal static bool GetStimPathway1Selected(CPropStimulus* p) => p->StimPathway1Selected != 0;
     internal static bool GetStimPathway2Selected(CPropStimulus* p) => p->StimPathway2Selected != 0;
-    internal static void SetStimPathway1Selected(CPropStimulus* p, bool v) => p->StimPathway1Selected = B(v);
-    internal static void SetStimPathway2Selected(CPropStimulus* p, bool v) => p->StimPathway2Selected = B(v);
+    internal static void SetStimPathway1Selected(CPropStimulus* p, bool v) => p->StimPathway1Selected = ToFlag(v);
+    internal static void SetStimPathway2Selected(CPropStimulus* p, bool v) => p->StimPathway2Selected = ToFlag(v);
     internal static void SetSliceAmplitude(CPropStimulus* p, ushort s, uint v) { if (IsSlice(s)) p->SliceAmplitude[s - 1] = v; }
     internal static int GetStimulationMode(CPropStimulus* p) => p->StimulationMode;
 
@@ -429,7 +429,7 @@ internal unsafe partial class Module1
     internal static void SetPrepStartTime(CPropExpSlice* p, ulong v) => p->PrepStartTime = v;
     internal static void SetPrepEndTime(CPropExpSlice* p, ulong v) => p->PrepEndTime = v;
     internal static bool GetAnaesthesia(CPropExpSlice* p) => p->Anaesthesia != 0;
-    internal static void SetAnaesthesia(CPropExpSlice* p, bool v) => p->Anaesthesia = B(v);
+    internal static void SetAnaesthesia(CPropExpSlice* p, bool v) => p->Anaesthesia = ToFlag(v);
     internal static int GetSliceThickness(CPropExpSlice* p) => p->SliceThickness;
     internal static void SetSliceThickness(CPropExpSlice* p, int v) => p->SliceThickness = v;
     internal static int GetCoolingTemp(CPropExpSlice* p) => p->CoolingTemp;

@@ -34,7 +34,7 @@ namespace LTPPropNetDll
         }
 
         private static unsafe bool CLR_PropRecording_IsRecordingEnabled(CPropRecording* p) => p->RecordingEnabled != 0;
-        private static unsafe void CLR_PropRecording_SetRecordingEnabled(CPropRecording* p, bool b) => p->RecordingEnabled = Module1.B(b);
+        private static unsafe void CLR_PropRecording_SetRecordingEnabled(CPropRecording* p, bool b) => p->RecordingEnabled = Module1.ToFlag(b);
         private static unsafe void CLR_PropRecording_SetNumberOfSweepsPathway1(CPropRecording* p, int n) => p->NumberOfSweepsPathway1 = n;
         private static unsafe void CLR_PropRecording_SetNumberOfSweepsPathway2(CPropRecording* p, int n) => p->NumberOfSweepsPathway2 = n;
         private static unsafe void CLR_PropRecording_Save(CPropRecording* p, CXMLArchive* a) => Module1.Save(p, a->m_hHandle);
@@ -47,7 +47,7 @@ namespace LTPPropNetDll
 
         private static unsafe void CLR_PropTiming_SetActualRecordingTime(CPropTiming* p, long t) => p->ActualRecordingTime = t;
         private static unsafe void CLR_PropTiming_SetPresetRecordingTime(CPropTiming* p, long t) => p->PresetRecordingTime = t;
-        private static unsafe void CLR_PropTiming_SetSoundAlarmEnabled(CPropTiming* p, bool b) => p->SoundAlarmEnabled = Module1.B(b);
+        private static unsafe void CLR_PropTiming_SetSoundAlarmEnabled(CPropTiming* p, bool b) => p->SoundAlarmEnabled = Module1.ToFlag(b);
         private static unsafe void CLR_PropTiming_SetSoundAlarmTime(CPropTiming* p, long t) => p->SoundAlarmTime = t;
         private static unsafe long CLR_PropTiming_GetActualRecordingTime(CPropTiming* p) => p->ActualRecordingTime;
         private static unsafe long CLR_PropTiming_GetPresetRecordingTime(CPropTiming* p) => p->PresetRecordingTime;
@@ -145,8 +145,8 @@ namespace LTPPropNetDll
         private static unsafe bool CLR_PropHFS_GetStimPathway2Selected(CPropHFS* p) => p->StimPathway2Selected != 0;
         private static unsafe uint CLR_PropHFS_GetAmplitudeStimPathway1(CPropHFS* p) => p->AmplitudeStimPathway1;
         private static unsafe uint CLR_PropHFS_GetAmplitudeStimPathway2(CPropHFS* p) => p->AmplitudeStimPathway2;
-        private static unsafe void CLR_PropHFS_SetStimPathway1Selected(CPropHFS* p, bool b) => p->StimPathway1Selected = Module1.B(b);
-        private static unsafe void CLR_PropHFS_SetStimPathway2Selected(CPropHFS* p, bool b) => p->StimPathway2Selected = Module1.B(b);
+        private static unsafe void CLR_PropHFS_SetStimPathway1Selected(CPropHFS* p, bool b) => p->StimPathway1Selected = Module1.ToFlag(b);
+        private static unsafe void CLR_PropHFS_SetStimPathway2Selected(CPropHFS* p, bool b) => p->StimPathway2Selected = Module1.ToFlag(b);
         private static unsafe void CLR_PropHFS_SetAmplitudeStimPathway1(CPropHFS* p, uint v) => p->AmplitudeStimPathway1 = v;
         private static unsafe void CLR_PropHFS_SetAmplitudeStimPathway2(CPropHFS* p, uint v) => p->AmplitudeStimPathway2 = v;
         private static unsafe CPropHFS.EnLTP CLR_PropHFS_GetLTP_Pattern(CPropHFS* p) => p->LTP_Pattern;
