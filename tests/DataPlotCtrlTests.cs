@@ -157,7 +157,7 @@ namespace LTPAnalyzer.Tests
             return i < a || i > c ? 0 : i <= b ? depth * (i - a) / (b - a) : depth * (c - i) / (c - b);
         }
 
-        /// <summary>A paired-pulse fEPSP sweep (10 kHz, stimuli at samples 100 and 350) detected by 008.</summary>
+        /// <summary>A paired-pulse fEPSP sweep (10 kHz, stimuli at samples 100 and 350) detected by SweepAnalyzerNetDll.</summary>
         static void Store(CAnalyzerResults r, ushort slice, Task task, int id, PW pw, int depth, long time)
         {
             int[] s = new int[600];

@@ -16,7 +16,7 @@ namespace LTPAnalyzer.Tests
         const ushort Slice = 1;
 
         /// <summary>
-        /// A sweep detected by 008 at 10 kHz: 600 samples at 1000 uV (+-2 uV noise before the
+        /// A sweep detected by SweepAnalyzerNetDll at 10 kHz: 600 samples at 1000 uV (+-2 uV noise before the
         /// stimulus at sample 100, pulse 2's at 350), then the lines joining the knots (index, value).
         /// </summary>
         static CSweepNet Detect(bool paired, Resp response, int avg, params int[] knots)

@@ -23,7 +23,7 @@ using Task = LTPPropNetDll.CPropTaskNet.enTask;
 namespace LTPAnalyzer.Tests
 {
     /// <summary>
-    /// The jobs of the program on its main window, as a user does them, with the sample experiment
+    /// The program on its main window, used as a user does, with the sample experiment
     /// (SampleExperiment) written to a fresh folder; the per-file settings go to that folder too.
     /// </summary>
     public class LTPAnalyzerTests : IDisposable

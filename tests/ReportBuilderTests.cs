@@ -14,7 +14,7 @@ using Pathway = LTPPropNetDll.CPropStimulusNet.enStimulusPathway;
 namespace LTPAnalyzer.Tests
 {
     /// <summary>
-    /// Job 15: Report → Preview of the sample experiment, read from the window of the FastReport
+    /// Report → Preview of the sample experiment, read from the window of the FastReport
     /// stand-in (parameters "name = value", each registered data source with its rows, visible objects).
     /// </summary>
     public class ReportBuilderTests : IDisposable
