@@ -974,9 +974,9 @@ class AnalysisSession
                     if (CPropTaskNet.IsHFSTask(vlocTaskPath))
                     {
                         int[] vlocSweep_Samps;
-                        long vlocLongIndex;
-                        int vlocGain;
-                        m_DataReaderNet.ReadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, sweepIndex, false, out vlocSweep_Samps, out vlocLongIndex, out vlocGain);
+                        long vlocTimestamp;
+                        int vlocSweepId;
+                        m_DataReaderNet.ReadSweep(vlocSelSlices[vlocSliceIdx], vlocTaskPath, sweepIndex, false, out vlocSweep_Samps, out vlocTimestamp, out vlocSweepId);
                     }
                     else
                     {
